@@ -1,0 +1,57 @@
+using UnityEngine;
+
+/// <summary>
+/// Keeps Tile objects told when their entity enters or leaves them.
+/// </summary>
+public class EpicTileCollider : MonoBehaviour
+{
+	private Entity myEntity;
+
+	private Tile lastTile;
+
+	private RandomTilemap _map;
+
+	private RandomTilemap map
+	{
+		get
+		{
+			if (_map == null)
+			{
+				_map = RandomTilemap.instance;
+			}
+			return _map;
+		}
+	}
+
+	private void Awake()
+	{
+		myEntity = base.GetComponent<Entity>();
+	}
+
+	private void OnDestroy()
+	{
+		if (lastTile != null)
+		{
+			lastTile.EntityExitedTile(myEntity, stepOut: true);
+		}
+	}
+
+	private void Update()
+	{
+		GameObject characterTile = map.GetCharacterTile(myEntity);
+		if (characterTile != null)
+		{
+			Tile component = characterTile.GetComponent<Tile>();
+			if (component != lastTile)
+			{
+				// The new tile hears about the entry before the old tile hears about the exit.
+				component.EntityEnteredTile(myEntity);
+				if (lastTile != null)
+				{
+					lastTile.EntityExitedTile(myEntity, stepOut: false);
+				}
+				lastTile = component;
+			}
+		}
+	}
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+
+/// <summary>
+/// Loads the scene named "Test" as soon as this object starts.
+/// </summary>
+public class Loader : MonoBehaviour {
+	private void Start () {
+		Application.LoadLevel("Test");
+	}
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Adds no behaviour of its own; everything comes from EpicQuestHandler.
+/// </summary>
+public class RisingSpikesQuestHandler : EpicQuestHandler
+{
+}
