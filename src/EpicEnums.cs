@@ -104,10 +104,3 @@ public enum AdventureType
 	Gate
 }
 
-
-[System.Serializable]
-public enum EpicEnemyHat
-{
-	None,
-	Witch
-}

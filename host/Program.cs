@@ -1,0 +1,90 @@
+using System;
+using System.Diagnostics;
+using System.Threading;
+using UnityEngine;
+
+// Starts the game as a player would: registers the scenes, loads the first one and runs frames.
+public static class Program
+{
+	public static int Main (string[] args)
+	{
+		string scene = "Splash";
+		Engine.SetScreen (1280, 720);
+		int frames = -1;
+		for (int i = 0; i < args.Length; i++)
+		{
+			string value = i + 1 < args.Length ? args[i + 1] : null;
+			switch (args[i])
+			{
+			case "--scene": scene = value; i++; break;
+			case "--screen":
+				string[] size = value.Split ('x');
+				Engine.SetScreen (int.Parse (size[0]), int.Parse (size[1]));
+				i++;
+				break;
+			case "--platform": Engine.platform = (RuntimePlatform)Enum.Parse (typeof(RuntimePlatform), value); i++; break;
+			case "--editor": Engine.isEditor = true; break;
+			case "--data": Engine.persistentDataPath = value; i++; break;
+			case "--frames": frames = int.Parse (value); i++; break;
+			default:
+				Console.Error.WriteLine ("usage: host [--scene NAME] [--screen WxH] [--platform NAME] [--editor] [--data DIR] [--frames N]");
+				return 2;
+			}
+		}
+		Scenes.Register ();
+		Engine.LoadScene (scene);
+		Stopwatch clock = Stopwatch.StartNew ();
+		for (int frame = 0; frames < 0 || frame < frames; frame++)
+		{
+			Keys.Poll ();
+			Engine.Step ();
+			if (Engine.quitRequested)
+			{
+				break;
+			}
+			if (frames < 0)
+			{
+				int wait = (int)((frame + 1) * 1000 / 30 - clock.ElapsedMilliseconds);
+				if (wait > 0)
+				{
+					Thread.Sleep (wait);
+				}
+			}
+		}
+		return 0;
+	}
+}
+
+// Keys typed in the terminal become Input: a terminal sends no key-up, so a key is held for a few frames.
+static class Keys
+{
+	const int holdFrames = 6;
+	static readonly System.Collections.Generic.Dictionary<KeyCode, int> held = new System.Collections.Generic.Dictionary<KeyCode, int> ();
+
+	public static void Poll ()
+	{
+		while (!Console.IsInputRedirected && Console.KeyAvailable)
+		{
+			KeyCode key;
+			ConsoleKey typed = Console.ReadKey (true).Key;
+			if (typed == ConsoleKey.Enter || typed == ConsoleKey.Spacebar)
+			{
+				key = typed == ConsoleKey.Enter ? KeyCode.Return : KeyCode.Space;
+			}
+			else if (!Enum.TryParse (typed.ToString (), out key))
+			{
+				continue;
+			}
+			Engine.SetKey (key, true);
+			held[key] = holdFrames;
+		}
+		foreach (KeyCode key in new System.Collections.Generic.List<KeyCode> (held.Keys))
+		{
+			if (--held[key] <= 0)
+			{
+				held.Remove (key);
+				Engine.SetKey (key, false);
+			}
+		}
+	}
+}

@@ -1,0 +1,9 @@
+public enum CharacterEvent
+{
+	OnDie,
+	Attack,
+	Attack1,
+	Disappear,
+	Reappear,
+	BeginSpawning
+}

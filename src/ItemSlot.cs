@@ -1,0 +1,7 @@
+public enum ItemSlot
+{
+	Weapon,
+	Shield,
+	Armor,
+	Helm
+}

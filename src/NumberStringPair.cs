@@ -1,0 +1,6 @@
+[System.Serializable]
+public class NumberStringPair
+{
+	public int number;
+	public string name;
+}
