@@ -187,7 +187,7 @@ public class EpicDebugControls : BaseControls
 			// reclaimed, save written and level data wiped.
 			if (stuckTime > 45) {
 				stuckTime = 0;
-				EpicData.epicInstance.RestartGame(RandomTilemap.instance.gameObject, NextLocation.ThroneRoom, forceRandomItems:true);
+				EpicData.epicInstance.RestartGame(RandomTilemap.instance.gameObject, NextLocation.ThroneRoom, true);
 				(EpicData.epicInstance.GetPlayer() as King).ReclaimItems();
 				CurrentGameData.instance.previousQuest = null;
 				King.Save();

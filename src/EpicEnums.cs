@@ -47,7 +47,8 @@ public enum TileProperty
 	Rock,
 	RockOrBlocked,
 	BossSpawn,
-	RandomSpecial
+	RandomSpecial,
+	None = Normal
 }
 
 public enum MainQuestEndState
@@ -75,7 +76,10 @@ public enum NextLocation
 	WorldMap,
 	SavedLevel,
 	NextLevel,
-	GameEnding
+	GameEnding,
+	Exit = WorldMap,
+	NotSet = ThroneRoom,
+	SpawnablePrevious = Waypoint
 }
 
 public enum EpicLevelType
@@ -91,7 +95,8 @@ public enum ChestType
 {
 	Random,
 	Silver,
-	Golden
+	Golden,
+	Normal = Random
 }
 
 public enum AdventureType

@@ -15,7 +15,7 @@ public class EpicHealthDispenser : EpicTargetableEntity
 		{
 			// Spawns one collectible only while the player is below max hitpoints; at full health
 			// confirming does nothing.
-			StartCoroutine(GetComponent<ExplodeItems>().SpawnCollectibles(1));
+			StartCoroutine(GetComponent<ExplodeItems>().SpawnCollectibles(1, false));
 		}
 	}
 }

@@ -118,7 +118,7 @@ public class EpicQuestSign : CarryableEntity
 		// The sign is dropped with the break effect, hidden for a second, then carried again
 		// showing the new number.
 		yield return new WaitForSeconds(1);
-		objectCarrier.StartCarrying(gameObject);
+		objectCarrier.StartCarrying(gameObject, null);
 		_SetSign(_difficulty);
 	}
 }

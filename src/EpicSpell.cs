@@ -72,11 +72,11 @@ public class EpicSpell : MonoBehaviour
 				{
 					// Copies start hidden and are brought back together with the caster when the
 					// duration runs out.
-					e.Disappear(setAnimation: true);
-					e.SetVisible(value: false, individually: true);
+					e.Disappear(true);
+					e.SetVisible(false, true);
 				}
 			}
-			(caster as EpicEnemy).Disappear(setAnimation: true, spawnCloud: true);
+			(caster as EpicEnemy).Disappear(true, true);
 		}
 		else if (type == SpellType.MeteorStorm)
 		{
@@ -165,7 +165,7 @@ public class EpicSpell : MonoBehaviour
 						EpicEnemy[] array = spawnedEnemies;
 						foreach (EpicEnemy epicEnemy in array)
 						{
-							epicEnemy.OnLevelStarted(disappear: true);
+							epicEnemy.OnLevelStarted(true);
 							epicEnemy.Appear();
 						}
 					}

@@ -282,7 +282,7 @@ public class Exit : MonoBehaviour
 				bool createGate = this != current;
 				NextLocation state = (NextLocation)(createGate ? 0 : 2);
 				EpicData.epicInstance.RestartGame(base.transform.parent.gameObject, state, createGate, false);
-				King.Save(updateCheckpoint: true);
+				King.Save(true);
 				GameData.instance.Reset();
 				LevelProperties.Delete();
 			}

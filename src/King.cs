@@ -329,7 +329,7 @@ public class King : EpicCharacter
 				RecoverHP(2);
 			}
 
-			baseAttack.RefreshEquippedWeapon();
+			((EpicAttack)baseAttack).RefreshEquippedWeapon();
 		}
 		else
 		{
@@ -486,7 +486,7 @@ public class King : EpicCharacter
 				&& EpicDebugControls.deathCount > 5
 				&& RandomTilemap.instance != null)
 			{
-				EpicData.epicInstance.RestartGame(RandomTilemap.instance.gameObject, NextLocation.ThroneRoom);
+				EpicData.epicInstance.RestartGame(RandomTilemap.instance.gameObject, NextLocation.ThroneRoom, true);
 				(EpicData.epicInstance.GetPlayer() as King).ReclaimItems();
 				CurrentGameData.instance.previousQuest = null;
 				Save(true);	//a new/deleted quest is active for analytics, and to remove the "last moment drama"

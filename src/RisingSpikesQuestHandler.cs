@@ -5,4 +5,7 @@ using UnityEngine;
 /// </summary>
 public class RisingSpikesQuestHandler : EpicQuestHandler
 {
+	protected override void OnQuestCompleted () {}
+	protected override void OnStart () {}
+	public override void OnUpdate () {}
 }

@@ -308,6 +308,7 @@ namespace UnityEngine
 		public bool useGravity = true;
 		public bool isKinematic;
 		public RigidbodyConstraints constraints;
+		public bool freezeRotation;
 		internal bool sleeping;
 		internal Vector3 lastVelocity;
 		Vector3 acceleration;
