@@ -29,6 +29,7 @@ namespace UnityEngine
 
 		public static void LogError(object message)
 		{
+			Engine.errors.Add(message == null ? "null" : message.ToString());
 			Log("Error: " + message);
 		}
 

@@ -14,6 +14,7 @@ namespace UnityEngine
 		public static string resourcesPath = AppContext.BaseDirectory + "Resources";
 		public static string lastRequestedScene;
 		public static bool quitRequested;
+		public static readonly System.Collections.Generic.List<string> errors = new System.Collections.Generic.List<string>();
 
 		internal static readonly List<GameObject> objects = new List<GameObject>();
 		internal static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
@@ -136,6 +137,7 @@ namespace UnityEngine
 			pendingLevel = null;
 			lastRequestedScene = null;
 			quitRequested = false;
+			errors.Clear();
 			inFrame = false;
 			Application.loadedLevelName = "";
 			Application.loadedLevel = -1;

@@ -7,10 +7,9 @@ public class SplashTests
 {
 	static Splash StartSplash (int width, int height, RuntimePlatform platform)
 	{
-		Engine.Reset ();
+		TestGame.Start (null);
 		Engine.SetScreen (width, height);
 		Engine.platform = platform;
-		Scenes.Register ();
 		Engine.LoadScene ("Splash");
 		return Object.FindObjectOfType<Splash> ();
 	}
