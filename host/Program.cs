@@ -56,6 +56,7 @@ public static class Program
 }
 
 // Keys typed in the terminal become Input: a terminal sends no key-up, so a key is held for a few frames.
+// Piped input is a script of one character per frame: a letter, space, Escape, or anything else for none.
 static class Keys
 {
 	const int holdFrames = 6;
@@ -75,8 +76,17 @@ static class Keys
 			{
 				continue;
 			}
-			Engine.SetKey (key, true);
-			held[key] = holdFrames;
+			Press (key);
+		}
+		int c = Console.IsInputRedirected ? Console.Read () : -1;
+		KeyCode scripted;
+		if (c == ' ' || c == 27)
+		{
+			Press (c == ' ' ? KeyCode.Space : KeyCode.Escape);
+		}
+		else if (c > 0 && char.IsLetter ((char)c) && Enum.TryParse (((char)c).ToString ().ToUpperInvariant (), out scripted))
+		{
+			Press (scripted);
 		}
 		foreach (KeyCode key in new System.Collections.Generic.List<KeyCode> (held.Keys))
 		{
@@ -86,5 +96,11 @@ static class Keys
 				Engine.SetKey (key, false);
 			}
 		}
+	}
+
+	static void Press (KeyCode key)
+	{
+		Engine.SetKey (key, true);
+		held[key] = holdFrames;
 	}
 }

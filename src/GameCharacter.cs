@@ -193,15 +193,6 @@ public class GameCharacter : Entity
 		}
 	}
 
-	protected override void OnOnDestroy()
-	{
-		base.OnOnDestroy();
-		if(GameData.instance != null)
-		{
-			GameData.instance.RemoveEnemy(this);
-		}
-	}
-
 	protected override void OnUpdate()
 	{
 		base.OnUpdate();
@@ -427,6 +418,10 @@ public class GameCharacter : Entity
 		if(GameData.instance != null)
 		{
 			GameData.instance.RemoveEnemy(this);
+		}
+		if(isPlayerCharacter)
+		{
+			Destroy(gameObject, delay);
 		}
 		if(disappear)
 		{

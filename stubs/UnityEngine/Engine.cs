@@ -215,6 +215,11 @@ namespace UnityEngine
 			foreach (System.Reflection.Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
 				if ((type = assembly.GetType(name) ?? assembly.GetType("UnityEngine." + name)) != null)
 					break;
+			if (type == null)
+				foreach (System.Reflection.Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
+					foreach (System.Reflection.AssemblyName reference in assembly.GetReferencedAssemblies())
+						if (type == null)
+							type = System.Reflection.Assembly.Load(reference).GetType(name);
 			return types[name] = type;
 		}
 

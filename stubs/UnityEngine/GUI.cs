@@ -17,7 +17,7 @@ namespace UnityEngine
 	{
 		public static void Label(string text, params GUILayoutOption[] options) { }
 		public static bool Button(string text, params GUILayoutOption[] options) { return GUI.Pressed(text); }
-		public static bool Toggle(bool value, string text, params GUILayoutOption[] options) { return value; }
+		public static bool Toggle(bool value, string text, params GUILayoutOption[] options) { return GUI.Pressed(text) ? !value : value; }
 		public static string TextField(string text, params GUILayoutOption[] options) { return text; }
 		public static GUILayoutOption Height(float height) { return new GUILayoutOption(); }
 	}
