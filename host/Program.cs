@@ -24,10 +24,13 @@ public static class Program
 				break;
 			case "--platform": Engine.platform = (RuntimePlatform)Enum.Parse (typeof(RuntimePlatform), value); i++; break;
 			case "--editor": Engine.isEditor = true; break;
+			case "--debug": Engine.isDebugBuild = true; break;
+			case "--press": Engine.PressButton (value); i++; break;
 			case "--data": Engine.persistentDataPath = value; i++; break;
 			case "--frames": frames = int.Parse (value); i++; break;
+			case "--news": UseNewsServer (int.Parse (value)); i++; break;
 			default:
-				Console.Error.WriteLine ("usage: host [--scene NAME] [--screen WxH] [--platform NAME] [--editor] [--data DIR] [--frames N]");
+				Console.Error.WriteLine ("usage: host [--scene NAME] [--screen WxH] [--platform NAME] [--editor] [--debug] [--press LABEL] [--data DIR] [--frames N] [--news PORT]");
 				return 2;
 			}
 		}
@@ -52,6 +55,12 @@ public static class Program
 			}
 		}
 		return 0;
+	}
+
+	public static void UseNewsServer (int port)
+	{
+		Engine.RedirectHost ("www.game-news.example", "127.0.0.1:" + port);
+		Engine.RedirectHost ("www.notifications.example", "127.0.0.1:" + port);
 	}
 }
 

@@ -8,6 +8,7 @@ public static partial class Scenes
 		Engine.SetLayerName (8, "Characters");
 		Engine.SetLayerName (9, "Collectibles");
 		Engine.SetLayerName (10, "NoColObjects");
+		Engine.SetLayerName (11, "UndergroundCharacters");
 		Engine.RegisterScene ("Splash", BuildSplash);
 		Engine.RegisterScene ("Debug", BuildDebug);
 		Engine.RegisterScene ("Test", BuildTest);
@@ -57,7 +58,13 @@ public static partial class Scenes
 		GameObject area = Make ("Collection Area", t, new Vector3 (3, 1, 2), typeof(CollectionArea));
 		area.GetComponent<CollectionArea> ().throneRoom = room;
 		Box (area, new Vector3 (3, 2, 3), true);
-		Make ("Anvil", t, new Vector3 (1, 0, 3), typeof(EpicAnvil));
+		Place ("epic_anvil", t, new Vector3 (1, 0, 3));
+		Place ("epic_armor_stand", t, new Vector3 (-4, 0, 4));
+		Place ("epic_health_dispenser", t, new Vector3 (-2, 0, 4));
+		Place ("epic_buildbox_statue", t, new Vector3 (-1, 0, -4));
+		Place ("epic_social_table", t, new Vector3 (1, 0, -4));
+		Place ("epic_orb", t, new Vector3 (3, 0, -4));
+		Place ("epic_notification_orb", t, new Vector3 (5.5f, 0, -3));
 		room.entryPoint = Make ("Entry Point", t, new Vector3 (-3, 0, 0)).transform;
 		room.thrones = new GameObject[] { (GameObject)Resources.Load ("Prefabs/Objects/epic_throne_1"), (GameObject)Resources.Load ("Prefabs/Objects/epic_throne_2") };
 		room.sceneThrone = (GameObject)Object.Instantiate (room.thrones[0]);
@@ -72,6 +79,7 @@ public static partial class Scenes
 		room.introBlockold = (GameObject)Resources.Load ("Prefabs/Characters/Blockold");
 		room.introPositions = new Transform[] { Make ("Intro 0", t, new Vector3 (-7, 0, -2)).transform, Make ("Intro 1", t, new Vector3 (2, 0, -2)).transform, Make ("Intro 2", t, new Vector3 (4, 0, -1)).transform, Make ("Intro 3", t, new Vector3 (-8, 0, -2)).transform };
 		room.kingPosition = new Vector2 (0.7f, 0.5f);
+		room.music = AudioClip.Create ("throne_room", 44100, 1, 44100, false);
 		Make ("PlayerSpawn", null, new Vector3 (5, 0, 0), typeof(PlayerSpawn));
 
 		Overlay overlay = Make ("Overlay", null, Vector3.zero, typeof(Overlay)).GetComponent<Overlay> ();
@@ -84,6 +92,15 @@ public static partial class Scenes
 	static GameObject Make (string name, Transform parent, Vector3 position, params System.Type[] components)
 	{
 		GameObject g = new GameObject (name, components);
+		g.transform.parent = parent;
+		g.transform.localPosition = position;
+		return g;
+	}
+
+	static GameObject Place (string prefab, Transform parent, Vector3 position)
+	{
+		GameObject g = (GameObject)Object.Instantiate (Resources.Load ("Prefabs/Objects/" + prefab));
+		g.name = prefab;
 		g.transform.parent = parent;
 		g.transform.localPosition = position;
 		return g;

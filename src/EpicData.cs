@@ -660,7 +660,7 @@ public class EpicData : GameData
                 {
                     tileset = data.waypointTerrain;
                 }
-                else if (data.previousAdventure == nextAdventureName)
+                else if (data.previousAdventure != null && data.previousAdventure == nextAdventureName)
                 {
                     tileset = data.waypointTerrain;
                     currentLevel = data.GetWaypointLevel();
@@ -956,6 +956,9 @@ public class EpicData : GameData
 
     public void OnTreasureOpened()
     {
+		LevelProperties properties = LevelProperties.Load();
+		properties.treasureOpened = true;
+		properties.Save();
 
         if (currentQuest.HasProperty(QuestProperty.SpawnOnTreasureOpened))
         {

@@ -33,7 +33,7 @@ public abstract class EpicLevel : MonoBehaviour
 	public bool dontFadeInMusic;
 	protected void PlayMusic ()
 	{
-		MusicPlayer.Play(music, true, dontFadeInMusic);
+		MusicPlayer.Play(music, true, !dontFadeInMusic);
 	}
 	
 	public abstract void Save();

@@ -13,7 +13,7 @@ public class EpicSettings
 		music = music;
 		sound = sound;
 		floatingControls = floatingControls;
-		_virtualController = PlayerPrefs.GetInt("virtualController", 1) == 1;
+		virtualController = PlayerPrefs.GetInt("virtual", 1) == 1;
 	}
 	
 	public static bool trial
@@ -129,7 +129,7 @@ public class EpicSettings
 		set
 		{
 			_virtualController = value;
-			PlayerPrefs.SetInt("virtualController", value ? 1 : 0);
+			PlayerPrefs.SetInt("virtual", value ? 1 : 0);
 		}
 	}
 

@@ -205,7 +205,7 @@ public abstract class EpicTargetableEntity : Entity
 			PlayAnimationInChildren("hit", "_A", "_B");
 		}
 		// Without confirmation the first hit already confirms and charges the price.
-		if (hitsSustained == numberOfHitsBeforeBuilt || !needsConfirmation)
+		if (++hitsSustained == numberOfHitsBeforeBuilt || !needsConfirmation)
 		{
 			if (price > 0)
 			{

@@ -38,7 +38,7 @@ public class EpicTileCollider : MonoBehaviour
 
 	private void Update()
 	{
-		GameObject characterTile = map.GetCharacterTile(myEntity);
+		GameObject characterTile = map != null && map.levelBoundaries.width > 0 ? map.GetCharacterTile(myEntity) : null;
 		if (characterTile != null)
 		{
 			Tile component = characterTile.GetComponent<Tile>();

@@ -50,9 +50,7 @@ public class Fireplace : MonoBehaviour {
 			time += Time.deltaTime;
 		}
 		
-		// The final snap sets the world position from a local-space end point, which only matches
-		// when the parent sits at the origin.
-		transform.position = end;
+		transform.localPosition = end;
 		transform.gameObject.PlaySound("falling-object");
 		transform.PlayAnimationInChildren("hit", "_A","_B");
 	}

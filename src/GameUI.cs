@@ -1906,7 +1906,7 @@ public class GameUI : UIBase {
 			PauseMenuControlsUpdate ();
 		}
 
-		float aspect = Screen.width/Screen.height;
+		float aspect = (float)Screen.width/Screen.height;
 		if (Screen.width != lastWidth && _acceptButtons) {
 			if (aspect > 0.3f) {
 				RefreshUI ();
@@ -1923,6 +1923,7 @@ public class GameUI : UIBase {
 			PauseButtonPressed (null);
 		} else if (IsBackButtonPressed ()) {
 			if (upgradeMenuOpen) {
+				UpgradeData.instance.Cancel ();
 				CloseUpgradeMenu ();
 			}
 			if (paused) {
@@ -2784,9 +2785,8 @@ public class GameUI : UIBase {
 			Time.timeScale = 1;
 			if (fadeIngameGUI) {
 				yield return StartCoroutine (FadeGUI ("Ingame", false, 3));
-				paused = false;
 			}
-			
+			paused = false;
 		}
 		
 		animatingMenu = false;
@@ -4127,7 +4127,7 @@ public class GameUI : UIBase {
 		string endingString = Strings.Get("ending");
 		GameObject textEffect = (GameObject)Instantiate(Resources.Load("Prefabs/Ending Objects/effect_text"));
 		UITextInstance text = parser.GetElement<UITextInstance>("ending_main_text");
-		for (int i = 0; i < endingString.Length; ++i) {
+		for (int i = 0; i <= endingString.Length; ++i) {
 			text.text = endingString.Substring(0, i);
 			if (i > 0) {
 				textEffect.transform.position = text.textSprites[text.textSprites.Count - 1].position + new Vector3(0, 0, 100);

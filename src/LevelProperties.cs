@@ -89,6 +89,8 @@ public class LevelProperties : ISerializable
 		currentAdventure = LevelStructure.instance.GetAdventure( (string)info.GetValue("currentAdventure", typeof(string)) );
 
 		questCompleted = (bool)info.GetValue("questCompleted", typeof(bool));
+		if(entries.Contains("treasureOpened"))
+			treasureOpened = (bool)info.GetValue("treasureOpened", typeof(bool));
 	}
 
     /** Static functions **/
@@ -164,6 +166,7 @@ public class LevelProperties : ISerializable
 			AddValue("bossModifiers", bossModifiers, typeof(string[]));
 
 		AddValue("questCompleted", questCompleted, typeof(bool));
+		AddValue("treasureOpened", treasureOpened, typeof(bool));
 
 		// Written last and directly, so "entries" itself is not listed among the entries.
 		info.AddValue("entries", entries.ToArray(), typeof(string[]));

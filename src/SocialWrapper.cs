@@ -44,6 +44,13 @@ public static class SocialWrapper
 
 	public static void ShowLeaderboards()
 	{
-		PlayGamesPlatform.Instance.ShowLeaderboardUI();
+		if (Application.platform == RuntimePlatform.Android)
+		{
+			PlayGamesPlatform.Instance.ShowLeaderboardUI();
+		}
+		else if (UIBase.instance != null)
+		{
+			UIBase.instance.ShowAchievementsUI();
+		}
 	}
 }

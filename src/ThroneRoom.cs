@@ -310,8 +310,8 @@ public class ThroneRoom : EpicLevel
 			PlayMusic();
 		}
 
-		goldStash = data.goldStash;
 		lastLoadedData = data;
+		SetGoldStash(data.goldStash, false);
 		EpicDebugger.instance.GameStarted();
 		
 		if(!gameObject.activeInHierarchy)

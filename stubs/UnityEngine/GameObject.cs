@@ -82,6 +82,7 @@ namespace UnityEngine
 		internal Component CreateComponent(Type type)
 		{
 			Component c = (Component)Activator.CreateInstance(type, true);
+			Resources.FillSerialized(c, 0);
 			c.go = this;
 			components.Add(c);
 			if (c is MonoBehaviour && !asset)

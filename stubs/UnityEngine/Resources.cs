@@ -26,6 +26,28 @@ namespace UnityEngine
 {
 	public static class Resources
 	{
+		// As Unity's serializer does: serialized fields of serializable classes, arrays and lists are never null.
+		internal static void FillSerialized(object o, int depth)
+		{
+			for (Type t = o.GetType(); t != null && t.Assembly != typeof(Object).Assembly; t = t.BaseType)
+				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+				{
+					Type ft = f.FieldType;
+					if (f.GetValue(o) != null || f.IsNotSerialized || !(f.IsPublic || f.IsDefined(typeof(SerializeField), false)) || depth > 6)
+						continue;
+					if (ft.IsArray && ft.GetArrayRank() == 1)
+						f.SetValue(o, Array.CreateInstance(ft.GetElementType(), 0));
+					else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>))
+						f.SetValue(o, Activator.CreateInstance(ft));
+					else if (ft.IsClass && ft.IsSerializable && !ft.IsAbstract && !typeof(Object).IsAssignableFrom(ft) && !typeof(Delegate).IsAssignableFrom(ft) && ft != typeof(string) && ft.GetConstructor(Type.EmptyTypes) != null)
+					{
+						object v = Activator.CreateInstance(ft);
+						FillSerialized(v, depth + 1);
+						f.SetValue(o, v);
+					}
+				}
+		}
+
 		internal static readonly Dictionary<string, Object> cache = new Dictionary<string, Object>();
 		static readonly string[] textExtensions = { ".txt", ".csv", ".xml", ".bytes" };
 		static readonly string[] imageExtensions = { ".png", ".jpg" };
@@ -104,6 +126,7 @@ namespace UnityEngine
 				if (root.TryGetProperty("type", out value))
 				{
 					ScriptableObject so = (ScriptableObject)Activator.CreateInstance(Engine.FindType(value.GetString()), true);
+					FillSerialized(so, 0);
 					so.name = root.TryGetProperty("name", out value) ? value.GetString() : name;
 					cache[file] = so;
 					if (root.TryGetProperty("fields", out value))

@@ -21,4 +21,31 @@ public class DebugTests
 		Assert.Equal ("Test", Engine.lastRequestedScene);
 		EpicDebugger.instance.turbo = turbo;
 	}
+
+	[Fact]
+	public void AutoPlayerClearsARoom ()
+	{
+		TestGame.Start ("Test");
+		Random.InitState (0);
+		Engine.isDebugBuild = true;
+		Engine.isEditor = true;
+		EpicDebugger debugger = EpicDebugger.instance;
+		debugger.enableDebugging = debugger.skipIntro = debugger.disableEnemyAttacking = debugger.debugControls = true;
+		TestGame.EnterAdventure ("Castle A1", "DefeatEnemies");
+		Engine.RunSeconds (1);
+		Assert.Equal ("2", GameData.instance.Get ("Current Level"));
+		Assert.Equal ("", string.Join ("\n", Engine.errors));
+	}
+
+	[Fact]
+	public void CameraFollowsTheKing ()
+	{
+		TestGame.Start ("Test");
+		Engine.Run (3);
+		Transform camera = GameObject.Find ("Main Camera").transform;
+		Vector3 start = camera.position;
+		GameData.instance.GetPlayer ().transform.position += new Vector3 (-4, 0, 2);
+		Engine.Step ();
+		Assert.True (camera.position == start + new Vector3 (-2, 0, 1), camera.position.ToString ());
+	}
 }

@@ -39,6 +39,7 @@ static class TestGame
 		Engine.SetScreen (1280, 720);
 		Engine.platform = RuntimePlatform.WindowsPlayer;
 		Engine.isEditor = false;
+		Engine.isDebugBuild = false;
 		Scenes.Register ();
 		if (scene != null)
 		{
@@ -46,12 +47,30 @@ static class TestGame
 		}
 	}
 
-	public static King StartAdventure (string adventure)
+	public static King StartAdventure (string adventure, string quest = null)
 	{
 		TestGame.Start ("Test");
+		if (quest != null)
+		{
+			Engine.isEditor = true;
+			EpicDebugger.instance.enableDebugging = EpicDebugger.instance.skipIntro = true;
+		}
+		return EnterAdventure (adventure, quest);
+	}
+
+	public static King EnterAdventure (string adventure, string quest = null)
+	{
 		Engine.Run (5);
+		if (quest != null)
+		{
+			Engine.isEditor = true;
+			EpicDebugger.instance.enableDebugging = true;
+			EpicDebugger.instance.nextLevelEnemies = new List<EpicEnemy> ();
+			EpicDebugger.instance.nextLevelQuest = LevelStructure.instance.GetQuest (quest);
+		}
 		King king = (King)GameData.instance.GetPlayer ();
 		GameObject.Find ("Main Camera").GetComponent<Camera> ().enabled = true;
+		((GameUI)UIBase.instance).menuCamera.gameObject.SetActive (false);
 		CurrentGameData.instance.currentAdventure = LevelStructure.instance.GetAdventure (adventure);
 		EpicData.epicInstance.SetNextAdventureName (adventure);
 		CurrentGameData.instance.nextLocation = NextLocation.NextLevel;
@@ -76,5 +95,23 @@ static class TestGame
 	{
 		king.transform.position = RandomTilemap.instance.transform.Find (gate).position;
 		Engine.RunSeconds (4);
+	}
+
+	public static void Tap (string element)
+	{
+		Rect frame = ((GameUI)UIBase.instance).parser.GetElement<UIButton> (element).touchFrame;
+		Vector3 position = new Vector3 (frame.center.x, Screen.height - frame.center.y, 0);
+		Engine.SetMouse (position, 0, true);
+		Engine.Step ();
+		Engine.SetMouse (position, 0, false);
+		Engine.Step ();
+	}
+
+	public static void Press (KeyCode key)
+	{
+		Engine.SetKey (key, true);
+		Engine.Run (3);
+		Engine.SetKey (key, false);
+		Engine.Step ();
 	}
 }

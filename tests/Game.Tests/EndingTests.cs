@@ -1,0 +1,98 @@
+using System.Collections.Generic;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+public class EndingTests
+{
+	static GameUI ui { get { return (GameUI)UIBase.instance; } }
+
+	static void Tap (string element)
+	{
+		Rect frame = ui.parser.GetElement<UIButton> (element).touchFrame;
+		Vector3 position = new Vector3 (frame.center.x, Screen.height - frame.center.y, 0);
+		Engine.SetMouse (position, 0, true);
+		Engine.Step ();
+		Engine.SetMouse (position, 0, false);
+		Engine.Step ();
+	}
+
+	static void OpenPauseMenu ()
+	{
+		Engine.SetKey (KeyCode.Return, true);
+		Engine.Step ();
+		Engine.SetKey (KeyCode.Return, false);
+		Engine.Run (2);
+	}
+
+	[Fact]
+	public void AchievementListShowsCompletedAndLockedAndHidesHiddenLockedOnes ()
+	{
+		TestGame.Start (null);
+		CurrentGameData.instance.hasAdventured = true;
+		EpicSettings.gameExists = true;
+		Engine.LoadScene ("Test");
+		Engine.Run (3);
+		SocialWrapper.CompleteAchivement ("DW_EPIC_ADVENTURE_FALL_DOWN");
+		OpenPauseMenu ();
+		Tap ("achievements");
+		List<string> ids = Achievements.GetAchievementIDs ();
+		List<UISprite> list = (List<UISprite>)typeof(GameUI).GetField ("achievementsUISprites", BindingFlags.Instance | BindingFlags.NonPublic).GetValue (ui);
+		UISprite completedHidden = list[ids.IndexOf ("DW_EPIC_ADVENTURE_FALL_DOWN")];
+		UISprite locked = list[ids.IndexOf ("DW_EPIC_ADVENTURE_STORY1")];
+		Assert.False (completedHidden.hidden || locked.hidden);
+		Assert.NotEqual (ui.achievementLockedBackgroundColor, completedHidden.color);
+		Assert.Equal (ui.achievementLockedBackgroundColor, locked.color);
+		Assert.True (list[ids.IndexOf ("DW_EPIC_ADVENTURE_ONE_HP_BOSS")].hidden);
+		Assert.Empty (Engine.errors);
+	}
+
+	[Fact]
+	public void EndingTypesItsWholeTextAfterTheEndBossThenTheMapOpens ()
+	{
+		TestGame.StartAdventure ("Castle E1");
+		Assert.Equal ("boss_theme", GameObject.Find ("Music Player").GetComponent<AudioSource> ().clip.name);
+		TestGame.KillEnemies ();
+		OpenPauseMenu ();
+		Tap ("return_to_map");
+		Engine.RunSeconds (24);
+		Assert.NotNull (GameObject.Find ("Epic Pants(Clone)"));
+		Assert.Equal (Strings.Get ("ending"), ui.parser.GetElement<UITextInstance> ("ending_main_text").text);
+		Assert.False (ui.parser.GetElement<UIButton> ("end_ending_restart").hidden);
+		Tap ("end_ending_continue");
+		Engine.RunSeconds (3);
+		Assert.True (ui.WorldMapOpen ());
+		Assert.True (ThroneRoomData.Load ().IsCastleCompleted ("Castle E1"));
+		Assert.Empty (Engine.errors);
+	}
+
+	[Fact]
+	public void LevelMusicFadesInAndTheMusicSettingStopsIt ()
+	{
+		TestGame.StartAdventure ("Castle A1");
+		AudioSource music = GameObject.Find ("Music Player").GetComponent<AudioSource> ();
+		Assert.Equal ("forest", music.clip.name);
+		Assert.True (music.isPlaying && music.volume < 1);
+		Engine.RunSeconds (4);
+		Assert.Equal (1, music.volume);
+		EpicSettings.music = false;
+		Assert.False (music.enabled);
+		Assert.Equal (0, PlayerPrefs.GetInt ("music"));
+	}
+
+	[Fact]
+	public void HeartsShowTheKingsHitpointsAfterAHit ()
+	{
+		King king = TestGame.StartAdventure ("Castle A1");
+		king.WokenUp (true);
+		Engine.Step ();
+		king.ReduceHP (1);
+		Engine.Step ();
+		int shown = 0;
+		foreach (UISprite heart in (UISprite[])typeof(GameUI).GetField ("hearts", BindingFlags.Instance | BindingFlags.NonPublic).GetValue (ui)) {
+			shown += heart.hidden ? 0 : heart.filename == "ui_heart_half_large.png" ? 1 : 2;
+		}
+		Assert.Equal (5, king.hitpoints);
+		Assert.Equal (king.hitpoints, shown);
+	}
+}

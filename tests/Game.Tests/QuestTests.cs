@@ -1,0 +1,190 @@
+using System;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class QuestTests
+{
+	static void Step (King king, Vector3 position)
+	{
+		king.transform.position = position;
+		Engine.RunSeconds (0.4f);
+	}
+
+	static void SetSymbols (King king, string symbol)
+	{
+		int target = Array.IndexOf (((ColoredTilesQuestHandler)EpicData.epicInstance.GetQuestHandler ()).GetSymbols (), symbol);
+		Vector3 free = RandomTilemap.instance.GetTile (1, 1).transform.position;
+		foreach (ColoredTile tile in UnityEngine.Object.FindObjectsOfType<ColoredTile> ())
+		{
+			for (int n = 0; n < 3 && tile.GetCurrentColorIndex () != target; n++)
+			{
+				Step (king, tile.transform.position);
+				Step (king, free);
+			}
+		}
+	}
+
+	[Fact]
+	public void ColoredTilesAllMatchingGivesTheReward ()
+	{
+		King king = TestGame.StartAdventure ("Castle A1", "ColoredTiles");
+		Assert.Equal (3, UnityEngine.Object.FindObjectsOfType<ColoredTile> ().Length);
+		SetSymbols (king, "o");
+		Assert.True (Exit.IsOpen ());
+		Assert.Empty (Engine.errors);
+	}
+
+	[Fact]
+	public void ColoredTilesMatchingTheWrongSymbolAmbushes ()
+	{
+		King king = TestGame.StartAdventure ("Castle A1", "ColoredTiles");
+		SetSymbols (king, "x");
+		Assert.False (Exit.IsOpen ());
+		Assert.True (GameData.instance.monsters > 0);
+	}
+
+	[Fact]
+	public void SokobanAllButtonsHeldDownCompletes ()
+	{
+		King king = TestGame.StartAdventure ("Castle A1", "Sokoban");
+		DoorTrigger[] buttons = UnityEngine.Object.FindObjectsOfType<DoorTrigger> ();
+		EpicPuzzleBox[] boxes = UnityEngine.Object.FindObjectsOfType<EpicPuzzleBox> ();
+		Assert.Equal (buttons.Length - 1, boxes.Length);
+		for (int i = 0; i < boxes.Length; i++)
+		{
+			boxes[i].transform.position = buttons[i].transform.position;
+		}
+		Assert.False (Exit.IsOpen ());
+		Step (king, buttons[boxes.Length].transform.position);
+		Assert.True (Exit.IsOpen ());
+		Assert.True (Collectible.count > 0);
+		Assert.Empty (Engine.errors);
+	}
+
+	[Fact]
+	public void FallingRocksFallOnTilesAndHurt ()
+	{
+		King king = TestGame.StartAdventure ("Castle A1", "FallingRocks");
+		EpicDebugger.instance.disableEnemyAttacking = true;
+		FallingRock rock = null;
+		while (rock == null)
+		{
+			Engine.Step ();
+			rock = UnityEngine.Object.FindObjectOfType<FallingRock> ();
+		}
+		Assert.NotNull (RandomTilemap.instance.GetPositionTile (rock.transform.position));
+		int hitpoints = king.GetStatAsInt ("Current Hitpoints");
+		king.transform.position = new Vector3 (rock.transform.position.x, 0, rock.transform.position.z);
+		Engine.RunSeconds (2);
+		Assert.True (king.GetStatAsInt ("Current Hitpoints") < hitpoints);
+		Assert.Empty (Engine.errors);
+	}
+
+	[Fact]
+	public void EnemyWavesFillTheBarAndCompleteWhenTheGroupIsKilled ()
+	{
+		TestGame.StartAdventure ("Castle A1", "EnemyWaves");
+		Engine.RunSeconds (1);
+		Assert.Equal (2, GameData.instance.monsters);
+		UIProgressBar bar = (UIProgressBar)typeof(GameUI).GetField ("uiBossBar", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue (UIBase.instance);
+		Array.Find (GameData.instance.GetEnemies (), e => e != null).ReduceHP (100);
+		Engine.RunSeconds (1);
+		Assert.Equal (0.5f, bar.value);
+		Assert.False (Exit.IsOpen ());
+		TestGame.KillEnemies ();
+		Assert.True (Exit.IsOpen ());
+		Assert.Empty (Engine.errors);
+	}
+
+	[Fact]
+	public void TrapsCycleHurtAndPushTheKingUntilTheQuestIsCompleted ()
+	{
+		King king = TestGame.StartAdventure ("Castle A1", "Traps");
+		EpicDebugger.instance.disableEnemyAttacking = true;
+		EpicTrap[] traps = UnityEngine.Object.FindObjectsOfType<EpicTrap> ();
+		Assert.Equal (2, traps.Length);
+		int hitpoints = king.GetStatAsInt ("Current Hitpoints");
+		Vector3 trap = traps[0].transform.position;
+		king.transform.position = trap + new Vector3 (0.2f, 0, 0);
+		Engine.RunSeconds (3);
+		Assert.True (king.GetStatAsInt ("Current Hitpoints") < hitpoints);
+		Vector3 pushed = king.transform.position - trap;
+		pushed.y = 0;
+		Assert.True (pushed.magnitude > 0.5f);
+		TestGame.KillEnemies ();
+		Assert.True (Exit.IsOpen ());
+		Assert.True (Array.TrueForAll (traps, t => t.transform.position.y < -0.5f));
+		Assert.Empty (Engine.errors);
+	}
+
+	[Fact]
+	public void WindsPushTheKing ()
+	{
+		King king = TestGame.StartAdventure ("Castle A1", "Winds");
+		EpicDebugger.instance.disableEnemyAttacking = true;
+		Vector3 start = new Vector3 (1.5f, 0, 1);
+		king.transform.position = start;
+		Engine.RunSeconds (1);
+		Assert.True (Mathf.Abs (king.transform.position.z - start.z) > 0.3f);
+		Assert.Empty (Engine.errors);
+	}
+
+	[Fact]
+	public void TornadoHurtsTheKingUntilTheQuestIsCompleted ()
+	{
+		King king = TestGame.StartAdventure ("Castle A1", "Tornado");
+		EpicDebugger.instance.disableEnemyAttacking = true;
+		Tornado tornado = UnityEngine.Object.FindObjectOfType<Tornado> ();
+		int hitpoints = king.GetStatAsInt ("Current Hitpoints");
+		king.transform.position = tornado.transform.position;
+		Engine.RunSeconds (1);
+		Assert.True (king.GetStatAsInt ("Current Hitpoints") < hitpoints);
+		TestGame.KillEnemies ();
+		Assert.True (tornado == null);
+		Assert.Empty (Engine.errors);
+	}
+
+	[Fact]
+	public void FootballKickedIntoTheGoal ()
+	{
+		King king = TestGame.StartAdventure ("Castle A1", "Football");
+		EpicFootball ball = UnityEngine.Object.FindObjectOfType<EpicFootball> ();
+		Vector3 goal = UnityEngine.Object.FindObjectOfType<GoalTrigger> ().transform.position - ball.transform.position;
+		goal.y = 0;
+		king.transform.position = ball.transform.position - goal.normalized * 0.5f;
+		ball.Hit (king);
+		Engine.RunSeconds (2);
+		Assert.True (ball == null);
+		Assert.Empty (Engine.errors);
+	}
+
+	[Fact]
+	public void CaptureTheFlagCarriedOntoTheTriggerTileCompletes ()
+	{
+		King king = TestGame.StartAdventure ("Castle A1", "CaptureTheFlag");
+		EpicItem flag = UnityEngine.Object.FindObjectsOfType<EpicItem> ().First (i => i.tier == -1);
+		Step (king, flag.transform.position);
+		Engine.RunSeconds (1);
+		Assert.Equal (flag, king.GetWeapon ());
+		Assert.False (Exit.IsOpen ());
+		Step (king, UnityEngine.Object.FindObjectOfType<TriggerTile> ().transform.position);
+		Assert.True (Exit.IsOpen ());
+		Assert.Empty (Engine.errors);
+	}
+
+	[Fact]
+	public void BlockedRocksAreBrokenByBombsFromTheBombTile ()
+	{
+		King king = TestGame.StartAdventure ("Castle A1", "Blocked");
+		EpicDebugger.instance.immortalKing = true;
+		EpicRock rock = UnityEngine.Object.FindObjectOfType<EpicRock> ();
+		int hitpoints = rock.hitpoints;
+		Step (king, UnityEngine.Object.FindObjectOfType<BombTrigger> ().transform.position);
+		Assert.Single (UnityEngine.Object.FindObjectsOfType<EpicBomb> ());
+		Step (king, RandomTilemap.instance.GetTile (3, 2).transform.position);
+		Engine.RunSeconds (12);
+		Assert.True (rock == null || rock.hitpoints == hitpoints - 1);
+		Assert.Empty (Engine.errors);
+	}
+}
