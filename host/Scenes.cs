@@ -64,7 +64,7 @@ public static partial class Scenes
 		Place ("epic_buildbox_statue", t, new Vector3 (-1, 0, -4));
 		Place ("epic_social_table", t, new Vector3 (1, 0, -4));
 		Place ("epic_orb", t, new Vector3 (3, 0, -4));
-		Place ("epic_notification_orb", t, new Vector3 (5.5f, 0, -3));
+		Place ("epic_notification_orb", t, new Vector3 (5, 0, -3));
 		room.entryPoint = Make ("Entry Point", t, new Vector3 (-3, 0, 0)).transform;
 		room.thrones = new GameObject[] { (GameObject)Resources.Load ("Prefabs/Objects/epic_throne_1"), (GameObject)Resources.Load ("Prefabs/Objects/epic_throne_2") };
 		room.sceneThrone = (GameObject)Object.Instantiate (room.thrones[0]);

@@ -221,6 +221,8 @@ namespace UnityEngine
 		{
 			get
 			{
+				if (m_Materials.Length == 0)
+					return new Material[] { material };
 				for (int i = 0; i < m_Materials.Length; i++)
 					Own(i);
 				return (Material[])m_Materials.Clone();

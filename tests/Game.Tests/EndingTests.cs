@@ -7,24 +7,6 @@ public class EndingTests
 {
 	static GameUI ui { get { return (GameUI)UIBase.instance; } }
 
-	static void Tap (string element)
-	{
-		Rect frame = ui.parser.GetElement<UIButton> (element).touchFrame;
-		Vector3 position = new Vector3 (frame.center.x, Screen.height - frame.center.y, 0);
-		Engine.SetMouse (position, 0, true);
-		Engine.Step ();
-		Engine.SetMouse (position, 0, false);
-		Engine.Step ();
-	}
-
-	static void OpenPauseMenu ()
-	{
-		Engine.SetKey (KeyCode.Return, true);
-		Engine.Step ();
-		Engine.SetKey (KeyCode.Return, false);
-		Engine.Run (2);
-	}
-
 	[Fact]
 	public void AchievementListShowsCompletedAndLockedAndHidesHiddenLockedOnes ()
 	{
@@ -34,8 +16,8 @@ public class EndingTests
 		Engine.LoadScene ("Test");
 		Engine.Run (3);
 		SocialWrapper.CompleteAchivement ("DW_EPIC_ADVENTURE_FALL_DOWN");
-		OpenPauseMenu ();
-		Tap ("achievements");
+		TestGame.Press (KeyCode.Return);
+		TestGame.Tap ("achievements");
 		List<string> ids = Achievements.GetAchievementIDs ();
 		List<UISprite> list = (List<UISprite>)typeof(GameUI).GetField ("achievementsUISprites", BindingFlags.Instance | BindingFlags.NonPublic).GetValue (ui);
 		UISprite completedHidden = list[ids.IndexOf ("DW_EPIC_ADVENTURE_FALL_DOWN")];
@@ -53,13 +35,13 @@ public class EndingTests
 		TestGame.StartAdventure ("Castle E1");
 		Assert.Equal ("boss_theme", GameObject.Find ("Music Player").GetComponent<AudioSource> ().clip.name);
 		TestGame.KillEnemies ();
-		OpenPauseMenu ();
-		Tap ("return_to_map");
+		TestGame.Press (KeyCode.Return);
+		TestGame.Tap ("return_to_map");
 		Engine.RunSeconds (24);
 		Assert.NotNull (GameObject.Find ("Epic Pants(Clone)"));
 		Assert.Equal (Strings.Get ("ending"), ui.parser.GetElement<UITextInstance> ("ending_main_text").text);
 		Assert.False (ui.parser.GetElement<UIButton> ("end_ending_restart").hidden);
-		Tap ("end_ending_continue");
+		TestGame.Tap ("end_ending_continue");
 		Engine.RunSeconds (3);
 		Assert.True (ui.WorldMapOpen ());
 		Assert.True (ThroneRoomData.Load ().IsCastleCompleted ("Castle E1"));

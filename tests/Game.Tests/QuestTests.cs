@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using UnityEngine;
 using Xunit;
+using Object = UnityEngine.Object;
 
 public class QuestTests
 {
@@ -15,7 +16,7 @@ public class QuestTests
 	{
 		int target = Array.IndexOf (((ColoredTilesQuestHandler)EpicData.epicInstance.GetQuestHandler ()).GetSymbols (), symbol);
 		Vector3 free = RandomTilemap.instance.GetTile (1, 1).transform.position;
-		foreach (ColoredTile tile in UnityEngine.Object.FindObjectsOfType<ColoredTile> ())
+		foreach (ColoredTile tile in Object.FindObjectsOfType<ColoredTile> ())
 		{
 			for (int n = 0; n < 3 && tile.GetCurrentColorIndex () != target; n++)
 			{
@@ -29,9 +30,10 @@ public class QuestTests
 	public void ColoredTilesAllMatchingGivesTheReward ()
 	{
 		King king = TestGame.StartAdventure ("Castle A1", "ColoredTiles");
-		Assert.Equal (3, UnityEngine.Object.FindObjectsOfType<ColoredTile> ().Length);
+		Assert.Equal (3, Object.FindObjectsOfType<ColoredTile> ().Length);
 		SetSymbols (king, "o");
 		Assert.True (Exit.IsOpen ());
+		Assert.True (Collectible.count > 0);
 		Assert.Empty (Engine.errors);
 	}
 
@@ -48,8 +50,8 @@ public class QuestTests
 	public void SokobanAllButtonsHeldDownCompletes ()
 	{
 		King king = TestGame.StartAdventure ("Castle A1", "Sokoban");
-		DoorTrigger[] buttons = UnityEngine.Object.FindObjectsOfType<DoorTrigger> ();
-		EpicPuzzleBox[] boxes = UnityEngine.Object.FindObjectsOfType<EpicPuzzleBox> ();
+		DoorTrigger[] buttons = Object.FindObjectsOfType<DoorTrigger> ();
+		EpicPuzzleBox[] boxes = Object.FindObjectsOfType<EpicPuzzleBox> ();
 		Assert.Equal (buttons.Length - 1, boxes.Length);
 		for (int i = 0; i < boxes.Length; i++)
 		{
@@ -71,7 +73,7 @@ public class QuestTests
 		while (rock == null)
 		{
 			Engine.Step ();
-			rock = UnityEngine.Object.FindObjectOfType<FallingRock> ();
+			rock = Object.FindObjectOfType<FallingRock> ();
 		}
 		Assert.NotNull (RandomTilemap.instance.GetPositionTile (rock.transform.position));
 		int hitpoints = king.GetStatAsInt ("Current Hitpoints");
@@ -102,7 +104,7 @@ public class QuestTests
 	{
 		King king = TestGame.StartAdventure ("Castle A1", "Traps");
 		EpicDebugger.instance.disableEnemyAttacking = true;
-		EpicTrap[] traps = UnityEngine.Object.FindObjectsOfType<EpicTrap> ();
+		EpicTrap[] traps = Object.FindObjectsOfType<EpicTrap> ();
 		Assert.Equal (2, traps.Length);
 		int hitpoints = king.GetStatAsInt ("Current Hitpoints");
 		Vector3 trap = traps[0].transform.position;
@@ -135,7 +137,7 @@ public class QuestTests
 	{
 		King king = TestGame.StartAdventure ("Castle A1", "Tornado");
 		EpicDebugger.instance.disableEnemyAttacking = true;
-		Tornado tornado = UnityEngine.Object.FindObjectOfType<Tornado> ();
+		Tornado tornado = Object.FindObjectOfType<Tornado> ();
 		int hitpoints = king.GetStatAsInt ("Current Hitpoints");
 		king.transform.position = tornado.transform.position;
 		Engine.RunSeconds (1);
@@ -149,8 +151,8 @@ public class QuestTests
 	public void FootballKickedIntoTheGoal ()
 	{
 		King king = TestGame.StartAdventure ("Castle A1", "Football");
-		EpicFootball ball = UnityEngine.Object.FindObjectOfType<EpicFootball> ();
-		Vector3 goal = UnityEngine.Object.FindObjectOfType<GoalTrigger> ().transform.position - ball.transform.position;
+		EpicFootball ball = Object.FindObjectOfType<EpicFootball> ();
+		Vector3 goal = Object.FindObjectOfType<GoalTrigger> ().transform.position - ball.transform.position;
 		goal.y = 0;
 		king.transform.position = ball.transform.position - goal.normalized * 0.5f;
 		ball.Hit (king);
@@ -163,12 +165,12 @@ public class QuestTests
 	public void CaptureTheFlagCarriedOntoTheTriggerTileCompletes ()
 	{
 		King king = TestGame.StartAdventure ("Castle A1", "CaptureTheFlag");
-		EpicItem flag = UnityEngine.Object.FindObjectsOfType<EpicItem> ().First (i => i.tier == -1);
+		EpicItem flag = Object.FindObjectsOfType<EpicItem> ().First (i => i.tier == -1);
 		Step (king, flag.transform.position);
 		Engine.RunSeconds (1);
 		Assert.Equal (flag, king.GetWeapon ());
 		Assert.False (Exit.IsOpen ());
-		Step (king, UnityEngine.Object.FindObjectOfType<TriggerTile> ().transform.position);
+		Step (king, Object.FindObjectOfType<TriggerTile> ().transform.position);
 		Assert.True (Exit.IsOpen ());
 		Assert.Empty (Engine.errors);
 	}
@@ -178,13 +180,59 @@ public class QuestTests
 	{
 		King king = TestGame.StartAdventure ("Castle A1", "Blocked");
 		EpicDebugger.instance.immortalKing = true;
-		EpicRock rock = UnityEngine.Object.FindObjectOfType<EpicRock> ();
+		EpicRock rock = Object.FindObjectOfType<EpicRock> ();
 		int hitpoints = rock.hitpoints;
-		Step (king, UnityEngine.Object.FindObjectOfType<BombTrigger> ().transform.position);
-		Assert.Single (UnityEngine.Object.FindObjectsOfType<EpicBomb> ());
+		Step (king, Object.FindObjectOfType<BombTrigger> ().transform.position);
+		Assert.Single (Object.FindObjectsOfType<EpicBomb> ());
 		Step (king, RandomTilemap.instance.GetTile (3, 2).transform.position);
 		Engine.RunSeconds (12);
 		Assert.True (rock == null || rock.hitpoints == hitpoints - 1);
+		Assert.Empty (Engine.errors);
+	}
+
+	[Fact]
+	public void BlockoldsOnEveryTrapComplete ()
+	{
+		TestGame.StartAdventure ("Castle A1", "BlockoldTraps");
+		EpicDebugger.instance.disableEnemyAttacking = true;
+		BlockoldTrap[] traps = Object.FindObjectsOfType<BlockoldTrap> ();
+		GameCharacter[] blockolds = Array.FindAll (GameData.instance.GetEnemies (), e => e != null);
+		Assert.Equal (traps.Length, blockolds.Length);
+		for (int i = 0; i < blockolds.Length; i++)
+		{
+			blockolds[i].transform.position = RandomTilemap.instance.GetTile (3 * i, 2).transform.position;
+		}
+		for (int i = 0; i < traps.Length; i++)
+		{
+			Engine.RunSeconds (0.5f);
+			Assert.False (Exit.IsOpen ());
+			blockolds[i].transform.position = traps[i].transform.position;
+		}
+		Engine.RunSeconds (0.5f);
+		Assert.True (Exit.IsOpen ());
+		Assert.Empty (Engine.errors);
+	}
+
+	[Fact]
+	public void FallingTilesDropAfterTheKingTakesTheirTreasure ()
+	{
+		King king = TestGame.StartAdventure ("Castle A1", "FallingTiles");
+		DroppingTreasureTile tile = Object.FindObjectOfType<DroppingTreasureTile> ();
+		Step (king, tile.transform.position);
+		Step (king, RandomTilemap.instance.GetTile (1, 1).transform.position);
+		Engine.RunSeconds (2);
+		Assert.True (tile == null);
+		Assert.True (king.GetStatAsInt ("Gold") > 0);
+		Assert.Empty (Engine.errors);
+	}
+
+	[Fact]
+	public void RisingSpikesRoomRunsItsHandlerAndEndsWithItsEnemies ()
+	{
+		TestGame.StartAdventure ("Castle A1", "RisingSpikes");
+		Assert.IsType<RisingSpikesQuestHandler> (EpicData.epicInstance.GetQuestHandler ());
+		TestGame.KillEnemies ();
+		Assert.True (Exit.IsOpen ());
 		Assert.Empty (Engine.errors);
 	}
 }

@@ -36,6 +36,7 @@ static class TestGame
 		}
 		Engine.persistentDataPath = Path.Combine (Path.GetTempPath (), "game-tests", Guid.NewGuid ().ToString ("N"));
 		Engine.Reset ();
+		UnityEngine.Random.InitState (0);
 		Engine.SetScreen (1280, 720);
 		Engine.platform = RuntimePlatform.WindowsPlayer;
 		Engine.isEditor = false;

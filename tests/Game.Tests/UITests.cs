@@ -108,6 +108,20 @@ public class UITests
 		Assert.Equal (0, PlayerPrefs.GetInt ("tapToMove"));
 	}
 
+	[Fact]
+	public void CreditsGoBackToTheMenuAndExitAsksFirst ()
+	{
+		OpenPauseMenu ();
+		TestGame.Tap ("credits");
+		Assert.True (ui.parser.GetElement<UIButton> ("continue").hidden);
+		TestGame.Tap ("submenu_back");
+		TestGame.Tap ("exit_game");
+		Assert.False (Engine.quitRequested);
+		TestGame.Tap ("confirmation_ok");
+		Assert.True (Engine.quitRequested);
+		Assert.Empty (Engine.errors);
+	}
+
 	[Theory]
 	[InlineData ("confirmation_ok", false)]
 	[InlineData ("confirmation_cancel", true)]

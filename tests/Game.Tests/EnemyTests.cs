@@ -1,0 +1,196 @@
+using System.Collections.Generic;
+using UnityEngine;
+using Xunit;
+
+public class EnemyTests
+{
+	public static King Enter (string adventure, params string[] enemies)
+	{
+		TestGame.Start ("Test");
+		Engine.isEditor = true;
+		EpicDebugger.instance.enableDebugging = true;
+		EpicDebugger.instance.skipIntro = true;
+		EpicDebugger.instance.nextLevelEnemies = new List<EpicEnemy> ();
+		foreach (string enemy in enemies)
+		{
+			EpicDebugger.instance.nextLevelEnemies.Add ((EpicEnemy)EpicCharacter.LoadCharacter (enemy));
+		}
+		EpicDebugger.instance.overrideEnemyCount = true;
+		EpicDebugger.instance.enemyCount = enemies.Length;
+		return TestGame.EnterAdventure (adventure);
+	}
+
+	static EpicEnemy Place (King king, Vector3 kingAt, Vector3 enemyAt, string mode = null)
+	{
+		EpicEnemy enemy = (EpicEnemy)GameData.instance.GetEnemies ()[0];
+		king.transform.position = kingAt;
+		enemy.transform.position = enemyAt;
+		if (mode != null)
+		{
+			enemy.GetComponent<SteeringAIControl> ().SetSteeringMode (mode);
+		}
+		return enemy;
+	}
+
+	static float Distance (Entity a, Vector3 b)
+	{
+		Vector3 d = a.transform.position - b;
+		d.y = 0;
+		return d.magnitude;
+	}
+
+	static int Equipped (King king)
+	{
+		return System.Array.FindAll (king.myInventory.GetAllEquippedItems (), i => i != null).Length;
+	}
+
+	[Fact]
+	public void SeekWalksTheTilePathToTheKing ()
+	{
+		King king = Enter ("Gate A1", "Goblin");
+		EpicEnemy goblin = Place (king, new Vector3 (3, 0, 2), new Vector3 (0, 0, 0));
+		for (int i = 0; i < 20 && Distance (goblin, king.transform.position) > 1f; i++)
+		{
+			Engine.RunSeconds (0.5f);
+		}
+		Assert.True (Distance (goblin, king.transform.position) <= 1f);
+	}
+
+	[Fact]
+	public void FleeRunsFromTheKing ()
+	{
+		King king = Enter ("Gate A1", "Goblin");
+		EpicEnemy goblin = Place (king, new Vector3 (3, 0, 2), new Vector3 (2, 0, 1.5f), "Flee");
+		for (int i = 0; i < 12 && Distance (goblin, king.transform.position) <= 1.5f; i++)
+		{
+			Engine.RunSeconds (0.5f);
+		}
+		Assert.True (Distance (goblin, king.transform.position) > goblin.GetComponent<SteeringAIControl> ().fleeDistance);
+	}
+
+	[Fact]
+	public void FleeUnderGazeBacksOffWhileWatchedAndClosesInOtherwise ()
+	{
+		King king = Enter ("Gate A1", "Goblin Witch");
+		EpicEnemy witch = Place (king, new Vector3 (3, 0, 1), new Vector3 (2, 0, 1));
+		king.transform.rotation = Quaternion.Euler (0, 270, 0);
+		Engine.RunSeconds (3);
+		float watched = Distance (witch, king.transform.position);
+		Assert.True (watched > 1.5f);
+		king.transform.rotation = Quaternion.Euler (0, 90, 0);
+		Engine.RunSeconds (4);
+		Assert.True (Distance (witch, king.transform.position) < watched - 0.5f);
+	}
+
+	[Fact]
+	public void EscapeHeadsForTheOpenExit ()
+	{
+		King king = Enter ("Gate A1", "Goblin");
+		EpicEnemy goblin = Place (king, new Vector3 (3, 0, 2), new Vector3 (0.5f, 0, 0), "Escape");
+		Exit.Activate (true, EpicLevelType.Normal);
+		Vector3 exit = Exit.GetClosestExitPoint (goblin.transform.position, true);
+		Engine.RunSeconds (3);
+		Assert.True (Distance (goblin, exit) < 0.8f);
+	}
+
+	[Fact]
+	public void MeleeHitsTheKingInRangeOnly ()
+	{
+		King king = Enter ("Gate A1", "Goblin");
+		EpicDebugger.instance.disableEnemyMovement = true;
+		EpicEnemy goblin = Place (king, new Vector3 (3, 0, 2), new Vector3 (2, 0, 0));
+		goblin.transform.rotation = Quaternion.Euler (0, 90, 0);
+		int hitpoints = king.hitpoints;
+		Engine.RunSeconds (2);
+		Assert.Equal (hitpoints, king.hitpoints);
+		king.transform.position = new Vector3 (2.9f, 0, 0);
+		Engine.RunSeconds (1);
+		Assert.True (king.hitpoints < hitpoints);
+	}
+
+	[Theory]
+	[InlineData (7, 6, true)]
+	[InlineData (0, 6, false)]
+	public void ThiefStealsOneKindAndDropsItWhenKilled (int gold, int hp, bool stealableItems)
+	{
+		King king = Enter ("Gate A1");
+		king.transform.position = new Vector3 (3, 0, 2);
+		king.SetStat ("Gold", gold.ToString ());
+		king.hitpoints = hp;
+		foreach (Item item in king.myInventory.GetItemList ())
+		{
+			((EpicItem)item).canBeStolen = stealableItems;
+		}
+		int hitpoints = king.hitpoints, items = Equipped (king);
+		EpicEnemy thief = RandomTilemap.instance.SpawnEnemy ("Blockold Stealer", new Vector3 (2.4f, 0, 2), true).GetComponent<EpicEnemy> ();
+		thief.OnLevelStarted (true);
+		Engine.RunSeconds (1);
+		Assert.True (thief.GetComponent<ObjectCarrier> ().isCarrying);
+		int lost = (king.GetStatAsInt ("Gold") == gold - 5 ? 1 : 0) + (king.hitpoints == hitpoints - 1 ? 1 : 0) + (Equipped (king) == items - 1 ? 1 : 0);
+		Assert.Equal (1, lost);
+		Assert.Equal (SteeringMode.Flee, thief.GetComponent<SteeringAIControl> ().steeringMode);
+		thief.ReduceHP (100);
+		Engine.RunSeconds (1.5f);
+		Assert.False (thief.GetComponent<ExplodeItems> ().HasCarriedItem ());
+		Assert.True (king.GetStatAsInt ("Gold") >= gold && king.hitpoints == hitpoints && Equipped (king) == items);
+	}
+
+	static EpicEnemy Cast (string spell, params string[] enemies)
+	{
+		Enter ("Gate A1", enemies);
+		EpicDebugger.instance.overrideEnemyCount = false;
+		EpicEnemy witch = Place ((King)GameData.instance.GetPlayer (), new Vector3 (0, 0, 2), new Vector3 (3, 0, 0));
+		witch.castOrder = new string[] { spell };
+		witch.castProbability = 1;
+		witch.castInterval = 0;
+		Engine.Step ();
+		witch.castInterval = 100;
+		for (int i = 0; i < 90 && Object.FindObjectOfType<EpicSpell> () == null; i++)
+		{
+			Engine.Step ();
+		}
+		Engine.Step ();
+		return witch;
+	}
+
+	[Fact]
+	public void FireballHitsTheKing ()
+	{
+		Cast ("_fireball", "Goblin Witch");
+		King king = (King)GameData.instance.GetPlayer ();
+		int hitpoints = king.hitpoints;
+		Engine.RunSeconds (2);
+		Assert.True (king.hitpoints < hitpoints);
+	}
+
+	[Fact]
+	public void MultiFireballFansOutEightFireballs ()
+	{
+		Cast ("_multi_fireball", "Goblin Witch");
+		Assert.Equal (8, Object.FindObjectsOfType<EpicSpell> ().Length);
+	}
+
+	[Fact]
+	public void HealRestoresAnotherEnemy ()
+	{
+		Cast ("_heal", "Goblin Witch", "Goblin");
+		GameCharacter goblin = GameData.instance.GetEnemies ()[1];
+		goblin.ReduceHP (3);
+		Engine.RunSeconds (2);
+		Assert.Equal (goblin.maxHitpoints, goblin.hitpoints);
+	}
+
+	[Fact]
+	public void MeteorStormDropsRocksForItsDuration ()
+	{
+		Cast ("_meteor_storm", "Goblin Witch");
+		Assert.IsType<FallingRocksQuestHandler> (EpicData.epicInstance.GetQuestHandler ());
+	}
+
+	[Fact]
+	public void MirrorImageHidesTheWitchAmongCopies ()
+	{
+		EpicEnemy witch = Cast ("_mirror_image", "Goblin Witch");
+		Assert.True (GameData.instance.monsters == 3 && !witch.targetable);
+	}
+}
