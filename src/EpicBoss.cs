@@ -559,7 +559,7 @@ public class EpicBoss : EpicEnemy {
         if (!HasModifier(Modifier.MeteorStormer) && !HasModifier(Modifier.Pants)) {
             return;
         }
-        FallingRocksQuestHandler handler = (FallingRocksQuestHandler)EpicData.epicInstance.GetQuestHandler();
+        FallingRocksQuestHandler handler = EpicData.epicInstance.GetQuestHandler() as FallingRocksQuestHandler;
         if (on) { 
             if (handler == null) {
                 EpicData.epicInstance.SetQuestHandler("FallingRocksQuestHandler");

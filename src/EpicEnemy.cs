@@ -115,7 +115,7 @@ public class EpicEnemy : EpicCharacter
 			if(explodeItems != null){
 				// One item drops per hit; the full Treasure count drops on death.
 				var numberOfItemsToExplode = 1;
-				explodeItems.Explode(numberOfItemsToExplode);
+				explodeItems.Explode(explodeItems.GetAmount(numberOfItemsToExplode), false);
 			}
 			var attack = GetComponent<EpicAttack>();
 			if(attack != null){

@@ -222,7 +222,7 @@ public class EpicSpell : MonoBehaviour
 		// during that time.
 		if (!removed && !(target == null))
 		{
-			if (other.GetComponent<GameCharacter>() == target)
+			if (type != SpellType.Fireball && other.GetComponent<GameCharacter>() == target)
 			{
 				UnityEngine.Object.Instantiate(effect, target.transform.position + Vector3.up * 0.5f, Quaternion.Euler(270f, 0f, 0f));
 				if (type == SpellType.Heal)
@@ -231,8 +231,7 @@ public class EpicSpell : MonoBehaviour
 				}
 				Remove();
 			}
-			// Fireballs also hit the player through this second check; a fireball that first hits
-			// its target also runs the branch above, so effects may spawn twice.
+			// Fireballs hit the player through this second check.
 			if (type == SpellType.Fireball)
 			{
 				GameCharacter component = other.GetComponent<GameCharacter>();

@@ -794,7 +794,7 @@ public class GameUI : UIBase {
 		}
 		float[] values = new float[bakedFrames];
 		for (int i = 0; i < bakedFrames; ++i) {
-			values[i] = curve.Evaluate(i / (float)bakedFrames);
+			values[i] = curve.Evaluate(i / (float)(bakedFrames - 1));
 		}
 
 		bakedCurves.Add (curve, values);
@@ -807,7 +807,7 @@ public class GameUI : UIBase {
 			}
 			int frameA = Mathf.FloorToInt(t * (bakedFrames - 1));
 			int frameB = Mathf.CeilToInt(t * (bakedFrames - 1));
-			float lerp = t - frameA;
+			float lerp = t * (bakedFrames - 1) - frameA;
 			float[] values = bakedCurves[curve];
 			return Mathf.Lerp (values[frameA], values[frameB], lerp);
 		} else {

@@ -1169,7 +1169,7 @@ public class RandomTilemap : EpicLevel
 
         // When all spawn tiles are used, reuseSpawns refills the list with the original tiles that
         // are currently free; if none are free the random pick below runs on an empty list.
-        if (enemySpawnTiles.Count == 0)
+        if (!boss && enemySpawnTiles.Count == 0)
         {
             if (reuseSpawns)
             {

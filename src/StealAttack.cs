@@ -200,10 +200,8 @@ public class StealAttack : EpicAttack
 		// Reads the target before the null check below, so a destroyed target fails here.
 		Vector3 difference = character.GetDifferenceTo (target.cachedPosition, false);
 		
-		if (target != null)
+		if (target != null && IsWithinRange (target))
 		{
-			IsWithinRange (target);
-
 			target.Hit (character, difference);
 			
 			GameObject targetItem = null;

@@ -123,4 +123,35 @@ public class BossTests
 		boss.Disappear (true, true);
 		Assert.IsType<FallingRocksQuestHandler> (EpicData.epicInstance.GetQuestHandler ());
 	}
+
+	[Fact]
+	public void PantsPossessAStatueBelowThreeQuartersHealthAndComeBackWhenItDies ()
+	{
+		TestGame.Start ("Test");
+		Engine.isEditor = true;
+		EpicDebugger.instance.enableDebugging = true;
+		EpicDebugger.instance.skipIntro = true;
+		EpicDebugger.instance.ForceBoss = true;
+		EpicDebugger.instance.nextLevelEnemies = new List<EpicEnemy> { (EpicEnemy)EpicCharacter.LoadCharacter ("Epic Pants"), (EpicEnemy)EpicCharacter.LoadCharacter ("Pants Statue") };
+		TestGame.EnterAdventure ("Castle A2");
+		EpicBoss pants = (EpicBoss)GameData.instance.GetEnemies ()[0];
+		EpicBoss statue = System.Array.Find (Object.FindObjectsOfType<EpicBoss> (), b => b != pants);
+		pants.ReduceHP (4);
+		Assert.Same (GameData.instance.GetPlayer (), pants.GetComponent<BaseTargeting> ().GetTarget ());
+		pants.ReduceHP (2);
+		Engine.RunSeconds (0.5f);
+		Assert.Equal (SteeringMode.Seek, pants.GetComponent<SteeringAIControl> ().steeringMode);
+		Assert.Same (statue, pants.GetComponent<BaseTargeting> ().GetTarget ());
+		Assert.False (pants.canBeDamagedByCharacters);
+		for (int i = 0; i < 30 && pants.gameObject.activeSelf; i++)
+		{
+			Engine.RunSeconds (0.5f);
+		}
+		Assert.True (statue.isActive && statue.canBeDamagedByCharacters && !pants.gameObject.activeSelf);
+		statue.ReduceHP (100);
+		Engine.RunSeconds (0.5f);
+		Assert.True (pants.gameObject.activeSelf && pants.canBeDamagedByCharacters);
+		Assert.Same (GameData.instance.GetPlayer (), pants.GetComponent<BaseTargeting> ().GetTarget ());
+		Assert.Empty (Engine.errors);
+	}
 }

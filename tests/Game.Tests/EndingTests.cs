@@ -7,6 +7,11 @@ public class EndingTests
 {
 	static GameUI ui { get { return (GameUI)UIBase.instance; } }
 
+	static T Get<T> (object o, string name)
+	{
+		return (T)o.GetType ().GetField (name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue (o);
+	}
+
 	[Fact]
 	public void AchievementListShowsCompletedAndLockedAndHidesHiddenLockedOnes ()
 	{
@@ -76,5 +81,43 @@ public class EndingTests
 		}
 		Assert.Equal (5, king.hitpoints);
 		Assert.Equal (king.hitpoints, shown);
+	}
+
+	[Fact]
+	public void GoldShownFollowsAPickupWithARisingFloaterAlsoOnALowEndDevice ()
+	{
+		TestGame.Start (null);
+		Engine.isEditor = true;
+		EpicDebugger.instance.forceLowEndDevice = true;
+		Engine.LoadScene ("Test");
+		King king = TestGame.EnterAdventure ("Castle A1");
+		ObjectPool.Instantiate ("Prefabs/Collectibles/collectible_treasure_medium", king.transform.position + new Vector3 (-0.5f, 0, 0), Quaternion.identity);
+		Engine.RunSeconds (0.5f);
+		Assert.Equal (5, king.GetStatAsInt ("Gold"));
+		Assert.Equal ("5", Get<UITextInstance> (ui, "coinText").text);
+		UITextInstance floater = Get<UITextInstance> (((System.Array)Get<object> (ui, "floaters")).GetValue (0), "floaterText");
+		Assert.Equal ("5", floater.text);
+		Assert.False (floater.hidden);
+		AnimationCurve rise = ui.floaterData[0].yCurve1;
+		Assert.Equal (rise.Evaluate (0.5f), ui.GetCurveValue (rise, 0.5f), 4);
+		Assert.Empty (Engine.errors);
+	}
+
+	[Fact]
+	public void JourneyMeterAdvancesBetweenRoomsAndTheArrowPointsHomeWhenTheCastleIsFreed ()
+	{
+		King king = TestGame.StartAdventure ("Castle A2");
+		UISprite[] meter = Get<UISprite[]> (ui, "journeyMeterSprites");
+		Assert.Equal (new[] { "ui_journey_small_active.png", "ui_journey_large_right_grey.png" }, new[] { meter[1].filename, meter[2].filename });
+		TestGame.KillEnemies ();
+		TestGame.WalkInto (king, "Exit");
+		Assert.Equal (new[] { "ui_journey_small.png", "ui_journey_large_right_active.png" }, new[] { meter[1].filename, meter[2].filename });
+		UISprite arrow = Get<UISprite> (ui, "directionArrow");
+		Assert.True (arrow == null || arrow.hidden);
+		TestGame.KillEnemies ();
+		arrow = Get<UISprite> (ui, "directionArrow");
+		Assert.False (arrow.hidden);
+		Assert.Equal (-90, arrow.eulerAngles.z);
+		Assert.Empty (Engine.errors);
 	}
 }

@@ -111,6 +111,7 @@ public class EnemyTests
 	[Theory]
 	[InlineData (7, 6, true)]
 	[InlineData (0, 6, false)]
+	[InlineData (0, 1, true)]
 	public void ThiefStealsOneKindAndDropsItWhenKilled (int gold, int hp, bool stealableItems)
 	{
 		King king = Enter ("Gate A1");
@@ -133,6 +134,47 @@ public class EnemyTests
 		Engine.RunSeconds (1.5f);
 		Assert.False (thief.GetComponent<ExplodeItems> ().HasCarriedItem ());
 		Assert.True (king.GetStatAsInt ("Gold") >= gold && king.hitpoints == hitpoints && Equipped (king) == items);
+	}
+
+	[Fact]
+	public void CubeSlowsAndHurtsWhoIsInsideAndSplitsOnDeath ()
+	{
+		King king = Enter ("Gate A1", "Gelatinous Cube");
+		EpicDebugger.instance.disableEnemyMovement = true;
+		GelatinousCube cube = (GelatinousCube)Place (king, new Vector3 (2, 0, 1), new Vector3 (2, 0, 1));
+		int hitpoints = king.hitpoints;
+		Engine.RunSeconds (1.5f);
+		Assert.Equal (0.5f, king.GetStatAsFloat ("Movement Speed Multiplier", 1f), 3);
+		Assert.True (king.hitpoints < hitpoints);
+		king.transform.position = new Vector3 (0, 0, 0);
+		cube.ReduceHP (100);
+		Engine.RunSeconds (1);
+		GelatinousCube[] halves = System.Array.FindAll (Object.FindObjectsOfType<GelatinousCube> (), c => !c.isDead);
+		Assert.Equal (2, halves.Length);
+		Assert.True (halves[0].cubeSize == 2 && halves[0].maxHitpoints == 4 && GameData.instance.monsters == 2);
+	}
+
+	[Fact]
+	public void TentaclePopsUpHitsAndGoesBackUnderground ()
+	{
+		King king = Enter ("Gate A1", "Tentacle");
+		EpicEnemy tentacle = Place (king, new Vector3 (2.5f, 0, 1), new Vector3 (2, 0, 1));
+		TentacleSpikerAttack attack = tentacle.GetComponent<TentacleSpikerAttack> ();
+		for (int i = 0; i < 90 && (attack.isAttacking || tentacle.skinnedMeshRenderer.enabled); i++)
+		{
+			Engine.Step ();
+		}
+		int hitpoints = king.hitpoints;
+		for (int i = 0; i < 90 && !attack.isAttacking; i++)
+		{
+			Engine.Step ();
+		}
+		Engine.RunSeconds (0.5f);
+		Assert.True (tentacle.skinnedMeshRenderer.enabled && tentacle.gameObject.layer == LayerMask.NameToLayer ("Characters"));
+		Assert.True (king.hitpoints < hitpoints);
+		Engine.RunSeconds (1.3f);
+		Assert.False (attack.isAttacking || tentacle.skinnedMeshRenderer.enabled);
+		Assert.Equal (LayerMask.NameToLayer ("UndergroundCharacters"), tentacle.gameObject.layer);
 	}
 
 	static EpicEnemy Cast (string spell, params string[] enemies)

@@ -6,24 +6,6 @@ public class HubTests
 {
 	static GameUI ui { get { return (GameUI)UIBase.instance; } }
 
-	static void Tap (string element)
-	{
-		Rect frame = ui.parser.GetElement<UIButton> (element).touchFrame;
-		Vector3 position = new Vector3 (frame.center.x, Screen.height - frame.center.y, 0);
-		Engine.SetMouse (position, 0, true);
-		Engine.Step ();
-		Engine.SetMouse (position, 0, false);
-		Engine.Step ();
-	}
-
-	static void Press (KeyCode key)
-	{
-		Engine.SetKey (key, true);
-		Engine.Run (3);
-		Engine.SetKey (key, false);
-		Engine.Step ();
-	}
-
 	static void RunUntil (Func<bool> done, float seconds)
 	{
 		for (float t = 0; !done () && t < seconds; t += Time.deltaTime)
@@ -43,8 +25,8 @@ public class HubTests
 	static King WakeUp ()
 	{
 		King king = StartGame ();
-		Tap ("casual_mode");
-		Press (KeyCode.LeftArrow);
+		TestGame.Tap ("casual_mode");
+		TestGame.Press (KeyCode.LeftArrow);
 		RunUntil (() => king.controllable, 30);
 		return king;
 	}
@@ -62,14 +44,14 @@ public class HubTests
 	{
 		King king = StartGame ();
 		Assert.False (ui.parser.GetElement<UIButton> ("casual_mode").hidden);
-		Tap ("permadeath_select");
-		Tap ("hardcore_mode");
+		TestGame.Tap ("permadeath_select");
+		TestGame.Tap ("hardcore_mode");
 		Assert.False (EpicSettings.casual);
 		Assert.True (EpicSettings.permadeath);
 		Assert.True (ui.parser.GetElement<UIButton> ("casual_mode").hidden);
 		Engine.RunSeconds (2);
 		Assert.False (king.controllable);
-		Press (KeyCode.LeftArrow);
+		TestGame.Press (KeyCode.LeftArrow);
 		ObjectCarrier blockold = null;
 		RunUntil (() => (blockold = UnityEngine.Object.FindObjectOfType<ObjectCarrier> ()) != null && blockold.isCarrying, 20);
 		Assert.Equal ("epic_pants(Clone)", blockold.transform.Find ("Arm_Upper_L").GetChild (0).name);
@@ -98,12 +80,12 @@ public class HubTests
 		WakeUp ();
 		WalkToWorldMap ();
 		ThroneRoom left = ThroneRoom.instance;
-		Press (KeyCode.Escape);
+		TestGame.Press (KeyCode.Escape);
 		RunUntil (() => ThroneRoom.instance != left && UIBase.instance.acceptInput, 10);
 		Assert.Equal (Vector3.zero, ThroneRoom.instance.transform.position);
 		Assert.InRange (Vector3.Distance (ThroneRoom.instance.entryPoint.position, GameData.instance.GetPlayer ().transform.position), 0, 0.01f);
 		WalkToWorldMap ();
-		Tap ("map_play");
+		TestGame.Tap ("map_play");
 		RunUntil (() => RandomTilemap.instance != null && ui.acceptButtons, 10);
 		Assert.Equal ("Castle A1", CurrentGameData.instance.currentAdventure.name);
 		Assert.True (GameData.instance.GetPlayer ().gameObject.activeSelf);
