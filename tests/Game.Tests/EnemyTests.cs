@@ -83,6 +83,25 @@ public class EnemyTests
 	}
 
 	[Fact]
+	public void WatchedWitchChargesForItsChargeDurationThenFleesAgain ()
+	{
+		King king = Enter ("Gate A1", "Goblin Witch");
+		EpicEnemy witch = Place (king, new Vector3 (3, 0, 1), new Vector3 (1, 0, 1));
+		king.transform.rotation = Quaternion.Euler (0, 270, 0);
+		SteeringAIControl ai = witch.GetComponent<SteeringAIControl> ();
+		System.Reflection.FieldInfo probability = typeof(SteeringAIControl).GetField ("chargeProbability", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+		probability.SetValue (ai, 1f);
+		ai.chargeCheckInterval = 0;
+		Engine.RunSeconds (0.6f);
+		Assert.Equal (SteeringMode.Seek, ai.steeringMode);
+		Assert.Equal (2, witch.GetStatAsFloat ("Movement Speed"));
+		probability.SetValue (ai, 0f);
+		Engine.RunSeconds (1.5f);
+		Assert.Equal (SteeringMode.FleeUnderGaze, ai.steeringMode);
+		Assert.Equal (1, witch.GetStatAsFloat ("Movement Speed"));
+	}
+
+	[Fact]
 	public void EscapeHeadsForTheOpenExit ()
 	{
 		King king = Enter ("Gate A1", "Goblin");
