@@ -125,33 +125,40 @@ public class BossTests
 	}
 
 	[Fact]
-	public void PantsPossessAStatueBelowThreeQuartersHealthAndComeBackWhenItDies ()
+	public void TheEndBossPantsPossessEachStatueInTurnThenTheirDeathCompletesTheGame ()
 	{
 		TestGame.Start ("Test");
-		Engine.isEditor = true;
-		EpicDebugger.instance.enableDebugging = true;
-		EpicDebugger.instance.skipIntro = true;
-		EpicDebugger.instance.ForceBoss = true;
-		EpicDebugger.instance.nextLevelEnemies = new List<EpicEnemy> { (EpicEnemy)EpicCharacter.LoadCharacter ("Epic Pants"), (EpicEnemy)EpicCharacter.LoadCharacter ("Pants Statue") };
-		TestGame.EnterAdventure ("Castle A2");
+		Engine.isEditor = EpicDebugger.instance.enableDebugging = EpicDebugger.instance.immortalKing = true;
+		TestGame.EnterAdventure ("Castle E1");
 		EpicBoss pants = (EpicBoss)GameData.instance.GetEnemies ()[0];
-		EpicBoss statue = System.Array.Find (Object.FindObjectsOfType<EpicBoss> (), b => b != pants);
-		pants.ReduceHP (4);
-		Assert.Same (GameData.instance.GetPlayer (), pants.GetComponent<BaseTargeting> ().GetTarget ());
-		pants.ReduceHP (2);
-		Engine.RunSeconds (0.5f);
-		Assert.Equal (SteeringMode.Seek, pants.GetComponent<SteeringAIControl> ().steeringMode);
-		Assert.Same (statue, pants.GetComponent<BaseTargeting> ().GetTarget ());
-		Assert.False (pants.canBeDamagedByCharacters);
-		for (int i = 0; i < 30 && pants.gameObject.activeSelf; i++)
+		EpicPantsTargeting targeting = pants.GetComponent<EpicPantsTargeting> ();
+		UITextInstance bossName = ((GameUI)UIBase.instance).parser.GetElement<UITextInstance> ("boss_name");
+		Engine.RunSeconds (5);
+		Assert.Equal (Strings.Get ("epicPants2"), bossName.text);
+		Assert.Same (GameData.instance.GetPlayer (), targeting.GetTarget ());
+		foreach (int hitpoints in new int[] {14, 9, 4})
 		{
+			pants.ReduceHP (pants.hitpoints - hitpoints);
+			Engine.Step ();
+			EpicBoss statue = (EpicBoss)targeting.GetTarget ();
+			Assert.False (pants.canBeDamagedByCharacters || statue.isActive);
+			for (int i = 0; i < 60 && pants.gameObject.activeSelf; i++)
+			{
+				Engine.RunSeconds (0.5f);
+			}
+			Assert.True (statue.isActive && statue.canBeDamagedByCharacters);
+			Assert.Equal (Strings.Get ("pants_statue"), bossName.text);
+			statue.ReduceHP (100);
 			Engine.RunSeconds (0.5f);
+			Assert.True (pants.gameObject.activeSelf && pants.canBeDamagedByCharacters);
+			Assert.Same (GameData.instance.GetPlayer (), targeting.GetTarget ());
 		}
-		Assert.True (statue.isActive && statue.canBeDamagedByCharacters && !pants.gameObject.activeSelf);
-		statue.ReduceHP (100);
-		Engine.RunSeconds (0.5f);
-		Assert.True (pants.gameObject.activeSelf && pants.canBeDamagedByCharacters);
-		Assert.Same (GameData.instance.GetPlayer (), pants.GetComponent<BaseTargeting> ().GetTarget ());
+		Assert.True (targeting.finalStatue);
+		GameData.instance.GetPlayer ().transform.position = RandomTilemap.instance.GetTile (1, 1).transform.position;
+		pants.ReduceHP (100);
+		Engine.RunSeconds (10);
+		Assert.True (CurrentGameData.instance.adventureCompleted);
+		Assert.True (SocialWrapper.IsAchievementCompleted ("DW_EPIC_ADVENTURE_GAME_COMPLETED_CASUAL"));
 		Assert.Empty (Engine.errors);
 	}
 }

@@ -40,6 +40,7 @@ public class EndingTests
 		TestGame.StartAdventure ("Castle E1");
 		Assert.Equal ("boss_theme", GameObject.Find ("Music Player").GetComponent<AudioSource> ().clip.name);
 		TestGame.KillEnemies ();
+		Engine.RunSeconds (3);
 		TestGame.Press (KeyCode.Return);
 		TestGame.Tap ("return_to_map");
 		Engine.RunSeconds (24);

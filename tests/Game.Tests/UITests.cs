@@ -148,6 +148,7 @@ public class UITests
 		TestGame.StartAdventure ("Castle E1");
 		Engine.isEditor = true;
 		TestGame.KillEnemies ();
+		Engine.RunSeconds (3);
 		foreach (KeyCode key in new KeyCode[] {KeyCode.Return, KeyCode.DownArrow, KeyCode.DownArrow, KeyCode.RightArrow, KeyCode.Space}) {
 			TestGame.Press (key);
 		}
