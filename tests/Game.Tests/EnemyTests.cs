@@ -196,6 +196,28 @@ public class EnemyTests
 		Assert.Equal (LayerMask.NameToLayer ("UndergroundCharacters"), tentacle.gameObject.layer);
 	}
 
+	[Fact]
+	public void TentacleSpikerBurrowsToTheKingPopsUpArmedAndThrowsWhatItCarries ()
+	{
+		King king = Enter ("Gate A1", "Tentacle Spiker");
+		EpicEnemy spiker = Place (king, new Vector3 (2.5f, 0, 1), new Vector3 (0, 0, 1));
+		TentacleSpikerAttack attack = spiker.GetComponent<TentacleSpikerAttack> ();
+		ObjectCarrier carrier = spiker.GetComponent<ObjectCarrier> ();
+		for (int i = 0; i < 90 && attack.isAttacking; i++)
+		{
+			Engine.Step ();
+		}
+		for (int i = 0; i < 150 && !attack.isAttacking; i++)
+		{
+			Engine.Step ();
+		}
+		Engine.Step ();
+		Assert.True (carrier.isCarrying && spiker.transform.position.x > 0.5f);
+		Engine.RunSeconds (0.6f);
+		Assert.False (carrier.isCarrying);
+		Assert.Equal (0, spiker.transform.Find ("Arm_Upper_L").childCount);
+	}
+
 	static EpicEnemy Cast (string spell, params string[] enemies)
 	{
 		Enter ("Gate A1", enemies);
