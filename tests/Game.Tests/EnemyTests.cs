@@ -174,6 +174,25 @@ public class EnemyTests
 	}
 
 	[Fact]
+	public void CubeLeavesBurningDroppingsThatHurtTheKingAndSink ()
+	{
+		King king = Enter ("Gate A1", "Gelatinous Cube");
+		EpicEnemy cube = Place (king, new Vector3 (3, 0, 2), new Vector3 (0, 0, 0));
+		for (int i = 0; i < 60 && Object.FindObjectOfType<EpicFlamingDropping> () == null; i++)
+		{
+			Engine.Step ();
+		}
+		EpicFlamingDropping dropping = Object.FindObjectOfType<EpicFlamingDropping> ();
+		int hitpoints = king.hitpoints;
+		cube.transform.position = new Vector3 (3, 0, 2);
+		king.transform.position = dropping.transform.position;
+		Engine.RunSeconds (0.2f);
+		Assert.True (king.hitpoints < hitpoints);
+		Engine.RunSeconds (3);
+		Assert.True (dropping == null);
+	}
+
+	[Fact]
 	public void TentaclePopsUpHitsAndGoesBackUnderground ()
 	{
 		King king = Enter ("Gate A1", "Tentacle");
