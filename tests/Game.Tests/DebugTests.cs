@@ -38,6 +38,19 @@ public class DebugTests
 	}
 
 	[Fact]
+	public void AutoPlayerStartedFromTheDebugScenePlaysThroughTheIntroIntoACastle ()
+	{
+		TestGame.Start (null);
+		Engine.isDebugBuild = true;
+		Engine.PressButton ("Auto Player");
+		Engine.PressButton ("Start Game");
+		Engine.LoadScene ("Debug");
+		Engine.Run (1000);
+		Assert.NotNull (RandomTilemap.instance);
+		Assert.Equal ("", string.Join ("\n", Engine.errors));
+	}
+
+	[Fact]
 	public void CameraFollowsTheKing ()
 	{
 		TestGame.Start ("Test");
