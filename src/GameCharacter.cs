@@ -167,7 +167,7 @@ public class GameCharacter : Entity
 		characterStates = new CharacterStates();
 		OnAwake();
 		LoadStats();
-		if(!isPlayerCharacter && GameData.instance != null)
+		if(this is EpicEnemy && GameData.instance != null)
 		{
 			GameData.instance.AddEnemy(this);
 		}
@@ -190,6 +190,15 @@ public class GameCharacter : Entity
 		if(entity != null)
 		{
 			OnHitEntity(entity);
+		}
+	}
+
+	protected override void OnOnDestroy()
+	{
+		base.OnOnDestroy();
+		if(GameData.instance != null)
+		{
+			GameData.instance.ForgetEnemy(this);
 		}
 	}
 

@@ -166,6 +166,15 @@ public class GameData : MonoBehaviour
 		}
 	}
 
+	public void ForgetEnemy(GameCharacter enemy)
+	{
+		int index = enemies == null ? -1 : System.Array.IndexOf(enemies, enemy);
+		if(index >= 0)
+		{
+			enemies[index] = null;
+		}
+	}
+
 	protected virtual void OnEnemyRemoved(int index)
 	{
 		enemies[index] = null;
