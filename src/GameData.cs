@@ -13,6 +13,7 @@ public class GameData : MonoBehaviour
 
 	protected GameCharacter[] enemies;
 	private GameCharacter player;
+	private bool quitting;
 	private Dictionary<string, string> values = new Dictionary<string, string>();
 
 	public int monsters
@@ -47,7 +48,24 @@ public class GameData : MonoBehaviour
 
 	private void OnDestroy()
 	{
+		if(quitting)
+		{
+			Save();
+		}
 		Destroyed();
+	}
+
+	private void OnApplicationQuit()
+	{
+		quitting = true;
+	}
+
+	private void OnApplicationPause(bool paused)
+	{
+		if(paused)
+		{
+			Save();
+		}
 	}
 
 	protected virtual void OnEnabled()

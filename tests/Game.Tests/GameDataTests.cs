@@ -26,4 +26,25 @@ public class GameDataTests
 		Assert.NotNull (RandomTilemap.instance);
 		Assert.Empty (Engine.errors);
 	}
+
+	[Fact]
+	public void StashGoldSurvivesQuittingAtHomeAndStartingAgain ()
+	{
+		King king = WakeUp ();
+		king.SetStat ("Gold", "19");
+		king.transform.position = GameObject.Find ("Collection Area").transform.position;
+		Engine.RunSeconds (3);
+		Assert.Equal (19, ThroneRoom.instance.GetCurrentGoldStash ());
+		TestGame.Press (KeyCode.Return);
+		TestGame.Tap ("exit_game");
+		TestGame.Tap ("confirmation_ok");
+		Assert.True (Engine.quitRequested);
+		string data = Engine.persistentDataPath;
+		TestGame.Start (null);
+		Engine.persistentDataPath = data;
+		Engine.LoadScene ("Test");
+		Engine.RunSeconds (3);
+		Assert.Equal (19, ThroneRoom.instance.GetCurrentGoldStash ());
+		Assert.Equal (0, GameData.instance.GetPlayer ().GetStatAsInt ("Gold"));
+	}
 }
