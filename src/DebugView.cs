@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using UnityEngine;
 
 public static class DebugView
 {
@@ -7,6 +8,10 @@ public static class DebugView
 	public static void Set(string key, string value)
 	{
 		values[key] = value;
+		if(Debug.isDebugBuild)
+		{
+			Debug.Log(key + ": " + value);
+		}
 	}
 
 	public static void Add(string key, int amount)
@@ -15,6 +20,6 @@ public static class DebugView
 		int number;
 		values.TryGetValue(key, out current);
 		int.TryParse(current, out number);
-		values[key] = (number + amount).ToString();
+		Set(key, (number + amount).ToString());
 	}
 }

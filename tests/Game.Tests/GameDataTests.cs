@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using UnityEngine;
 using Xunit;
 
@@ -46,5 +47,25 @@ public class GameDataTests
 		Engine.RunSeconds (3);
 		Assert.Equal (19, ThroneRoom.instance.GetCurrentGoldStash ());
 		Assert.Equal (0, GameData.instance.GetPlayer ().GetStatAsInt ("Gold"));
+	}
+
+	[Fact]
+	public void DebugBuildShowsTheRoomsDebugValuesInItsOutput ()
+	{
+		TextWriter console = Console.Out;
+		StringWriter output = new StringWriter ();
+		Console.SetOut (output);
+		try
+		{
+			TestGame.Start (null);
+			Engine.isDebugBuild = true;
+			Engine.LoadScene ("Test");
+			TestGame.EnterAdventure ("Castle A1", "ColoredTiles");
+		}
+		finally
+		{
+			Console.SetOut (console);
+		}
+		Assert.Contains ("\nLevel: 1\nQuest: ColoredTiles\n", output.ToString ());
 	}
 }
