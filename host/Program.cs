@@ -54,6 +54,7 @@ public static class Program
 				}
 			}
 		}
+		Engine.Reset ();
 		return 0;
 	}
 

@@ -100,10 +100,6 @@ namespace UnityEngine
 				foreach (KeyValuePair<Object, double> d in due)
 					DestroyNow(d.Key);
 			}
-			if (quitRequested)
-				foreach (GameObject g in objects.ToArray())
-					if (!g.destroyed && g.transform.parent == null)
-						DestroyNow(g);
 			Compact();
 			inFrame = false;
 			if (pendingLevel != null)

@@ -40,6 +40,7 @@ public class GameDataTests
 		TestGame.Tap ("exit_game");
 		TestGame.Tap ("confirmation_ok");
 		Assert.True (Engine.quitRequested);
+		Engine.Reset ();
 		string data = Engine.persistentDataPath;
 		TestGame.Start (null);
 		Engine.persistentDataPath = data;
