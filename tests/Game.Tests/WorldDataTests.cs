@@ -1,0 +1,52 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using Xunit;
+using Object = UnityEngine.Object;
+
+public class WorldDataTests
+{
+	static EpicEnemy CastIn (string quest, string spell)
+	{
+		TestGame.Start ("Test");
+		Engine.isEditor = true;
+		EpicDebugger.instance.enableDebugging = EpicDebugger.instance.skipIntro = true;
+		EpicDebugger.instance.nextLevelEnemies = new List<EpicEnemy> { (EpicEnemy)EpicCharacter.LoadCharacter ("Goblin Witch") };
+		EpicDebugger.instance.overrideEnemyCount = true;
+		EpicDebugger.instance.enemyCount = 1;
+		EpicDebugger.instance.nextLevelQuest = LevelStructure.instance.GetQuest (quest);
+		TestGame.EnterAdventure ("Castle A1");
+		EpicDebugger.instance.overrideEnemyCount = false;
+		EpicDebugger.instance.immortalKing = true;
+		EpicEnemy witch = (EpicEnemy)GameData.instance.GetEnemies ()[0];
+		witch.castOrder = new string[] { spell };
+		witch.castProbability = 1;
+		witch.castInterval = 0;
+		Engine.Step ();
+		witch.castInterval = 100;
+		return witch;
+	}
+
+	static void RunUntil (Func<bool> done, float seconds)
+	{
+		for (float t = 0; !done () && t < seconds; t += Time.deltaTime)
+		{
+			Engine.Step ();
+		}
+		Assert.True (done ());
+	}
+
+	[Fact]
+	public void MeteorStormInAnOrdinaryRoomDropsAFewRocks ()
+	{
+		CastIn ("DefeatEnemies", "_meteor_storm");
+		HashSet<FallingRock> rocks = new HashSet<FallingRock> ();
+		for (float t = 0; t < 5; t += Time.deltaTime)
+		{
+			rocks.UnionWith (Object.FindObjectsOfType<FallingRock> ());
+			Engine.Step ();
+		}
+		Assert.InRange (rocks.Count, 1, 5);
+		Assert.Empty (Engine.errors);
+	}
+}
