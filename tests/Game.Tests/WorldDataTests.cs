@@ -6,6 +6,8 @@ using Object = UnityEngine.Object;
 
 public class WorldDataTests
 {
+	static GameUI ui { get { return (GameUI)UIBase.instance; } }
+
 	static EpicEnemy CastIn (string quest, string spell)
 	{
 		TestGame.Start ("Test");
@@ -48,5 +50,16 @@ public class WorldDataTests
 		}
 		Assert.InRange (rocks.Count, 1, 5);
 		Assert.Empty (Engine.errors);
+	}
+
+	[Fact]
+	public void MirrorCopiesComeBackIntoView ()
+	{
+		CastIn ("DefeatEnemies", "_mirror_image");
+		RunUntil (() => Object.FindObjectOfType<EpicSpell> () != null, 3);
+		Engine.Step ();
+		Assert.Equal (3, GameData.instance.monsters);
+		Engine.RunSeconds (4);
+		Assert.Equal (3, Array.FindAll (GameData.instance.GetEnemies (), e => e != null && e.visible && e.targetable).Length);
 	}
 }
