@@ -62,4 +62,17 @@ public class WorldDataTests
 		Engine.RunSeconds (4);
 		Assert.Equal (3, Array.FindAll (GameData.instance.GetEnemies (), e => e != null && e.visible && e.targetable).Length);
 	}
+
+	[Fact]
+	public void BombBoxStandsInTheBlockedRoomAndGivesBombs ()
+	{
+		King king = TestGame.StartAdventure ("Castle A1", "Blocked");
+		Chest box = Array.Find (Object.FindObjectsOfType<Chest> (), c => c.name.StartsWith ("epic_bombbox"));
+		king.transform.position = box.transform.position + new Vector3 (0.6f, 0, 0);
+		king.transform.rotation = Quaternion.Euler (0, 270, 0);
+		TestGame.Press (KeyCode.Space);
+		Engine.RunSeconds (1);
+		Assert.NotEmpty (Object.FindObjectsOfType<EpicBomb> ());
+		Assert.Empty (Engine.errors);
+	}
 }
