@@ -75,4 +75,31 @@ public class WorldDataTests
 		Assert.NotEmpty (Object.FindObjectsOfType<EpicBomb> ());
 		Assert.Empty (Engine.errors);
 	}
+
+	[Fact]
+	public void ChestSpotsOnTheWorldMapLeadToTheirChestRooms ()
+	{
+		TestGame.Start ("Test");
+		Engine.isEditor = true;
+		Engine.Step ();
+		King king = (King)GameData.instance.GetPlayer ();
+		TestGame.Tap ("casual_mode");
+		TestGame.Press (KeyCode.LeftArrow);
+		RunUntil (() => king.controllable, 30);
+		ThroneRoomData.Load ().CompleteCastle ("Castle A1");
+		ThroneRoomData.Load ().CompleteCastle ("Castle A2");
+		Engine.SetKey (KeyCode.LeftArrow, true);
+		RunUntil (() => ui.WorldMapOpen (), 10);
+		Engine.SetKey (KeyCode.LeftArrow, false);
+		RunUntil (() => ui.acceptButtons, 10);
+		TestGame.Press (KeyCode.RightArrow);
+		TestGame.Press (KeyCode.RightArrow);
+		Assert.Equal ("Gold Chest A1", ui.GetAdventureName ());
+		TestGame.Press (KeyCode.LeftArrow);
+		Assert.Equal ("Silver Chest A1", ui.GetAdventureName ());
+		TestGame.Press (KeyCode.Space);
+		RunUntil (() => Object.FindObjectOfType<Chest> () != null, 10);
+		Assert.Equal (ChestType.Silver, Object.FindObjectOfType<Chest> ().type);
+		Assert.Empty (Engine.errors);
+	}
 }
