@@ -8,7 +8,7 @@ public class WorldDataTests
 {
 	static GameUI ui { get { return (GameUI)UIBase.instance; } }
 
-	static EpicEnemy CastIn (string quest, string spell)
+	static void CastIn (string quest, string spell)
 	{
 		TestGame.Start ("Test");
 		Engine.isEditor = true;
@@ -26,7 +26,6 @@ public class WorldDataTests
 		witch.castInterval = 0;
 		Engine.Step ();
 		witch.castInterval = 100;
-		return witch;
 	}
 
 	static void RunUntil (Func<bool> done, float seconds)
