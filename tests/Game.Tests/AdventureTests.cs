@@ -12,7 +12,7 @@ public class AdventureTests
 	[Fact]
 	public void RoomsFromQuestsThenBossThenHomeWithGold ()
 	{
-		King king = TestGame.StartAdventure ("Castle A2");
+		King king = TestGame.StartAdventure ("Key Castle A2");
 		Assert.Equal ("DefeatEnemies(Clone)", EpicData.epicInstance.GetCurrentQuestName ());
 		Assert.False (Exit.IsOpen ());
 		TestGame.KillEnemies ();
@@ -26,7 +26,7 @@ public class AdventureTests
 		king.SetStat ("Gold", "40");
 		TestGame.WalkInto (king, "Entrance");
 		Assert.True (RandomTilemap.instance == null);
-		Assert.True (ThroneRoomData.Load ().IsCastleCompleted ("Castle A2"));
+		Assert.True (ThroneRoomData.Load ().IsCastleCompleted ("Key Castle A2"));
 		Assert.True (Saved ("throneroom.sav") && !Saved ("game.sav"));
 		Assert.Equal (40, GameData.instance.GetPlayer ().GetStatAsInt ("Gold"));
 		Assert.Equal ("", string.Join ("\n", Engine.errors));
@@ -35,20 +35,20 @@ public class AdventureTests
 	[Fact]
 	public void QuitInsideARoomResumesIt ()
 	{
-		TestGame.StartAdventure ("Castle A1");
+		TestGame.StartAdventure ("Key Castle A1");
 		int enemies = GameData.instance.monsters;
 		CurrentGameData.Reset ();
 		Engine.LoadScene ("Test");
 		Engine.RunSeconds (3);
 		Assert.Equal ("DefeatEnemies(Clone)", EpicData.epicInstance.GetCurrentQuestName ());
 		Assert.Equal (enemies, GameData.instance.monsters);
-		Assert.Equal ("Castle A1", CurrentGameData.instance.currentAdventure.name);
+		Assert.Equal ("Key Castle A1", CurrentGameData.instance.currentAdventure.name);
 	}
 
 	[Fact]
 	public void DeathInNormalModeComesBackToTheWaypoint ()
 	{
-		King king = TestGame.StartAdventure ("Castle A1");
+		King king = TestGame.StartAdventure ("Key Castle A1");
 		king.ReduceHP (100);
 		Engine.RunSeconds (10);
 		Assert.Equal ("1", GameData.instance.Get ("Current Level"));
@@ -59,7 +59,7 @@ public class AdventureTests
 	[Fact]
 	public void PermadeathRestartWipesTheSaves ()
 	{
-		King king = TestGame.StartAdventure ("Castle A1");
+		King king = TestGame.StartAdventure ("Key Castle A1");
 		EpicSettings.permadeath = true;
 		king.ReduceHP (100);
 		Engine.RunSeconds (10);

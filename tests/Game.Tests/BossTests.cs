@@ -14,7 +14,7 @@ public class BossTests
 		EpicDebugger.instance.singleModifierBoss = true;
 		EpicDebugger.instance.nextLevelEnemies = new List<EpicEnemy> ();
 		((EpicBoss)EpicCharacter.LoadCharacter ("Goblin King")).modifier = modifier;
-		TestGame.EnterAdventure ("Castle A2");
+		TestGame.EnterAdventure ("Key Castle A2");
 		return (EpicBoss)GameData.instance.GetEnemies ()[0];
 	}
 

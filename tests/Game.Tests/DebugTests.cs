@@ -31,7 +31,7 @@ public class DebugTests
 		Engine.isEditor = true;
 		EpicDebugger debugger = EpicDebugger.instance;
 		debugger.enableDebugging = debugger.skipIntro = debugger.disableEnemyAttacking = debugger.debugControls = true;
-		TestGame.EnterAdventure ("Castle A1", "DefeatEnemies");
+		TestGame.EnterAdventure ("Key Castle A1", "DefeatEnemies");
 		Engine.RunSeconds (1);
 		Assert.Equal ("2", GameData.instance.Get ("Current Level"));
 		Assert.Equal ("", string.Join ("\n", Engine.errors));

@@ -57,7 +57,7 @@ public class EndingTests
 	[Fact]
 	public void LevelMusicFadesInAndTheMusicSettingStopsIt ()
 	{
-		TestGame.StartAdventure ("Castle A1");
+		TestGame.StartAdventure ("Key Castle A1");
 		AudioSource music = GameObject.Find ("Music Player").GetComponent<AudioSource> ();
 		Assert.Equal ("forest", music.clip.name);
 		Assert.True (music.isPlaying && music.volume < 1);
@@ -71,7 +71,7 @@ public class EndingTests
 	[Fact]
 	public void HeartsShowTheKingsHitpointsAfterAHit ()
 	{
-		King king = TestGame.StartAdventure ("Castle A1");
+		King king = TestGame.StartAdventure ("Key Castle A1");
 		king.WokenUp (true);
 		Engine.Step ();
 		king.ReduceHP (1);
@@ -91,7 +91,7 @@ public class EndingTests
 		Engine.isEditor = true;
 		EpicDebugger.instance.forceLowEndDevice = true;
 		Engine.LoadScene ("Test");
-		King king = TestGame.EnterAdventure ("Castle A1");
+		King king = TestGame.EnterAdventure ("Key Castle A1");
 		ObjectPool.Instantiate ("Prefabs/Collectibles/collectible_treasure_medium", king.transform.position + new Vector3 (-0.5f, 0, 0), Quaternion.identity);
 		Engine.RunSeconds (0.5f);
 		Assert.Equal (5, king.GetStatAsInt ("Gold"));
@@ -107,7 +107,7 @@ public class EndingTests
 	[Fact]
 	public void JourneyMeterAdvancesBetweenRoomsAndTheArrowPointsHomeWhenTheCastleIsFreed ()
 	{
-		King king = TestGame.StartAdventure ("Castle A2");
+		King king = TestGame.StartAdventure ("Key Castle A2");
 		UISprite[] meter = Get<UISprite[]> (ui, "journeyMeterSprites");
 		Assert.Equal (new[] { "ui_journey_small_active.png", "ui_journey_large_right_grey.png" }, new[] { meter[1].filename, meter[2].filename });
 		TestGame.KillEnemies ();

@@ -20,7 +20,7 @@ public class FrameworkTests
 	{
 		data.playerPrefab = (GameObject)Resources.Load ("Prefabs/Characters/King");
 		data.CreatePlayer (new GameObject ("Spawn").transform);
-		CurrentGameData.instance.currentAdventure = LevelStructure.instance.GetAdventure ("Castle A1");
+		CurrentGameData.instance.currentAdventure = LevelStructure.instance.GetAdventure ("Key Castle A1");
 	}
 
 	static T Spawn<T> (string name, params string[] stats) where T : EpicCharacter

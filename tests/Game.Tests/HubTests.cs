@@ -87,7 +87,7 @@ public class HubTests
 		WalkToWorldMap ();
 		TestGame.Tap ("map_play");
 		RunUntil (() => RandomTilemap.instance != null && ui.acceptButtons, 10);
-		Assert.Equal ("Castle A1", CurrentGameData.instance.currentAdventure.name);
+		Assert.Equal ("Key Castle A1", CurrentGameData.instance.currentAdventure.name);
 		Assert.True (GameData.instance.GetPlayer ().gameObject.activeSelf);
 		Assert.Empty (Engine.errors);
 	}

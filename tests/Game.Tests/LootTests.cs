@@ -30,7 +30,7 @@ public class LootTests
 	[Fact]
 	public void ChestOfEachRandomTypeGivesWhatItsTypeSays ()
 	{
-		King king = TestGame.StartAdventure ("Castle A1");
+		King king = TestGame.StartAdventure ("Key Castle A1");
 		string[] gives = { "collectible_treasure", "Blockold Stealer(Clone)", "epic_bomb", "collectible_hp_small", "collectible_treasure" };
 		for (int type = 0; type < gives.Length; type++)
 		{

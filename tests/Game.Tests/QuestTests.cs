@@ -29,7 +29,7 @@ public class QuestTests
 	[Fact]
 	public void ColoredTilesAllMatchingGivesTheReward ()
 	{
-		King king = TestGame.StartAdventure ("Castle A1", "ColoredTiles");
+		King king = TestGame.StartAdventure ("Key Castle A1", "ColoredTiles");
 		Assert.Equal (3, Object.FindObjectsOfType<ColoredTile> ().Length);
 		SetSymbols (king, "o");
 		Assert.True (Exit.IsOpen ());
@@ -40,7 +40,7 @@ public class QuestTests
 	[Fact]
 	public void ColoredTilesMatchingTheWrongSymbolAmbushes ()
 	{
-		King king = TestGame.StartAdventure ("Castle A1", "ColoredTiles");
+		King king = TestGame.StartAdventure ("Key Castle A1", "ColoredTiles");
 		SetSymbols (king, "x");
 		Assert.False (Exit.IsOpen ());
 		Assert.True (GameData.instance.monsters > 0);
@@ -49,7 +49,7 @@ public class QuestTests
 	[Fact]
 	public void SokobanAllButtonsHeldDownCompletes ()
 	{
-		King king = TestGame.StartAdventure ("Castle A1", "Sokoban");
+		King king = TestGame.StartAdventure ("Key Castle A1", "Sokoban");
 		DoorTrigger[] buttons = Object.FindObjectsOfType<DoorTrigger> ();
 		EpicPuzzleBox[] boxes = Object.FindObjectsOfType<EpicPuzzleBox> ();
 		Assert.Equal (buttons.Length - 1, boxes.Length);
@@ -67,7 +67,7 @@ public class QuestTests
 	[Fact]
 	public void FallingRocksFallOnTilesAndHurt ()
 	{
-		King king = TestGame.StartAdventure ("Castle A1", "FallingRocks");
+		King king = TestGame.StartAdventure ("Key Castle A1", "FallingRocks");
 		EpicDebugger.instance.disableEnemyAttacking = true;
 		FallingRock rock = null;
 		while (rock == null)
@@ -86,7 +86,7 @@ public class QuestTests
 	[Fact]
 	public void EnemyWavesFillTheBarAndCompleteWhenTheGroupIsKilled ()
 	{
-		TestGame.StartAdventure ("Castle A1", "EnemyWaves");
+		TestGame.StartAdventure ("Key Castle A1", "EnemyWaves");
 		Engine.RunSeconds (1);
 		Assert.Equal (2, GameData.instance.monsters);
 		UIProgressBar bar = (UIProgressBar)typeof(GameUI).GetField ("uiBossBar", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue (UIBase.instance);
@@ -102,7 +102,7 @@ public class QuestTests
 	[Fact]
 	public void TrapsCycleHurtAndPushTheKingUntilTheQuestIsCompleted ()
 	{
-		King king = TestGame.StartAdventure ("Castle A1", "Traps");
+		King king = TestGame.StartAdventure ("Key Castle A1", "Traps");
 		EpicDebugger.instance.disableEnemyAttacking = true;
 		EpicTrap[] traps = Object.FindObjectsOfType<EpicTrap> ();
 		Assert.Equal (2, traps.Length);
@@ -123,7 +123,7 @@ public class QuestTests
 	[Fact]
 	public void WindsPushTheKing ()
 	{
-		King king = TestGame.StartAdventure ("Castle A1", "Winds");
+		King king = TestGame.StartAdventure ("Key Castle A1", "Winds");
 		EpicDebugger.instance.disableEnemyAttacking = true;
 		Vector3 start = new Vector3 (1.5f, 0, 1);
 		king.transform.position = start;
@@ -135,7 +135,7 @@ public class QuestTests
 	[Fact]
 	public void TornadoHurtsTheKingUntilTheQuestIsCompleted ()
 	{
-		King king = TestGame.StartAdventure ("Castle A1", "Tornado");
+		King king = TestGame.StartAdventure ("Key Castle A1", "Tornado");
 		EpicDebugger.instance.disableEnemyAttacking = true;
 		Tornado tornado = Object.FindObjectOfType<Tornado> ();
 		int hitpoints = king.GetStatAsInt ("Current Hitpoints");
@@ -150,7 +150,7 @@ public class QuestTests
 	[Fact]
 	public void FootballKickedIntoTheGoal ()
 	{
-		King king = TestGame.StartAdventure ("Castle A1", "Football");
+		King king = TestGame.StartAdventure ("Key Castle A1", "Football");
 		EpicFootball ball = Object.FindObjectOfType<EpicFootball> ();
 		Vector3 goal = Object.FindObjectOfType<GoalTrigger> ().transform.position - ball.transform.position;
 		goal.y = 0;
@@ -164,7 +164,7 @@ public class QuestTests
 	[Fact]
 	public void CaptureTheFlagCarriedOntoTheTriggerTileCompletes ()
 	{
-		King king = TestGame.StartAdventure ("Castle A1", "CaptureTheFlag");
+		King king = TestGame.StartAdventure ("Key Castle A1", "CaptureTheFlag");
 		EpicItem flag = Object.FindObjectsOfType<EpicItem> ().First (i => i.tier == -1);
 		Step (king, flag.transform.position);
 		Engine.RunSeconds (1);
@@ -178,7 +178,7 @@ public class QuestTests
 	[Fact]
 	public void BlockedRocksAreBrokenByBombsFromTheBombTile ()
 	{
-		King king = TestGame.StartAdventure ("Castle A1", "Blocked");
+		King king = TestGame.StartAdventure ("Key Castle A1", "Blocked");
 		EpicDebugger.instance.immortalKing = true;
 		EpicRock rock = Object.FindObjectOfType<EpicRock> ();
 		int hitpoints = rock.hitpoints;
@@ -193,7 +193,7 @@ public class QuestTests
 	[Fact]
 	public void BlockoldsOnEveryTrapComplete ()
 	{
-		TestGame.StartAdventure ("Castle A1", "BlockoldTraps");
+		TestGame.StartAdventure ("Key Castle A1", "BlockoldTraps");
 		EpicDebugger.instance.disableEnemyAttacking = true;
 		BlockoldTrap[] traps = Object.FindObjectsOfType<BlockoldTrap> ();
 		GameCharacter[] blockolds = Array.FindAll (GameData.instance.GetEnemies (), e => e != null);
@@ -216,7 +216,7 @@ public class QuestTests
 	[Fact]
 	public void FallingTilesDropAfterTheKingTakesTheirTreasure ()
 	{
-		King king = TestGame.StartAdventure ("Castle A1", "FallingTiles");
+		King king = TestGame.StartAdventure ("Key Castle A1", "FallingTiles");
 		DroppingTreasureTile tile = Object.FindObjectOfType<DroppingTreasureTile> ();
 		Step (king, tile.transform.position);
 		Step (king, RandomTilemap.instance.GetTile (1, 1).transform.position);
@@ -229,7 +229,7 @@ public class QuestTests
 	[Fact]
 	public void RisingSpikesRoomRunsItsHandlerAndEndsWithItsEnemies ()
 	{
-		TestGame.StartAdventure ("Castle A1", "RisingSpikes");
+		TestGame.StartAdventure ("Key Castle A1", "RisingSpikes");
 		Assert.IsType<RisingSpikesQuestHandler> (EpicData.epicInstance.GetQuestHandler ());
 		TestGame.KillEnemies ();
 		Assert.True (Exit.IsOpen ());

@@ -12,7 +12,7 @@ public class SaveTests
 		level.questName = "DefeatEnemies";
 		level.levelType = "forest";
 		level.chestItemSlot = ItemSlot.Shield;
-		level.currentAdventure = LevelStructure.instance.GetAdventure ("Castle A1");
+		level.currentAdventure = LevelStructure.instance.GetAdventure ("Key Castle A1");
 		level.tiles = new LevelProperties.TileData[2, 1];
 		level.tiles[0, 0] = new LevelProperties.TileData { number = 3 };
 		level.tiles[1, 0] = new LevelProperties.TileData { blocked = true, rock = 2, special = "epic_buttontile" };
@@ -46,8 +46,8 @@ public class SaveTests
 		Assert.False (ThroneRoomData.Exists ());
 		ThroneRoomData data = ThroneRoomData.SaveWaypointLevel (3, "forest", null);
 		data.goldStash = 120;
-		data.currentAdventure = "Castle A1";
-		data.CompleteCastle ("Castle A2");
+		data.currentAdventure = "Key Castle A1";
+		data.CompleteCastle ("Key Castle A2");
 		data.AddCollectedItem ("epic_sword_2");
 		ThroneRoomData.Save ();
 		Assert.True (ThroneRoomData.Exists ());
@@ -55,10 +55,10 @@ public class SaveTests
 		ThroneRoomData loaded = ThroneRoomData.Load ();
 		Assert.NotSame (data, loaded);
 		Assert.Equal (120, loaded.goldStash);
-		Assert.Equal ("Castle A1", loaded.currentAdventure);
-		Assert.True (loaded.IsCastleCompleted ("Castle A2"));
-		Assert.False (loaded.IsCastleCompleted ("Castle A1"));
-		Assert.Equal ("Castle A2", loaded.lastCompletedCastle);
+		Assert.Equal ("Key Castle A1", loaded.currentAdventure);
+		Assert.True (loaded.IsCastleCompleted ("Key Castle A2"));
+		Assert.False (loaded.IsCastleCompleted ("Key Castle A1"));
+		Assert.Equal ("Key Castle A2", loaded.lastCompletedCastle);
 		Assert.True (loaded.HasCollectedItem ("epic_sword_2"));
 		Assert.Equal (3, loaded.GetWaypointLevel ());
 		Assert.Equal ("forest", loaded.waypointTerrain);

@@ -13,7 +13,7 @@ public class SlipTests
 	[Fact]
 	public void OpenedChestStaysOpenWhenTheRoomIsResumed ()
 	{
-		King king = TestGame.StartAdventure ("Castle A1", "TreasureRoom");
+		King king = TestGame.StartAdventure ("Key Castle A1", "TreasureRoom");
 		Chest chest = Object.FindObjectOfType<Chest> ();
 		while (!chest.isOpen)
 		{
@@ -26,7 +26,7 @@ public class SlipTests
 	[Fact]
 	public void CampfireItemEndsItsSlideWhereItSlidInAResumedRoom ()
 	{
-		King king = TestGame.StartAdventure ("Castle A1", "Campfire");
+		King king = TestGame.StartAdventure ("Key Castle A1", "Campfire");
 		TestGame.KillEnemies ();
 		TestGame.WalkInto (king, "Exit");
 		ResumeTheRoom ();
@@ -57,7 +57,7 @@ public class SlipTests
 		Engine.isEditor = true;
 		EpicDebugger.instance.enableDebugging = true;
 		EpicDebugger.instance.jumpToLevel = true;
-		EpicDebugger.instance.nextAdventureName = "Castle A1";
+		EpicDebugger.instance.nextAdventureName = "Key Castle A1";
 		Engine.LoadScene ("Test");
 		Engine.RunSeconds (3);
 		Assert.NotNull (RandomTilemap.instance);
@@ -91,7 +91,7 @@ public class SlipTests
 		quest.SerializeMap ();
 		Engine.isEditor = true;
 		EpicDebugger.instance.enableDebugging = EpicDebugger.instance.skipIntro = true;
-		TestGame.EnterAdventure ("Castle A2", "DefeatBoss");
+		TestGame.EnterAdventure ("Key Castle A2", "DefeatBoss");
 		Assert.NotNull (Object.FindObjectOfType<EpicBoss> ());
 	}
 
@@ -134,7 +134,7 @@ public class SlipTests
 		EpicDebugger.instance.nextLevelEnemies = new System.Collections.Generic.List<EpicEnemy> ();
 		((EpicBoss)EpicCharacter.LoadCharacter ("Goblin King")).modifier = EpicBoss.Modifier.MeteorStormer;
 		LevelStructure.instance.GetQuest ("DefeatBoss").questHandlerName = "TrapsQuestHandler";
-		TestGame.EnterAdventure ("Castle A2");
+		TestGame.EnterAdventure ("Key Castle A2");
 		GameData.instance.GetEnemies ()[0].ReduceHP (100);
 		Engine.RunSeconds (1);
 		Assert.Equal ("", string.Join ("\n", Engine.errors));

@@ -130,7 +130,7 @@ public class UITests
 		TestGame.Start (null);
 		EpicSettings.gameExists = true;
 		Engine.LoadScene ("Test");
-		TestGame.EnterAdventure ("Castle A1");
+		TestGame.EnterAdventure ("Key Castle A1");
 		TestGame.Press (KeyCode.Return);
 		TestGame.Tap ("reset_game");
 		TestGame.Tap (answer);
