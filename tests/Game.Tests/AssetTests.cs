@@ -1,0 +1,34 @@
+using UnityEngine;
+using Xunit;
+using Object = UnityEngine.Object;
+
+public class AssetTests
+{
+	static GameUI ui { get { return (GameUI)UIBase.instance; } }
+
+	[Fact]
+	public void ArmorBoughtToLevelFiveIsEquippedAndPaid ()
+	{
+		TestGame.Start (null);
+		CurrentGameData.instance.hasAdventured = true;
+		Engine.LoadScene ("Test");
+		Engine.RunSeconds (3);
+		King king = (King)GameData.instance.GetPlayer ();
+		king.SetStat ("Gold", "400");
+		Transform anvil = Object.FindObjectOfType<EpicAnvil> ().transform;
+		king.transform.position = anvil.position + new Vector3 (0, 0, anvil.position.z > 0 ? -1 : 1);
+		king.transform.rotation = Quaternion.LookRotation (anvil.position - king.transform.position);
+		Engine.Run (2);
+		TestGame.Press (KeyCode.Space);
+		Engine.RunSeconds (0.5f);
+		for (int i = 0; i < 5; i++)
+		{
+			TestGame.Tap ("upgrade_armor");
+		}
+		TestGame.Tap ("accept_upgrades");
+		Engine.RunSeconds (1);
+		Assert.Equal (50, king.GetStatAsInt ("Gold"));
+		Assert.Equal ("epic_armor_t2", king.myInventory.GetEquipped (ItemSlot.Armor).name);
+		Assert.Empty (Engine.errors);
+	}
+}
