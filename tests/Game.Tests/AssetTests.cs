@@ -31,4 +31,13 @@ public class AssetTests
 		Assert.Equal ("epic_armor_t2", king.myInventory.GetEquipped (ItemSlot.Armor).name);
 		Assert.Empty (Engine.errors);
 	}
+
+	[Fact]
+	public void AWitchCarriesItsWand ()
+	{
+		EnemyTests.Enter ("Gate A1", "Goblin Witch");
+		EpicEnemy witch = (EpicEnemy)GameData.instance.GetEnemies ()[0];
+		Assert.Equal ("epic_derp_wand", witch.myInventory.GetEquipped (ItemSlot.Weapon).name);
+		Assert.Empty (Engine.errors);
+	}
 }
