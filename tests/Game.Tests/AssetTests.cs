@@ -40,4 +40,12 @@ public class AssetTests
 		Assert.Equal ("epic_derp_wand", witch.myInventory.GetEquipped (ItemSlot.Weapon).name);
 		Assert.Empty (Engine.errors);
 	}
+
+	[Fact]
+	public void ARoomWithoutNoBreakablesShowsItsBreakables ()
+	{
+		TestGame.StartAdventure ("Key Castle A1");
+		Assert.NotEmpty (RandomTilemap.instance.transform.FindComponents<EpicPuzzleBox> ());
+		Assert.Empty (Engine.errors);
+	}
 }

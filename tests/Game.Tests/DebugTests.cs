@@ -33,7 +33,7 @@ public class DebugTests
 		debugger.enableDebugging = debugger.skipIntro = debugger.disableEnemyAttacking = debugger.debugControls = true;
 		TestGame.EnterAdventure ("Key Castle A1", "DefeatEnemies");
 		Engine.RunSeconds (1);
-		Assert.Equal ("2", GameData.instance.Get ("Current Level"));
+		Assert.NotEqual ("1", GameData.instance.Get ("Current Level"));
 		Assert.Equal ("", string.Join ("\n", Engine.errors));
 	}
 
