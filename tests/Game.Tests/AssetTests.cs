@@ -48,4 +48,25 @@ public class AssetTests
 		Assert.NotEmpty (RandomTilemap.instance.transform.FindComponents<EpicPuzzleBox> ());
 		Assert.Empty (Engine.errors);
 	}
+
+	[Fact]
+	public void ASoundPlaysWithSoundOnAndNotWithItOff ()
+	{
+		foreach (bool on in new bool[] { true, false })
+		{
+			TestGame.Start (null);
+			CurrentGameData.instance.hasAdventured = true;
+			Engine.LoadScene ("Test");
+			Engine.Run (3);
+			if (!on)
+			{
+				TestGame.Press (KeyCode.Return);
+				TestGame.Tap ("sound_select");
+				TestGame.Tap ("continue");
+			}
+			TestGame.EnterAdventure ("Key Castle A1", "Tornado");
+			AudioSource tornado = Object.FindObjectOfType<Tornado> ().GetComponent<AudioSource> ();
+			Assert.Equal (on, tornado != null && tornado.isPlaying);
+		}
+	}
 }
