@@ -69,4 +69,21 @@ public class AssetTests
 			Assert.Equal (on, tornado != null && tornado.isPlaying);
 		}
 	}
+
+	[Fact]
+	public void TheSplashShowsItsTextureAndATrialEndHolds ()
+	{
+		TestGame.Start ("Splash");
+		Engine.Step ();
+		Assert.NotNull (Object.FindObjectOfType<Splash> ().guiTexture.texture);
+		King king = TestGame.StartAdventure ("Key Castle A2");
+		EpicSettings._trial = true;
+		TestGame.KillEnemies ();
+		TestGame.WalkInto (king, "Exit");
+		TestGame.KillEnemies ();
+		TestGame.WalkInto (king, "Entrance");
+		Engine.RunSeconds (5);
+		Assert.True (ui.menusOpen);
+		Assert.Empty (Engine.errors);
+	}
 }
