@@ -86,4 +86,32 @@ public class AssetTests
 		Assert.True (ui.menusOpen);
 		Assert.Empty (Engine.errors);
 	}
+
+	[Fact]
+	public void CubesDerpsStoryCastlesAndTheHomeCastleHaveTheNamesTheCodeReads ()
+	{
+		EnemyTests.Enter ("Gate A1", "Gelatinous Cube", "Goblin");
+		foreach (GameCharacter enemy in GameData.instance.GetEnemies ())
+		{
+			if (enemy != null)
+			{
+				enemy.ReduceHP (100);
+			}
+		}
+		Assert.NotEqual (0, PlayerPrefs.GetInt ("achievementSteps_DW_EPIC_ADVENTURE_JELLIES"));
+		Assert.NotEqual (0, PlayerPrefs.GetInt ("achievementSteps_DW_EPIC_ADVENTURE_DERPS"));
+		King king = TestGame.StartAdventure ("Key Castle A2");
+		TestGame.KillEnemies ();
+		TestGame.WalkInto (king, "Exit");
+		TestGame.KillEnemies ();
+		TestGame.WalkInto (king, "Entrance");
+		Assert.True (SocialWrapper.IsAchievementCompleted ("DW_EPIC_ADVENTURE_STORY2"));
+		Engine.SetKey (KeyCode.LeftArrow, true);
+		for (int i = 0; i < 600 && !ui.WorldMapOpen (); i++)
+		{
+			Engine.Step ();
+		}
+		Assert.NotEqual (Vector2.zero, Object.FindObjectOfType<Overlay> ().target);
+		Assert.Empty (Engine.errors);
+	}
 }
