@@ -90,7 +90,7 @@ public class AssetTests
 	[Fact]
 	public void CubesDerpsStoryCastlesAndTheHomeCastleHaveTheNamesTheCodeReads ()
 	{
-		EnemyTests.Enter ("Gate A1", "Gelatinous Cube", "Goblin");
+		EnemyTests.Enter ("Gate A1", "Jelly Cube", "Derp Goblin");
 		foreach (GameCharacter enemy in GameData.instance.GetEnemies ())
 		{
 			if (enemy != null)

@@ -47,7 +47,7 @@ public class EnemyTests
 	[Fact]
 	public void SeekWalksTheTilePathToTheKing ()
 	{
-		King king = Enter ("Gate A1", "Goblin");
+		King king = Enter ("Gate A1", "Derp Goblin");
 		EpicEnemy goblin = Place (king, new Vector3 (3, 0, 2), new Vector3 (0, 0, 0));
 		for (int i = 0; i < 20 && Distance (goblin, king.transform.position) > 1f; i++)
 		{
@@ -59,7 +59,7 @@ public class EnemyTests
 	[Fact]
 	public void FleeRunsFromTheKing ()
 	{
-		King king = Enter ("Gate A1", "Goblin");
+		King king = Enter ("Gate A1", "Derp Goblin");
 		EpicEnemy goblin = Place (king, new Vector3 (3, 0, 2), new Vector3 (2, 0, 1.5f), "Flee");
 		for (int i = 0; i < 12 && Distance (goblin, king.transform.position) <= 1.5f; i++)
 		{
@@ -104,7 +104,7 @@ public class EnemyTests
 	[Fact]
 	public void EscapeHeadsForTheOpenExit ()
 	{
-		King king = Enter ("Gate A1", "Goblin");
+		King king = Enter ("Gate A1", "Derp Goblin");
 		EpicEnemy goblin = Place (king, new Vector3 (3, 0, 2), new Vector3 (0.5f, 0, 0), "Escape");
 		Exit.Activate (true, EpicLevelType.Normal);
 		Vector3 exit = Exit.GetClosestExitPoint (goblin.transform.position, true);
@@ -115,7 +115,7 @@ public class EnemyTests
 	[Fact]
 	public void MeleeHitsTheKingInRangeOnly ()
 	{
-		King king = Enter ("Gate A1", "Goblin");
+		King king = Enter ("Gate A1", "Derp Goblin");
 		EpicDebugger.instance.disableEnemyMovement = true;
 		EpicEnemy goblin = Place (king, new Vector3 (3, 0, 2), new Vector3 (2, 0, 0));
 		goblin.transform.rotation = Quaternion.Euler (0, 90, 0);
@@ -158,7 +158,7 @@ public class EnemyTests
 	[Fact]
 	public void CubeSlowsAndHurtsWhoIsInsideAndSplitsOnDeath ()
 	{
-		King king = Enter ("Gate A1", "Gelatinous Cube");
+		King king = Enter ("Gate A1", "Jelly Cube");
 		EpicDebugger.instance.disableEnemyMovement = true;
 		GelatinousCube cube = (GelatinousCube)Place (king, new Vector3 (2, 0, 1), new Vector3 (2, 0, 1));
 		int hitpoints = king.hitpoints;
@@ -176,7 +176,7 @@ public class EnemyTests
 	[Fact]
 	public void CubeLeavesBurningDroppingsThatHurtTheKingAndSink ()
 	{
-		King king = Enter ("Gate A1", "Gelatinous Cube");
+		King king = Enter ("Gate A1", "Jelly Cube");
 		EpicEnemy cube = Place (king, new Vector3 (3, 0, 2), new Vector3 (0, 0, 0));
 		for (int i = 0; i < 60 && Object.FindObjectOfType<EpicFlamingDropping> () == null; i++)
 		{
@@ -275,7 +275,7 @@ public class EnemyTests
 	[Fact]
 	public void HealRestoresAnotherEnemy ()
 	{
-		Cast ("_heal", "Goblin Witch", "Goblin");
+		Cast ("_heal", "Goblin Witch", "Derp Goblin");
 		GameCharacter goblin = GameData.instance.GetEnemies ()[1];
 		goblin.ReduceHP (3);
 		Engine.RunSeconds (2);

@@ -55,9 +55,9 @@ public class FrameworkTests
 	public void HitsDamageUntilDeathAndTheBodyStays ()
 	{
 		StartRoom (QuestGoal.GetTreasure);
-		EpicEnemy attacker = Spawn<EpicEnemy> ("Goblin", "Min Damage", "2", "Max Damage", "2");
-		EpicEnemy target = Spawn<EpicEnemy> ("Goblin", "Hitpoints", "5");
-		EpicEnemy other = Spawn<EpicEnemy> ("Goblin", "Hitpoints", "5");
+		EpicEnemy attacker = Spawn<EpicEnemy> ("Derp Goblin", "Min Damage", "2", "Max Damage", "2");
+		EpicEnemy target = Spawn<EpicEnemy> ("Derp Goblin", "Hitpoints", "5");
+		EpicEnemy other = Spawn<EpicEnemy> ("Derp Goblin", "Hitpoints", "5");
 		attacker.gameObject.SetActive (true);
 		target.gameObject.SetActive (true);
 		other.gameObject.SetActive (true);
@@ -114,7 +114,7 @@ public class FrameworkTests
 	public void StatsAreReadBeforeAwakeWithDefaultsAndCasualVariants ()
 	{
 		StartRoom (QuestGoal.GetTreasure);
-		EpicEnemy enemy = Spawn<EpicEnemy> ("Goblin", "Hitpoints", "6", "Hitpoints-casual", "3", "Max Damage", "2");
+		EpicEnemy enemy = Spawn<EpicEnemy> ("Derp Goblin", "Hitpoints", "6", "Hitpoints-casual", "3", "Max Damage", "2");
 		EpicSettings.casual = true;
 		Assert.Equal (3, enemy.GetStatAsInt ("Hitpoints"));
 		enemy.gameObject.SetActive (true);
@@ -163,8 +163,8 @@ public class FrameworkTests
 		EpicData data = StartRoom (QuestGoal.DefeatEnemies);
 		AddPlayer (data);
 		new LevelProperties { currentAdventure = CurrentGameData.instance.currentAdventure }.Save ();
-		EpicEnemy first = Spawn<EpicEnemy> ("Goblin", "Hitpoints", "1");
-		EpicEnemy second = Spawn<EpicEnemy> ("Goblin", "Hitpoints", "1");
+		EpicEnemy first = Spawn<EpicEnemy> ("Derp Goblin", "Hitpoints", "1");
+		EpicEnemy second = Spawn<EpicEnemy> ("Derp Goblin", "Hitpoints", "1");
 		first.gameObject.SetActive (true);
 		second.gameObject.SetActive (true);
 		Assert.Equal (2, data.monsters);

@@ -23,7 +23,7 @@ public class GameDataTests
 	public void ColoredTilesRoomRightAfterTheIntroStartsWithoutAnError ()
 	{
 		WakeUp ();
-		TestGame.EnterAdventure ("Castle A1", "ColoredTiles");
+		TestGame.EnterAdventure ("Key Castle A1", "ColoredTiles");
 		Assert.NotNull (RandomTilemap.instance);
 		Assert.Empty (Engine.errors);
 	}
@@ -61,7 +61,7 @@ public class GameDataTests
 			TestGame.Start (null);
 			Engine.isDebugBuild = true;
 			Engine.LoadScene ("Test");
-			TestGame.EnterAdventure ("Castle A1", "ColoredTiles");
+			TestGame.EnterAdventure ("Key Castle A1", "ColoredTiles");
 		}
 		finally
 		{

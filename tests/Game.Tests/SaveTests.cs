@@ -16,7 +16,7 @@ public class SaveTests
 		level.tiles = new LevelProperties.TileData[2, 1];
 		level.tiles[0, 0] = new LevelProperties.TileData { number = 3 };
 		level.tiles[1, 0] = new LevelProperties.TileData { blocked = true, rock = 2, special = "epic_buttontile" };
-		LevelProperties.EnemyData goblin = new LevelProperties.EnemyData { name = "Goblin", hat = EpicEnemyHat.Witch };
+		LevelProperties.EnemyData goblin = new LevelProperties.EnemyData { name = "Derp Goblin", hat = EpicEnemyHat.Witch };
 		goblin.position = new Vector3 (1f, 0.1f, 2f);
 		level.enemies = new LevelProperties.EnemyData[] { goblin };
 		Assert.False (LevelProperties.Exists ());
@@ -31,7 +31,7 @@ public class SaveTests
 		Assert.True (loaded.tiles[1, 0].blocked);
 		Assert.Equal (2, loaded.tiles[1, 0].rock);
 		Assert.Equal ("epic_buttontile", loaded.tiles[1, 0].special);
-		Assert.Equal ("Goblin", loaded.enemies[0].name);
+		Assert.Equal ("Derp Goblin", loaded.enemies[0].name);
 		Assert.Equal (new Vector3 (1f, 0.1f, 2f), loaded.enemies[0].position);
 		Assert.Equal (EpicEnemyHat.Witch, loaded.enemies[0].hat);
 		LevelProperties.Delete ();

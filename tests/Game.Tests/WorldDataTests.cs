@@ -17,7 +17,7 @@ public class WorldDataTests
 		EpicDebugger.instance.overrideEnemyCount = true;
 		EpicDebugger.instance.enemyCount = 1;
 		EpicDebugger.instance.nextLevelQuest = LevelStructure.instance.GetQuest (quest);
-		TestGame.EnterAdventure ("Castle A1");
+		TestGame.EnterAdventure ("Key Castle A1");
 		EpicDebugger.instance.overrideEnemyCount = false;
 		EpicDebugger.instance.immortalKing = true;
 		EpicEnemy witch = (EpicEnemy)GameData.instance.GetEnemies ()[0];
@@ -65,7 +65,7 @@ public class WorldDataTests
 	[Fact]
 	public void BombBoxStandsInTheBlockedRoomAndGivesBombs ()
 	{
-		King king = TestGame.StartAdventure ("Castle A1", "Blocked");
+		King king = TestGame.StartAdventure ("Key Castle A1", "Blocked");
 		Chest box = Array.Find (Object.FindObjectsOfType<Chest> (), c => c.name.StartsWith ("epic_bombbox"));
 		king.transform.position = box.transform.position + new Vector3 (0.6f, 0, 0);
 		king.transform.rotation = Quaternion.Euler (0, 270, 0);
@@ -85,8 +85,8 @@ public class WorldDataTests
 		TestGame.Tap ("casual_mode");
 		TestGame.Press (KeyCode.LeftArrow);
 		RunUntil (() => king.controllable, 30);
-		ThroneRoomData.Load ().CompleteCastle ("Castle A1");
-		ThroneRoomData.Load ().CompleteCastle ("Castle A2");
+		ThroneRoomData.Load ().CompleteCastle ("Key Castle A1");
+		ThroneRoomData.Load ().CompleteCastle ("Key Castle A2");
 		Engine.SetKey (KeyCode.LeftArrow, true);
 		RunUntil (() => ui.WorldMapOpen (), 10);
 		Engine.SetKey (KeyCode.LeftArrow, false);
