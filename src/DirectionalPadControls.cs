@@ -2,13 +2,22 @@ using UnityEngine;
 
 public class DirectionalPadControls : BaseControls
 {
+	bool controlsEnabled
+	{
+		get
+		{
+			GameUI ui = UIBase.instance as GameUI;
+			return ui == null || ui.controlsEnabled;
+		}
+	}
+
 	public override Vector2 GetMovementVector()
 	{
-		return Controller.player.GetJoystick();
+		return controlsEnabled ? Controller.player.GetJoystick() : Vector2.zero;
 	}
 
 	public override bool GetAttack()
 	{
-		return Controller.player.GetButton(0);
+		return controlsEnabled && Controller.player.GetButton(0);
 	}
 }

@@ -47,6 +47,12 @@ public class GameUI : UIBase {
 		}
 	}
 
+	public bool controlsEnabled {
+		get {
+			return _acceptInput;
+		}
+	}
+
 	private bool _acceptButtons;
 	
 	public bool acceptButtons {

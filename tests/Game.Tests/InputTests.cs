@@ -1,0 +1,43 @@
+using System.IO;
+using UnityEngine;
+using Xunit;
+using Object = UnityEngine.Object;
+
+public class InputTests
+{
+	static GameUI ui { get { return (GameUI)UIBase.instance; } }
+
+	static King EnterAsEditor (int gold)
+	{
+		TestGame.Start (null);
+		Engine.isEditor = true;
+		CurrentGameData.instance.hasAdventured = true;
+		Engine.LoadScene ("Test");
+		Engine.RunSeconds (3);
+		King king = (King)GameData.instance.GetPlayer ();
+		king.SetStat ("Gold", gold.ToString ());
+		return king;
+	}
+
+	[Fact]
+	public void SpaceAcceptsTheUpgradeMenuWithoutMovingOrSwingingTheKing ()
+	{
+		King king = EnterAsEditor (50);
+		Transform anvil = Object.FindObjectOfType<EpicAnvil> ().transform;
+		king.transform.position = anvil.position + Vector3.back;
+		king.transform.rotation = Quaternion.LookRotation (Vector3.forward);
+		Engine.Run (2);
+		TestGame.Press (KeyCode.Space);
+		Engine.RunSeconds (0.5f);
+		Assert.True (ui.menusOpen);
+		Vector3 position = king.transform.position;
+		TestGame.Press (KeyCode.DownArrow);
+		TestGame.Press (KeyCode.JoystickButton6);
+		TestGame.Press (KeyCode.Space);
+		Engine.RunSeconds (1);
+		System.Console.WriteLine (king.GetStatAsInt ("Gold") + " " + ui.menusOpen + " " + king.transform.position + " " + position);
+		Assert.False (ui.menusOpen);
+		Assert.Equal (0, Vector3.Distance (position, king.transform.position), 2);
+		Assert.Equal (40, king.GetStatAsInt ("Gold"));
+	}
+}
