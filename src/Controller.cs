@@ -59,7 +59,7 @@ public class Controller
 		}
 		else
 		{
-			buttons[0] |= Input.GetButton("Fire1") || Input.GetKey(KeyCode.Space);
+			buttons[0] |= Input.GetKey(KeyCode.Space);
 		}
 	}
 

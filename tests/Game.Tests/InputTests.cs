@@ -40,4 +40,20 @@ public class InputTests
 		Assert.Equal (0, Vector3.Distance (position, king.transform.position), 2);
 		Assert.Equal (40, king.GetStatAsInt ("Gold"));
 	}
+
+	[Fact]
+	public void ClickingCancelOnTheResetQuestionKeepsTheGame ()
+	{
+		TestGame.Start (null);
+		EpicSettings.gameExists = true;
+		Engine.isEditor = true;
+		Engine.LoadScene ("Test");
+		TestGame.EnterAdventure ("Castle A1");
+		TestGame.Press (KeyCode.Return);
+		TestGame.Tap ("reset_game");
+		TestGame.Tap ("confirmation_cancel");
+		Engine.RunSeconds (3);
+		Assert.True (File.Exists (Path.Combine (SaveGame.GetPath (false), "game.sav")));
+		Assert.True (EpicSettings.gameExists);
+	}
 }
