@@ -155,6 +155,9 @@ public class GameUI : UIBase {
 	{
 		if (!_acceptInput) return Vector2.zero;
 		
+		if (tapToMove && uiJoystic != null && uiJoystic.moveVector != Vector2.zero) {
+			return uiJoystic.moveVector.normalized;
+		}
 		if (uiJoystic != null && uiJoystic.joystickPosition != Vector2.zero) {
 			Vector2 jp = uiJoystic.joystickPosition;
 			if (jp.sqrMagnitude > 0.01f) {	
@@ -1360,6 +1363,9 @@ public class GameUI : UIBase {
 		}
 
 		if (uiJoystic != null && uiJoystic.action) {
+			return true;
+		}
+		if (tapToMove && uiJoystic != null && uiJoystic.GetTap ()) {
 			return true;
 		}
 		return Input.GetButton("Fire1");

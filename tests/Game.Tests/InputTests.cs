@@ -56,4 +56,22 @@ public class InputTests
 		Assert.True (File.Exists (Path.Combine (SaveGame.GetPath (false), "game.sav")));
 		Assert.True (EpicSettings.gameExists);
 	}
+
+	[Fact]
+	public void WithTapToMoveATouchAwayFromTheKingWalksHimThere ()
+	{
+		TestGame.Start (null);
+		EpicSettings.tapToMove = true;
+		CurrentGameData.instance.hasAdventured = true;
+		Engine.LoadScene ("Test");
+		Engine.RunSeconds (3);
+		King king = (King)GameData.instance.GetPlayer ();
+		Touch touch = new Touch { position = (Vector2)Camera.main.WorldToScreenPoint (king.transform.position) + new Vector2 (150, 0) };
+		Engine.SetTouches (touch);
+		Engine.Step ();
+		touch.phase = TouchPhase.Stationary;
+		Engine.SetTouches (touch);
+		Engine.RunSeconds (2);
+		Assert.InRange (Camera.main.WorldToScreenPoint (king.transform.position).x, touch.position.x - 20, touch.position.x);
+	}
 }
