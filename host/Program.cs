@@ -65,35 +65,34 @@ public static class Program
 }
 
 // Keys typed in the terminal become Input: a terminal sends no key-up, so a key is held for a few frames.
-// Piped input is a script of one character per frame: a letter, space, Escape, or anything else for none.
+// Piped input is a script of one character per frame: a letter, a digit, space, Escape, or anything else for none.
+// B, H, Q and E are the controller's buttons 1, 3, 4 and 6, which the menus read: keys the game does not read.
 static class Keys
 {
 	const int holdFrames = 6;
 	static readonly System.Collections.Generic.Dictionary<KeyCode, int> held = new System.Collections.Generic.Dictionary<KeyCode, int> ();
+	static readonly System.Collections.Generic.Dictionary<char, KeyCode> buttons = new System.Collections.Generic.Dictionary<char, KeyCode> {
+		{ 'b', KeyCode.JoystickButton1 }, { 'h', KeyCode.JoystickButton3 }, { 'q', KeyCode.JoystickButton4 }, { 'e', KeyCode.JoystickButton6 }
+	};
 
 	public static void Poll ()
 	{
 		while (!Console.IsInputRedirected && Console.KeyAvailable)
 		{
 			KeyCode key;
-			ConsoleKey typed = Console.ReadKey (true).Key;
-			if (typed == ConsoleKey.Enter || typed == ConsoleKey.Spacebar)
+			ConsoleKeyInfo typed = Console.ReadKey (true);
+			if (typed.Key == ConsoleKey.Enter)
 			{
-				key = typed == ConsoleKey.Enter ? KeyCode.Return : KeyCode.Space;
+				Press (KeyCode.Return);
 			}
-			else if (!Enum.TryParse (typed.ToString (), out key))
+			else if (Key (typed.KeyChar, out key) || Enum.TryParse (typed.Key.ToString (), out key))
 			{
-				continue;
+				Press (key);
 			}
-			Press (key);
 		}
 		int c = Console.IsInputRedirected ? Console.Read () : -1;
 		KeyCode scripted;
-		if (c == ' ' || c == 27)
-		{
-			Press (c == ' ' ? KeyCode.Space : KeyCode.Escape);
-		}
-		else if (c > 0 && char.IsLetter ((char)c) && Enum.TryParse (((char)c).ToString ().ToUpperInvariant (), out scripted))
+		if (c > 0 && Key ((char)c, out scripted))
 		{
 			Press (scripted);
 		}
@@ -111,5 +110,21 @@ static class Keys
 	{
 		Engine.SetKey (key, true);
 		held[key] = holdFrames;
+	}
+
+	static bool Key (char c, out KeyCode key)
+	{
+		c = char.ToLowerInvariant (c);
+		if (c == ' ' || c == 27)
+		{
+			key = c == ' ' ? KeyCode.Space : KeyCode.Escape;
+			return true;
+		}
+		if (c >= '0' && c <= '9')
+		{
+			key = KeyCode.Alpha0 + (c - '0');
+			return true;
+		}
+		return buttons.TryGetValue (c, out key) || c >= 'a' && c <= 'z' && Enum.TryParse (c.ToString ().ToUpperInvariant (), out key);
 	}
 }

@@ -74,4 +74,18 @@ public class InputTests
 		Engine.RunSeconds (2);
 		Assert.InRange (Camera.main.WorldToScreenPoint (king.transform.position).x, touch.position.x - 20, touch.position.x);
 	}
+
+	[Fact]
+	public void PipedDigitsAndTheButtonKeysReachTheGame ()
+	{
+		EnterAsEditor (50);
+		King.Save ();
+		string script = new string ('.', 90) + " " + new string ('.', 120) + "u" + new string ('.', 30) + "e" + new string ('.', 10) + "s" + new string ('.', 10) + "e" + new string ('.', 10) + " " + new string ('.', 30) + "0" + new string ('.', 10) + "1" + new string ('.', 30);
+		System.Console.SetIn (new StringReader (script));
+		Program.Main (new string[] { "--scene", "Test", "--editor", "--debug", "--frames", script.Length.ToString () });
+		Assert.Equal (1, UpgradeData.instance.trackProgress["sword"]);
+		Assert.Equal (1, UpgradeData.instance.trackProgress["shield"]);
+		Assert.Equal (0, GameData.instance.GetPlayer ().GetStatAsInt ("Gold"));
+		Assert.Equal (Achievements.GetName ("DW_EPIC_ADVENTURE_STORY1"), ui.parser.GetElement<UITextInstance> ("achievement_text").text);
+	}
 }
