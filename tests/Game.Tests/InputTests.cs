@@ -35,7 +35,6 @@ public class InputTests
 		TestGame.Press (KeyCode.JoystickButton6);
 		TestGame.Press (KeyCode.Space);
 		Engine.RunSeconds (1);
-		System.Console.WriteLine (king.GetStatAsInt ("Gold") + " " + ui.menusOpen + " " + king.transform.position + " " + position);
 		Assert.False (ui.menusOpen);
 		Assert.Equal (0, Vector3.Distance (position, king.transform.position), 2);
 		Assert.Equal (40, king.GetStatAsInt ("Gold"));
