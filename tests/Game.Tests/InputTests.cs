@@ -47,7 +47,7 @@ public class InputTests
 		EpicSettings.gameExists = true;
 		Engine.isEditor = true;
 		Engine.LoadScene ("Test");
-		TestGame.EnterAdventure ("Castle A1");
+		TestGame.EnterAdventure ("Key Castle A1");
 		TestGame.Press (KeyCode.Return);
 		TestGame.Tap ("reset_game");
 		TestGame.Tap ("confirmation_cancel");
