@@ -43,6 +43,7 @@ public static class Program
 			Engine.Step ();
 			if (Engine.quitRequested)
 			{
+				Engine.Reset ();
 				break;
 			}
 			if (frames < 0)
@@ -54,7 +55,6 @@ public static class Program
 				}
 			}
 		}
-		Engine.Reset ();
 		return 0;
 	}
 
