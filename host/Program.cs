@@ -43,7 +43,6 @@ public static class Program
 			Engine.Step ();
 			if (Engine.quitRequested)
 			{
-				Engine.Reset ();
 				break;
 			}
 			if (frames < 0)
@@ -55,6 +54,11 @@ public static class Program
 				}
 			}
 		}
+		if (!Engine.quitRequested)
+		{
+			Application.Quit ();
+		}
+		Engine.Reset ();
 		return 0;
 	}
 

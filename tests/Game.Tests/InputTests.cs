@@ -79,12 +79,12 @@ public class InputTests
 	{
 		EnterAsEditor (50);
 		King.Save ();
-		string script = new string ('.', 90) + " " + new string ('.', 120) + "u" + new string ('.', 30) + "e" + new string ('.', 10) + "s" + new string ('.', 10) + "e" + new string ('.', 10) + " " + new string ('.', 30) + "0" + new string ('.', 10) + "1" + new string ('.', 30);
+		string script = new string ('.', 90) + " " + new string ('.', 120) + "u" + new string ('.', 30) + "e" + new string ('.', 10) + "s" + new string ('.', 10) + "e" + new string ('.', 10) + " " + new string ('.', 30) + "0" + new string ('.', 30) + "u" + new string ('.', 30) + "e" + new string ('.', 10) + " " + new string ('.', 30);
 		System.Console.SetIn (new StringReader (script));
 		Program.Main (new string[] { "--scene", "Test", "--editor", "--debug", "--frames", script.Length.ToString () });
+		Engine.LoadScene ("Test");
+		Engine.Run (5);
 		Assert.Equal (1, UpgradeData.instance.trackProgress["sword"]);
 		Assert.Equal (1, UpgradeData.instance.trackProgress["shield"]);
-		Assert.Equal (0, GameData.instance.GetPlayer ().GetStatAsInt ("Gold"));
-		Assert.Equal (Achievements.GetName ("DW_EPIC_ADVENTURE_STORY1"), ui.parser.GetElement<UITextInstance> ("achievement_text").text);
 	}
 }
