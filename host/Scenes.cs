@@ -49,6 +49,10 @@ public static partial class Scenes
 		Transform t = room.transform;
 		Make ("frame", t, Vector3.zero, typeof(MeshRenderer)).transform.localScale = new Vector3 (14, 1, 10);
 		Box (Make ("floor", t, new Vector3 (0, -0.5f, 0)), new Vector3 (14, 1, 10), false);
+		Box (Make ("Wall North", t, new Vector3 (0, 1, 5.5f)), new Vector3 (18, 2, 1), false);
+		Box (Make ("Wall South", t, new Vector3 (0, 1, -5.5f)), new Vector3 (18, 2, 1), false);
+		Box (Make ("Wall West", t, new Vector3 (-8, 1, 0)), new Vector3 (1, 2, 10), false);
+		Box (Make ("Wall East", t, new Vector3 (7.5f, 1, 0)), new Vector3 (1, 2, 10), false);
 		Box (Make ("Exit", t, new Vector3 (-7, 1, 0), typeof(Exit)), new Vector3 (1, 2, 2), false);
 		Box (Make ("Open Doors Area", t, new Vector3 (-5, 1, 0), typeof(OpenDoors)), new Vector3 (1, 2, 10), true);
 		Make ("Window", t, new Vector3 (0, 3, 5), typeof(MeshRenderer), typeof(FadeWindowMaterials));
