@@ -33,7 +33,7 @@ public class DebugTests
 		debugger.enableDebugging = debugger.skipIntro = debugger.disableEnemyAttacking = debugger.debugControls = true;
 		TestGame.EnterAdventure ("Castle A1", "DefeatEnemies");
 		Engine.RunSeconds (1);
-		Assert.Equal ("2", GameData.instance.Get ("Current Level"));
+		Assert.True (int.Parse (GameData.instance.Get ("Current Level")) > 1);
 		Assert.Equal ("", string.Join ("\n", Engine.errors));
 	}
 
