@@ -42,6 +42,7 @@ namespace UnityEngine
 		public const int DefaultRaycastLayers = -5;
 		public const int AllLayers = -1;
 		public static Vector3 gravity = new Vector3(0f, -9.81f, 0f);
+		const float StepHeight = 0.15f;
 
 		static readonly HashSet<(Collider, Collider)> ignoredPairs = new HashSet<(Collider, Collider)>();
 		static readonly int[] ignoredLayers = new int[32];
@@ -155,6 +156,11 @@ namespace UnityEngine
 					{
 						axis = entry;
 						depth = entryDepth;
+					}
+					if (b.max.y - a.min.y <= StepHeight && a.min.y > b.min.y)
+					{
+						axis = 1;
+						depth = b.max.y - a.min.y;
 					}
 					Vector3 push = Vector3.zero;
 					push[axis] = a.center[axis] < b.center[axis] ? -depth : depth;

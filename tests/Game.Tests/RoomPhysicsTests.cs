@@ -1,8 +1,5 @@
-using System;
-using System.Linq;
 using UnityEngine;
 using Xunit;
-using Object = UnityEngine.Object;
 
 public class RoomPhysicsTests
 {
@@ -12,6 +9,22 @@ public class RoomPhysicsTests
 		Engine.RunSeconds (seconds);
 		Engine.SetKey (key, false);
 		Engine.Step ();
+	}
+
+	static void WalkTo (King king, Vector3 target, params int[] axes)
+	{
+		foreach (int axis in axes)
+		{
+			float d = target[axis] - king.transform.position[axis];
+			KeyCode key = axis == 0 ? (d > 0 ? KeyCode.RightArrow : KeyCode.LeftArrow) : (d > 0 ? KeyCode.UpArrow : KeyCode.DownArrow);
+			Engine.SetKey (key, true);
+			for (int i = 0; i < 120 && (target[axis] - king.transform.position[axis]) * Mathf.Sign (d) > 0.05f; i++)
+			{
+				Engine.Step ();
+			}
+			Engine.SetKey (key, false);
+			Engine.RunSeconds (0.3f);
+		}
 	}
 
 	[Fact]
@@ -29,5 +42,23 @@ public class RoomPhysicsTests
 		Hold (KeyCode.RightArrow, 4);
 		Assert.True (king.transform.position.y > -0.1f && king.transform.position.x < 7);
 		Assert.Empty (Engine.errors);
+	}
+
+	[Fact]
+	public void ColoredTilesAreCompletedByWalkingOnAndOffThePlates ()
+	{
+		King king = TestGame.StartAdventure ("Castle A1", "ColoredTiles");
+		EpicDebugger.instance.immortalKing = EpicDebugger.instance.disableEnemyAttacking = true;
+		string[] symbols = ((ColoredTilesQuestHandler)EpicData.epicInstance.GetQuestHandler ()).GetSymbols ();
+		Vector3 free = RandomTilemap.instance.GetTile (2, 1).transform.position;
+		foreach (ColoredTile tile in Object.FindObjectsOfType<ColoredTile> ())
+		{
+			for (int n = 0; n < 3 && symbols[tile.GetCurrentColorIndex ()] != "o"; n++)
+			{
+				WalkTo (king, tile.transform.position, 0, 2);
+				WalkTo (king, free, 2, 0);
+			}
+		}
+		Assert.True (Exit.IsOpen ());
 	}
 }
