@@ -9,6 +9,8 @@ public static partial class Scenes
 		Engine.SetLayerName (9, "Collectibles");
 		Engine.SetLayerName (10, "NoColObjects");
 		Engine.SetLayerName (11, "UndergroundCharacters");
+		Physics.IgnoreLayerCollision (8, 8);
+		Physics.IgnoreLayerCollision (8, 11);
 		Engine.RegisterScene ("Splash", BuildSplash);
 		Engine.RegisterScene ("Debug", BuildDebug);
 		Engine.RegisterScene ("Test", BuildTest);

@@ -43,6 +43,7 @@ namespace UnityEngine
 		public const int AllLayers = -1;
 		public static Vector3 gravity = new Vector3(0f, -9.81f, 0f);
 		const float StepHeight = 0.15f;
+		const float Friction = 0.6f;
 
 		static readonly HashSet<(Collider, Collider)> ignoredPairs = new HashSet<(Collider, Collider)>();
 		static readonly int[] ignoredLayers = new int[32];
@@ -124,8 +125,10 @@ namespace UnityEngine
 					if (other.isTrigger || SameBody(own, other) || Ignored(own, other))
 						continue;
 					Rigidbody r = other.attachedRigidbody;
-					if (solidOnly && r != null && !r.isKinematic)
+					bool moving = solidOnly && r != null && !r.isKinematic;
+					if (moving && (own is SphereCollider || other is SphereCollider))
 						continue;
+					float share = moving ? r.mass / (r.mass + body.GetComponent<Rigidbody>().mass) : 1f;
 					Bounds a = own.bounds, b = other.bounds;
 					Vector3 back = a.center - motion - moved;
 					int axis = -1, entry = -1;
@@ -164,8 +167,10 @@ namespace UnityEngine
 					}
 					Vector3 push = Vector3.zero;
 					push[axis] = a.center[axis] < b.center[axis] ? -depth : depth;
-					body.position += push;
-					moved += push;
+					body.position += push * share;
+					moved += push * share;
+					if (share < 1f)
+						r.transform.position -= push * (1f - share);
 				}
 			}
 			return moved;
@@ -187,6 +192,12 @@ namespace UnityEngine
 				if (r.isKinematic || r.sleeping)
 					continue;
 				Vector3 moved = Depenetrate(r.transform, null, colliders, true, r.lastVelocity * dt);
+				float speed = new Vector2(r.velocity.x, r.velocity.z).magnitude;
+				if (moved.y > 0f && speed > 0f && r.freezeRotation)
+				{
+					float keep = Mathf.Max(0f, 1f - Friction * -gravity.y * dt / speed);
+					r.velocity = new Vector3(r.velocity.x * keep, r.velocity.y, r.velocity.z * keep);
+				}
 				for (int i = 0; i < 3; i++)
 					if (moved[i] * r.velocity[i] < 0f)
 					{

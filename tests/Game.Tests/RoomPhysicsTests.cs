@@ -11,20 +11,17 @@ public class RoomPhysicsTests
 		Engine.Step ();
 	}
 
-	static void WalkTo (King king, Vector3 target, params int[] axes)
+	static void Walk (Transform mover, int axis, float to)
 	{
-		foreach (int axis in axes)
+		float d = to - mover.position[axis];
+		KeyCode key = axis == 0 ? (d > 0 ? KeyCode.RightArrow : KeyCode.LeftArrow) : (d > 0 ? KeyCode.UpArrow : KeyCode.DownArrow);
+		Engine.SetKey (key, true);
+		for (int i = 0; i < 240 && (to - mover.position[axis]) * Mathf.Sign (d) > 0.05f; i++)
 		{
-			float d = target[axis] - king.transform.position[axis];
-			KeyCode key = axis == 0 ? (d > 0 ? KeyCode.RightArrow : KeyCode.LeftArrow) : (d > 0 ? KeyCode.UpArrow : KeyCode.DownArrow);
-			Engine.SetKey (key, true);
-			for (int i = 0; i < 120 && (target[axis] - king.transform.position[axis]) * Mathf.Sign (d) > 0.05f; i++)
-			{
-				Engine.Step ();
-			}
-			Engine.SetKey (key, false);
-			Engine.RunSeconds (0.3f);
+			Engine.Step ();
 		}
+		Engine.SetKey (key, false);
+		Engine.RunSeconds (0.3f);
 	}
 
 	[Fact]
@@ -55,10 +52,35 @@ public class RoomPhysicsTests
 		{
 			for (int n = 0; n < 3 && symbols[tile.GetCurrentColorIndex ()] != "o"; n++)
 			{
-				WalkTo (king, tile.transform.position, 0, 2);
-				WalkTo (king, free, 2, 0);
+				Walk (king.transform, 0, tile.transform.position.x);
+				Walk (king.transform, 2, tile.transform.position.z);
+				Walk (king.transform, 2, free.z);
+				Walk (king.transform, 0, free.x);
 			}
 		}
+		Assert.True (Exit.IsOpen ());
+	}
+
+	[Fact]
+	public void SokobanIsCompletedBySwingingAndShovingTheBoxesOntoThePlates ()
+	{
+		King king = TestGame.StartAdventure ("Castle A1", "Sokoban");
+		Transform[] boxes = System.Array.ConvertAll (Object.FindObjectsOfType<EpicPuzzleBox> (), b => b.transform);
+		System.Array.Sort (boxes, (a, b) => b.position.x.CompareTo (a.position.x));
+		Walk (king.transform, 2, boxes[0].position.z + 0.95f);
+		Walk (king.transform, 0, boxes[0].position.x);
+		Walk (king.transform, 2, boxes[0].position.z + 0.75f);
+		TestGame.Press (KeyCode.Space);
+		Engine.RunSeconds (1);
+		Assert.InRange (boxes[0].position.z, -0.5f, 0.5f);
+		Walk (king.transform, 0, boxes[1].position.x + 0.95f);
+		Walk (king.transform, 2, boxes[1].position.z);
+		Walk (boxes[1], 0, 0.2f);
+		Walk (king.transform, 2, boxes[1].position.z - 0.95f);
+		Walk (king.transform, 0, boxes[1].position.x);
+		Walk (boxes[1], 2, 2);
+		Walk (king.transform, 0, 2);
+		Walk (king.transform, 2, 2);
 		Assert.True (Exit.IsOpen ());
 	}
 }
