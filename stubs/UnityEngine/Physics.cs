@@ -160,7 +160,7 @@ namespace UnityEngine
 						axis = entry;
 						depth = entryDepth;
 					}
-					if (b.max.y - a.min.y <= StepHeight && a.min.y > b.min.y)
+					if (b.max.y - a.min.y <= StepHeight && a.center.y > b.max.y)
 					{
 						axis = 1;
 						depth = b.max.y - a.min.y;
