@@ -720,6 +720,7 @@ public class EpicBoss : EpicEnemy {
         targeting.PossessedStatue();
         target.canBeDamagedByCharacters = true;
         target.Activate(0);
+        GameData.instance.GetPlayer().Stop(false);
         gameObject.SetActive(false);
         target.Possess(this);
         GetComponent<SteeringAIControl>().ResetTarget();

@@ -161,4 +161,24 @@ public class BossTests
 		Assert.True (SocialWrapper.IsAchievementCompleted ("DW_EPIC_ADVENTURE_GAME_COMPLETED_CASUAL"));
 		Assert.Empty (Engine.errors);
 	}
+
+	[Fact]
+	public void TheKingMovesAfterThePantsIntroWhenThePantsHideInAStatueDuringIt ()
+	{
+		TestGame.Start (null);
+		CurrentGameData.instance.hasAdventured = true;
+		Engine.LoadScene ("Test");
+		King king = TestGame.EnterAdventure ("Castle E1");
+		EpicBoss pants = (EpicBoss)GameData.instance.GetEnemies ()[0];
+		pants.ReduceHP (pants.hitpoints - 14);
+		Vector3 statue = pants.GetComponent<EpicPantsTargeting> ().GetTarget ().transform.position;
+		pants.transform.position = new Vector3 (statue.x, pants.transform.position.y, statue.z);
+		Engine.RunSeconds (2);
+		Assert.False (pants.gameObject.activeSelf);
+		Engine.RunSeconds (5);
+		Vector3 position = king.transform.position;
+		Engine.SetKey (KeyCode.LeftArrow, true);
+		Engine.RunSeconds (1);
+		Assert.True (king.transform.position.x < position.x - 0.5f);
+	}
 }
