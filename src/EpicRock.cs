@@ -90,6 +90,7 @@ public class EpicRock : Entity
 					GetComponent<ExplodeItems>().SpawnMonster("Blockold Stealer");
 				}
 				SocialWrapper.CompleteAchivement("DW_EPIC_ADVENTURE_GOLD_DIGGER");
+				SetHittable(false);
 				Destroy(gameObject);
 			}
 		}

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -188,6 +189,59 @@ public class QuestTests
 		Engine.RunSeconds (12);
 		Assert.True (rock == null || rock.hitpoints == hitpoints - 1);
 		Assert.Empty (Engine.errors);
+	}
+
+	[Fact]
+	public void BombsGoingOffTogetherBesideAOneHitRockBreakItAndAllGoOff ()
+	{
+		TestGame.StartAdventure ("Key Castle A1", "Blocked");
+		EpicDebugger.instance.immortalKing = true;
+		EpicRock rock = Object.FindObjectOfType<EpicRock> ();
+		rock.SetSize (1);
+		EpicBomb[] bombs = new EpicBomb[3];
+		for (int i = 0; i < bombs.Length; i++)
+		{
+			bombs[i] = ((GameObject)Object.Instantiate (Resources.Load ("Prefabs/Objects/epic_bomb"), rock.transform.position + new Vector3 (0.5f * i, 0, 0.5f), Quaternion.identity)).GetComponent<EpicBomb> ();
+		}
+		bombs[0].Explode ();
+		Engine.Step ();
+		Assert.True (rock == null);
+		Assert.All (bombs, bomb => Assert.True (bomb == null));
+		Assert.Empty (Engine.errors);
+	}
+
+	static bool ExitReachableFromEntry ()
+	{
+		RandomTilemap map = RandomTilemap.instance;
+		List<Point> reached = new List<Point> { new Point (3, 1) };
+		for (int n = 0; n < reached.Count; n++)
+		{
+			foreach (Point step in new Point[] { new Point (1, 0), new Point (-1, 0), new Point (0, 1), new Point (0, -1) })
+			{
+				Point next = reached[n] + step;
+				if (map.IsWithinMap (next) && !map.IsBlocked (next.x, next.y) && map.GetTile (next).GetComponentInChildren<Fireplace> () == null && !reached.Contains (next))
+				{
+					reached.Add (next);
+				}
+			}
+		}
+		return reached.Contains (new Point (0, 1));
+	}
+
+	[Fact]
+	public void CampfireRoomsKeepAWayFromTheEntryToTheExit ()
+	{
+		King king = TestGame.StartAdventure ("Key Castle A1", "Campfire");
+		for (int seed = 0; seed < 30; seed++)
+		{
+			UnityEngine.Random.InitState (seed);
+			EpicDebugger.instance.nextLevelNumber = 2;
+			EpicDebugger.instance.nextLevelQuest = LevelStructure.instance.GetQuest ("Campfire");
+			EpicData.epicInstance.ChangeLevel (RandomTilemap.instance.gameObject, king.transform, false);
+			Engine.RunSeconds (1);
+			Assert.NotNull (Object.FindObjectOfType<Fireplace> ());
+			Assert.True (ExitReachableFromEntry (), "seed " + seed);
+		}
 	}
 
 	[Fact]
