@@ -593,6 +593,9 @@ public class EpicBoss : EpicEnemy {
             return;
         }
         base.OnUpdate();
+        if (isDead) {
+            return;
+        }
         timeElapsed += Time.deltaTime;
         
         if (HasModifier(Modifier.BombThrower) && timeElapsed - lastBomb > properties.bombInterval) {

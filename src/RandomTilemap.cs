@@ -1168,7 +1168,7 @@ public class RandomTilemap : EpicLevel
         DebugView.Set("Spawns left", enemySpawnTiles.Count + " / " + originalEnemySpawnTiles.Count);
 
         // When all spawn tiles are used, reuseSpawns refills the list with the original tiles that
-        // are currently free; if none are free the random pick below runs on an empty list.
+        // are currently free; if none are free no enemy is spawned.
         if (!boss && enemySpawnTiles.Count == 0)
         {
             if (reuseSpawns)
@@ -1181,7 +1181,7 @@ public class RandomTilemap : EpicLevel
                     }
                 }
             }
-            else
+            if (enemySpawnTiles.Count == 0)
             {
                 return null;
             }

@@ -62,11 +62,19 @@ public class BossTests
 	}
 
 	[Fact]
-	public void Summoner ()
+	public void SummonerSummonsOnlyToAFreeSpawnTileAndStopsWhenDead ()
 	{
-		Enter (EpicBoss.Modifier.Summoner);
+		EpicBoss boss = Enter (EpicBoss.Modifier.Summoner);
+		EpicDebugger.instance.disableEnemyMovement = true;
+		EpicDebugger.instance.immortalKing = true;
 		Engine.RunSeconds (2.5f);
 		Assert.True (GameData.instance.monsters > 1);
+		System.Array.Find (GameData.instance.GetEnemies (), e => e != boss).ReduceHP (100);
+		Engine.RunSeconds (2.5f);
+		Assert.Empty (Engine.errors);
+		boss.ReduceHP (100);
+		Engine.RunSeconds (6);
+		Assert.Equal (0, GameData.instance.monsters);
 	}
 
 	[Fact]

@@ -130,8 +130,7 @@ public class EnemyTests
 	[Theory]
 	[InlineData (7, 6, true)]
 	[InlineData (0, 6, false)]
-	[InlineData (0, 1, true)]
-	public void ThiefStealsOneKindAndDropsItWhenKilled (int gold, int hp, bool stealableItems)
+	public void ThiefStealsOneKindAndDropsItWhenHit (int gold, int hp, bool stealableItems)
 	{
 		King king = Enter ("Gate A1");
 		king.transform.position = new Vector3 (3, 0, 2);
@@ -149,10 +148,37 @@ public class EnemyTests
 		int lost = (king.GetStatAsInt ("Gold") == gold - 5 ? 1 : 0) + (king.hitpoints == hitpoints - 1 ? 1 : 0) + (Equipped (king) == items - 1 ? 1 : 0);
 		Assert.Equal (1, lost);
 		Assert.Equal (SteeringMode.Flee, thief.GetComponent<SteeringAIControl> ().steeringMode);
-		thief.ReduceHP (100);
+		thief.Hit (king);
 		Engine.RunSeconds (1.5f);
 		Assert.False (thief.GetComponent<ExplodeItems> ().HasCarriedItem ());
 		Assert.True (king.GetStatAsInt ("Gold") >= gold && king.hitpoints == hitpoints && Equipped (king) == items);
+	}
+
+	[Fact]
+	public void AThiefThatTookTheSwordDropsItWhenHitAndIsBeatenWithIt ()
+	{
+		King king = Enter ("Gate A1");
+		king.transform.position = new Vector3 (3, 0, 2);
+		king.SetStat ("Gold", "0");
+		king.hitpoints = 1;
+		foreach (Item item in king.myInventory.GetItemList ())
+		{
+			((EpicItem)item).canBeStolen = item == king.myInventory.GetEquipped (ItemSlot.Weapon);
+		}
+		EpicEnemy thief = RandomTilemap.instance.SpawnEnemy ("Blockold Stealer", new Vector3 (2.4f, 0, 2), true).GetComponent<EpicEnemy> ();
+		thief.OnLevelStarted (true);
+		Engine.RunSeconds (1);
+		Assert.Null (king.myInventory.GetEquipped (ItemSlot.Weapon));
+		thief.Hit (king);
+		Engine.RunSeconds (1.5f);
+		Assert.NotNull (king.myInventory.GetEquipped (ItemSlot.Weapon));
+		for (int i = 0; i < 10 && !thief.isDead; i++)
+		{
+			thief.Hit (king);
+			Engine.RunSeconds (0.5f);
+		}
+		Engine.RunSeconds (2);
+		Assert.True (thief.isDead && Exit.IsOpen ());
 	}
 
 	[Fact]
