@@ -127,22 +127,28 @@ public class EnemyTests
 		Assert.True (king.hitpoints < hitpoints);
 	}
 
+	static EpicEnemy SpawnThief (King king, int gold, int hp, System.Predicate<Item> stealable)
+	{
+		king.transform.position = new Vector3 (3, 0, 2);
+		king.SetStat ("Gold", gold.ToString ());
+		king.hitpoints = hp;
+		foreach (Item item in king.myInventory.GetItemList ())
+		{
+			((EpicItem)item).canBeStolen = stealable (item);
+		}
+		EpicEnemy thief = RandomTilemap.instance.SpawnEnemy ("Blockold Stealer", new Vector3 (2.4f, 0, 2), true).GetComponent<EpicEnemy> ();
+		thief.OnLevelStarted (true);
+		return thief;
+	}
+
 	[Theory]
 	[InlineData (7, 6, true)]
 	[InlineData (0, 6, false)]
 	public void ThiefStealsOneKindAndDropsItWhenHit (int gold, int hp, bool stealableItems)
 	{
 		King king = Enter ("Gate A1");
-		king.transform.position = new Vector3 (3, 0, 2);
-		king.SetStat ("Gold", gold.ToString ());
-		king.hitpoints = hp;
-		foreach (Item item in king.myInventory.GetItemList ())
-		{
-			((EpicItem)item).canBeStolen = stealableItems;
-		}
+		EpicEnemy thief = SpawnThief (king, gold, hp, item => stealableItems);
 		int hitpoints = king.hitpoints, items = Equipped (king);
-		EpicEnemy thief = RandomTilemap.instance.SpawnEnemy ("Blockold Stealer", new Vector3 (2.4f, 0, 2), true).GetComponent<EpicEnemy> ();
-		thief.OnLevelStarted (true);
 		Engine.RunSeconds (1);
 		Assert.True (thief.GetComponent<ObjectCarrier> ().isCarrying);
 		int lost = (king.GetStatAsInt ("Gold") == gold - 5 ? 1 : 0) + (king.hitpoints == hitpoints - 1 ? 1 : 0) + (Equipped (king) == items - 1 ? 1 : 0);
@@ -158,15 +164,7 @@ public class EnemyTests
 	public void AThiefThatTookTheSwordDropsItWhenHitAndIsBeatenWithIt ()
 	{
 		King king = Enter ("Gate A1");
-		king.transform.position = new Vector3 (3, 0, 2);
-		king.SetStat ("Gold", "0");
-		king.hitpoints = 1;
-		foreach (Item item in king.myInventory.GetItemList ())
-		{
-			((EpicItem)item).canBeStolen = item == king.myInventory.GetEquipped (ItemSlot.Weapon);
-		}
-		EpicEnemy thief = RandomTilemap.instance.SpawnEnemy ("Blockold Stealer", new Vector3 (2.4f, 0, 2), true).GetComponent<EpicEnemy> ();
-		thief.OnLevelStarted (true);
+		EpicEnemy thief = SpawnThief (king, 0, 1, item => item == king.myInventory.GetEquipped (ItemSlot.Weapon));
 		Engine.RunSeconds (1);
 		Assert.Null (king.myInventory.GetEquipped (ItemSlot.Weapon));
 		thief.Hit (king);
