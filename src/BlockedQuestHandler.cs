@@ -36,6 +36,7 @@ public class BlockedQuestHandler : EpicQuestHandler
 		if(redyToFinish)
 		{
 			completed = true;
+			EpicData.epicInstance.QuestCompleted(null);
 		}
 	}
 	

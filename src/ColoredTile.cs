@@ -14,7 +14,7 @@ public class ColoredTile : ButtonTile
     /// </summary>
     void Start()
     {
-        handler = (ColoredTilesQuestHandler)EpicData.epicInstance.GetQuestHandler();
+        handler = EpicData.epicInstance.GetQuestHandler() as ColoredTilesQuestHandler;
 
         if (handler != null)
         {

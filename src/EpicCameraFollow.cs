@@ -22,8 +22,8 @@ public class EpicCameraFollow : MonoBehaviour {
     }
     
     /// <summary>
-    /// Static, so the camera offset from the first scene's camera position carries over to later
-    /// rooms.
+    /// Static, so the camera offset from the point followed in the first scene carries over to
+    /// later rooms.
     /// </summary>
     private static Vector3? distance;
     private static Vector3 originalPos;
@@ -44,7 +44,7 @@ public class EpicCameraFollow : MonoBehaviour {
         myTransform = transform;
         originalAngle = myTransform.rotation.eulerAngles.z;
         if (distance == null) {
-            distance = camTransform.position;
+            distance = camTransform.position - Vector3.Lerp(myTransform.position, EpicLevel.currentRoom.cameraMidPoint, EpicLevel.currentRoom.cameraMultiplier);
         }
     }
     

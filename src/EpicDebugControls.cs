@@ -29,8 +29,6 @@ public class EpicDebugControls : BaseControls
 		bool canAttack = false;
 		
 		if(entities != null && entities.Length > 0){
-			// The last targetable entity decides, so an open chest or a non-hitting character
-			// later in the array cancels an earlier valid target.
 			foreach(Entity ent in entities){
 				if(ent.targetable){
 					canAttack = true;
@@ -39,6 +37,9 @@ public class EpicDebugControls : BaseControls
 					}
 					if(ent is EpicCharacter && !(ent as EpicCharacter).anyUseHitting){
 						canAttack = false;
+					}
+					if(canAttack){
+						break;
 					}
 				}
 			}
@@ -218,9 +219,10 @@ public class EpicDebugControls : BaseControls
 			Point goalPoint = RandomTilemap.instance.GetClosestPointTo(goTo);
 			Point fromPoint = new Point(Mathf.RoundToInt(gameCharacter.cachedPosition.x), Mathf.RoundToInt(gameCharacter.cachedPosition.z));
 			GameObject tile = RandomTilemap.instance.GetTile(goalPoint);
-			// The same unwalkable goal test guards both steps; the start is moved first, then the
-			// goal is searched around the new start.
-			if(tile != null && !tile.GetComponent<Tile>().walkable)
+			GameObject startTile = RandomTilemap.instance.GetTile(fromPoint);
+			// An unwalkable start is moved first, then an unwalkable goal is searched around the
+			// new start.
+			if(startTile != null && !startTile.GetComponent<Tile>().walkable)
 			{
 				fromPoint = RandomTilemap.instance.FindFreeTileAround(fromPoint, goalPoint);
 			}

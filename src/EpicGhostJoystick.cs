@@ -129,9 +129,9 @@ public class EpicGhostJoystick : UIGhostJoystick
 	
 	public void SetVisibleAndNonTransparent(){
 		_joystickSprite.hidden = false;
-		_joystickSprite.alphaTo( 0.1f, 0.2f, Easing.Linear.easeIn );
+		_joystickSprite.alphaTo( 0.1f, 1, Easing.Linear.easeIn );
 		actionGhost.hidden = false;
-		actionGhost.alphaTo( 0.1f, 0.2f, Easing.Linear.easeIn );
+		actionGhost.alphaTo( 0.1f, 1, Easing.Linear.easeIn );
 	}
 
 	public void HideUI(bool value){

@@ -95,6 +95,7 @@ public class EpicPuzzleBox : Entity
 		if (transform.position.y > GameData.instance.groundHeight + 1f)
 		{
 			_dropping = true;
+			_grounded = false;
 		}
 		if (transform.position.y < GameData.instance.groundHeight+ 0.1f)
 		{

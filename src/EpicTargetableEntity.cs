@@ -136,6 +136,10 @@ public abstract class EpicTargetableEntity : Entity
 	/// </summary>
 	public static void CheckExistingTargetTables(int gold, ThroneRoomData data)
 	{
+		if (allTargetables == null)
+		{
+			return;
+		}
 		foreach (EpicTargetableEntity allTargetable in allTargetables)
 		{
 			if (gold >= allTargetable.goldNeeded)

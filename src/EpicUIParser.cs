@@ -30,8 +30,9 @@ public class EpicUIParser : UIToolkitParser {
 		stick.maxJoystickMovement = joystickMovement;
 		stick.name = name;
 		stick.SetCenter(position);
-		// Unlike the button, this assumes a current group is set and indexes it directly.
-		stick.group = currentGroups[0];
+		if (currentGroups != null) {
+			stick.group = currentGroups[0];
+		}
 		
 		return stick;
 	}

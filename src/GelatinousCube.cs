@@ -38,7 +38,7 @@ public class GelatinousCube : EpicEnemy {
 			// is overwritten below.
 			var go = (GameObject)Instantiate(gameObject, transform.position + randomOffset, transform.rotation);
 			go.transform.parent = RandomTilemap.instance.transform;
-			go.rigidbody.AddExplosionForce(200, transform.position + randomOffset, 100);
+			go.rigidbody.AddExplosionForce(200, transform.position, 100);
 			GelatinousCube gc = go.GetComponent<GelatinousCube>();
 			gc.OnLevelStarted(true);
 			gc.cloned = true;

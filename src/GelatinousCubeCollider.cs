@@ -148,7 +148,7 @@ public class GelatinousCubeCollider : MonoBehaviour {
 				smod.stat = "Movement Speed Multiplier";
 				currentStatModifiers.Add(character, smod);
 				// The first tick comes one full interval after entering.
-				tickTimes.Add(character, EpicSettings.casual ? casualDamageInterval : damageInterval);
+				tickTimes.Add(character, 0);
 			}
 			smod.modifier = mon;
 		}

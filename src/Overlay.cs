@@ -73,6 +73,7 @@ public class Overlay : MonoBehaviour {
 
         instance.target = target;
         instance.fadeIn = fadeIn;
+        instance.extraTime = -0.5f;
     }
 
     public static bool animating

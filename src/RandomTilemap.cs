@@ -94,7 +94,7 @@ public class RandomTilemap : EpicLevel
         if (target == null)
         {
             			ZenderixDebug.LogWarning("Target is null");
-            return map[from.x, from.y];
+            return from == null ? null : map[from.x, from.y];
         }
 
         return map[target.x, target.y];
@@ -720,9 +720,8 @@ public class RandomTilemap : EpicLevel
                     }
                     if (breakableTiles.Contains(tile.location))
                     {
-                        // The variant is rolled against maxBreakables, not breakableVariations,
-                        // and is saved even when no prefab with that name exists.
-                        int breakableVariationIndex = UnityEngine.Random.Range(1, maxBreakables + 1);
+                        // The variant is saved even when no prefab with that name exists.
+                        int breakableVariationIndex = UnityEngine.Random.Range(1, breakableVariations + 1);
                         string breakableName = "epic_breakables_" + tileset + "_" + breakableVariationIndex;
                         GameObject breakable = (GameObject)Resources.Load("Prefabs/Objects/" + breakableName);
                         if (breakable != null)

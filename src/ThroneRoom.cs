@@ -36,7 +36,7 @@ public class ThroneRoom : EpicLevel
 	void UpdateThrone()
 	{
 		int oldThroneLevel = currentThroneLevel;
-		while (currentThroneLevel < thrones.Length - 1 && goldStash > thronePrices[currentThroneLevel + 1])
+		while (currentThroneLevel < thrones.Length - 1 && goldStash >= thronePrices[currentThroneLevel + 1])
 		{
 			currentThroneLevel++;
 		}

@@ -54,9 +54,10 @@ public class DebugTests
 	public void CameraFollowsTheKing ()
 	{
 		TestGame.Start ("Test");
-		Engine.Run (3);
 		Transform camera = GameObject.Find ("Main Camera").transform;
 		Vector3 start = camera.position;
+		Engine.Run (3);
+		Assert.True (camera.position == start, camera.position.ToString ());
 		GameData.instance.GetPlayer ().transform.position += new Vector3 (-4, 0, 2);
 		Engine.Step ();
 		Assert.True (camera.position == start + new Vector3 (-2, 0, 1), camera.position.ToString ());

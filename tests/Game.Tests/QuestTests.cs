@@ -48,6 +48,17 @@ public class QuestTests
 	}
 
 	[Fact]
+	public void AColoredTileInAnotherQuestsRoomShowsTheXAndGoesDown ()
+	{
+		TestGame.StartAdventure ("Key Castle A1", "Blocked");
+		GameObject tile = (GameObject)Object.Instantiate (Resources.Load ("Prefabs/Tiles/Common/tile_coloredtile"));
+		Engine.Step ();
+		Assert.Empty (Engine.errors);
+		Assert.True (tile.transform.Find ("epic_coloredtile_x").gameObject.activeSelf);
+		Assert.False (tile.transform.Find ("epic_coloredtile_o").gameObject.activeSelf);
+	}
+
+	[Fact]
 	public void SokobanAllButtonsHeldDownCompletes ()
 	{
 		King king = TestGame.StartAdventure ("Key Castle A1", "Sokoban");
@@ -192,7 +203,7 @@ public class QuestTests
 	}
 
 	[Fact]
-	public void BombsGoingOffTogetherBesideAOneHitRockBreakItAndAllGoOff ()
+	public void BombsGoingOffTogetherBesideAOneHitRockBreakItAllGoOffAndTheWayOpens ()
 	{
 		TestGame.StartAdventure ("Key Castle A1", "Blocked");
 		EpicDebugger.instance.immortalKing = true;
@@ -207,6 +218,8 @@ public class QuestTests
 		Engine.Step ();
 		Assert.True (rock == null);
 		Assert.All (bombs, bomb => Assert.True (bomb == null));
+		Engine.Step ();
+		Assert.True (Exit.IsOpen ());
 		Assert.Empty (Engine.errors);
 	}
 

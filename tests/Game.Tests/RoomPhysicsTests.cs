@@ -83,4 +83,22 @@ public class RoomPhysicsTests
 		Walk (king.transform, 2, 2);
 		Assert.True (Exit.IsOpen ());
 	}
+
+	[Fact]
+	public void ALiftedPuzzleBoxSoundsItsLandingWhenItLandsNotWhenItRises ()
+	{
+		TestGame.StartAdventure ("Key Castle A1", "Sokoban");
+		EpicPuzzleBox box = Object.FindObjectOfType<EpicPuzzleBox> ();
+		box.transform.position += Vector3.up * 2;
+		Engine.Step ();
+		AudioSource sound = box.GetComponent<AudioSource> ();
+		Assert.False (sound != null && sound.isPlaying);
+		for (int i = 0; i < 120 && (sound == null || !sound.isPlaying); i++)
+		{
+			Engine.Step ();
+			sound = box.GetComponent<AudioSource> ();
+		}
+		Assert.True (sound.isPlaying);
+		Assert.True (box.transform.position.y < GameData.instance.groundHeight + 0.1f);
+	}
 }

@@ -64,6 +64,22 @@ public class UITests
 	}
 
 	[Fact]
+	public void EachClosingIrisKeepsTheScreenCoveredHalfASecondAfterIt ()
+	{
+		TestGame.Start ("Test");
+		Engine.Run (3);
+		for (int i = 0; i < 2; i++)
+		{
+			Overlay.IrisEffect (Vector2.zero, false);
+			Overlay overlay = UnityEngine.Object.FindObjectOfType<Overlay> ();
+			Engine.RunSeconds (Overlay.effectDuration + 0.25f);
+			Assert.True (overlay.gameObject.activeSelf);
+			Engine.RunSeconds (0.5f);
+			Assert.False (overlay.gameObject.activeSelf);
+		}
+	}
+
+	[Fact]
 	public void PauseMenuStopsTimeAndContinueResumesIt ()
 	{
 		OpenPauseMenu ();
