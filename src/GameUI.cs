@@ -3992,7 +3992,7 @@ public class GameUI : UIBase {
 		Debug.Log ("Show Ending");
 		GameObject obj = new GameObject ("Background");
 		
-		Material material = UIToolkit.instances["Ingame"].material;
+		Material material = (Material)Instantiate (UIToolkit.instances["Ingame"].material);
 		material.mainTexture = (Texture2D)Resources.Load ("GUI/ending_background");
 		
 		obj.AddComponent<MeshRenderer> ();
@@ -4331,7 +4331,7 @@ public class GameUI : UIBase {
 		Debug.Log ("Show Ending");
 		GameObject obj = new GameObject ("Background");
 		
-		Material material = UIToolkit.instances["Ingame"].material;
+		Material material = (Material)Instantiate (UIToolkit.instances["Ingame"].material);
 		material.mainTexture = (Texture2D)Resources.Load ("GUI/ending_background");
 		
 		obj.AddComponent<MeshRenderer> ();

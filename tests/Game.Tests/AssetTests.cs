@@ -77,6 +77,7 @@ public class AssetTests
 		Engine.Step ();
 		Assert.NotNull (Object.FindObjectOfType<Splash> ().guiTexture.texture);
 		King king = TestGame.StartAdventure ("Key Castle A2");
+		Texture atlas = UIToolkit.instances["Ingame"].material.mainTexture;
 		EpicSettings._trial = true;
 		TestGame.KillEnemies ();
 		TestGame.WalkInto (king, "Exit");
@@ -84,6 +85,7 @@ public class AssetTests
 		TestGame.WalkInto (king, "Entrance");
 		Engine.RunSeconds (5);
 		Assert.True (ui.menusOpen);
+		Assert.Same (atlas, UIToolkit.instances["Ingame"].material.mainTexture);
 		Assert.Empty (Engine.errors);
 	}
 

@@ -38,6 +38,7 @@ public class EndingTests
 	public void EndingTypesItsWholeTextAfterTheEndBossThenTheMapOpens ()
 	{
 		TestGame.StartAdventure ("Castle E1");
+		Texture atlas = UIToolkit.instances["Ingame"].material.mainTexture;
 		Assert.Equal ("boss_theme", GameObject.Find ("Music Player").GetComponent<AudioSource> ().clip.name);
 		TestGame.KillEnemies ();
 		Engine.RunSeconds (3);
@@ -46,6 +47,8 @@ public class EndingTests
 		Engine.RunSeconds (24);
 		Assert.NotNull (GameObject.Find ("Epic Pants(Clone)"));
 		Assert.Equal (Strings.Get ("ending"), ui.parser.GetElement<UITextInstance> ("ending_main_text").text);
+		Assert.Same (atlas, UIToolkit.instances["Ingame"].material.mainTexture);
+		Assert.Equal ("ending_background", GameObject.Find ("Background").renderer.material.mainTexture.name);
 		Assert.False (ui.parser.GetElement<UIButton> ("end_ending_restart").hidden);
 		TestGame.Tap ("end_ending_continue");
 		Engine.RunSeconds (3);
