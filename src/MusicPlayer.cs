@@ -42,6 +42,11 @@ public class MusicPlayer : MonoBehaviour {
 			max = 0;
 		}
 
+		if (fadeIn && clip != null) {
+			audio.clip = clip;
+			audio.Play();
+		}
+
 		if (!fadeIn || (fadeIn && !dontFadeInNew)) {
 			for (float t = 0; t < 1; t += Time.deltaTime * multip * speed) {
 				audio.volume = Mathf.Lerp(min, max, t);
@@ -87,6 +92,7 @@ public class MusicPlayer : MonoBehaviour {
 	}
 
 	public static void Stop() {
+		instance.current = null;
 		instance.StartCoroutine(instance.Fade(false, null, 0.5f));
 	}
 	

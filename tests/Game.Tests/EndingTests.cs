@@ -58,10 +58,13 @@ public class EndingTests
 	}
 
 	[Fact]
-	public void LevelMusicFadesInAndTheMusicSettingStopsIt ()
+	public void FirstAndLevelMusicFadeInPlayingAndTheMusicSettingStopsIt ()
 	{
-		TestGame.StartAdventure ("Key Castle A1");
+		TestGame.Start ("Test");
+		Engine.RunSeconds (1);
 		AudioSource music = GameObject.Find ("Music Player").GetComponent<AudioSource> ();
+		Assert.True (music.isPlaying && music.volume < 1);
+		TestGame.EnterAdventure ("Key Castle A1");
 		Assert.Equal ("forest", music.clip.name);
 		Assert.True (music.isPlaying && music.volume < 1);
 		Engine.RunSeconds (4);
