@@ -4419,7 +4419,7 @@ public class GameUI : UIBase {
 		
 		while (! notificationsClosed) {
 			if (Input.GetMouseButtonUp (0)) {
-				if (quadRect.Contains (Input.mousePosition)) {
+				if (quadRect.Contains (Input.mousePosition) && lines.Length > 1) {
 					Debug.Log (lines[1]);
 					Application.OpenURL (lines[1]);
 					notificationsClosed = true;

@@ -40,7 +40,7 @@ public class NotificationOrb : EpicTargetableEntity {
 			StartCoroutine((UIBase.instance as GameUI).ShowNotification());
 			notificationsAvailable = false;
 
-			lastReadNotification = notificationID;
+			lastReadNotification = Mathf.Max(lastReadNotification, notificationID);
 
 			PlayerPrefs.SetInt("lastReadNotification", lastReadNotification);
 

@@ -130,7 +130,7 @@ public class ThroneRoomTests
 	}
 
 	[Fact]
-	public void NewsOrbShowsANewNotificationWithItsImageAndLinkOnce ()
+	public void NewsOrbShowsANewNotificationOnceAndReopensAReadOneWithoutALink ()
 	{
 		string lines = Path.GetTempFileName ();
 		File.WriteAllText (lines, "logo-SD.png\nhttps://news.example/pack\n2\n");
@@ -154,9 +154,19 @@ public class ThroneRoomTests
 			Assert.Contains ("OpenURL: https://news.example/pack", log.ToString ());
 			Assert.False (ui.menusOpen);
 			Assert.Equal (2, PlayerPrefs.GetInt ("lastReadNotification"));
-			Enter (0, () => PlayerPrefs.SetInt ("lastReadNotification", 2));
+			king = Enter (0, () => PlayerPrefs.SetInt ("lastReadNotification", 2));
 			orb = Object.FindObjectOfType<NotificationOrb> ();
 			Assert.False (Until (() => orb.GetComponentInChildren<ParticleSystem> ().isPlaying, 0.5f));
+			File.WriteAllText (lines, "logo-SD.png");
+			Hit (king, orb);
+			Assert.True (Until (() => Array.Exists (Object.FindObjectsOfType<MeshRenderer> (), r => r.material.mainTexture != null && r.material.mainTexture.width == 400)));
+			Engine.SetMouse (new Vector3 (Screen.width / 2, Screen.height / 2, 0), 0, true);
+			Engine.Step ();
+			Engine.SetMouse (new Vector3 (Screen.width / 2, Screen.height / 2, 0), 0, false);
+			Engine.Step ();
+			TestGame.Tap ("close_notifications");
+			Engine.Run (2);
+			Assert.False (ui.menusOpen);
 		}
 		File.Delete (lines);
 		Assert.Empty (Engine.errors);
