@@ -1820,7 +1820,7 @@ public class GameUI : UIBase {
 
 	private void AnimateDirectionArrow () {
 		if (directionArrow != null) {
-			float offset = Mathf.PingPong(Time.time * 30f, directionArrow.width / 4 * -directionArrowDirection);
+			float offset = Mathf.PingPong(Time.time * 30f, directionArrow.width / 4) * -directionArrowDirection;
 			directionArrow.position = directionArrowPosition + new Vector3(offset, 0, 0);
 		}
 	}
@@ -2680,6 +2680,7 @@ public class GameUI : UIBase {
 			StartCoroutine(PopInFanfare(root, centerText, false, effect));
 		} else {
 			root.hidden = true;
+			Destroy (effect);
 		}
 	}
 	
