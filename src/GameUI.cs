@@ -1820,7 +1820,7 @@ public class GameUI : UIBase {
 
 	private void AnimateDirectionArrow () {
 		if (directionArrow != null) {
-			float offset = Mathf.PingPong(Time.time * 30f, directionArrow.width / 4 * -directionArrowDirection);
+			float offset = Mathf.PingPong(Time.time * 30f, directionArrow.width / 4) * -directionArrowDirection;
 			directionArrow.position = directionArrowPosition + new Vector3(offset, 0, 0);
 		}
 	}
@@ -2680,6 +2680,7 @@ public class GameUI : UIBase {
 			StartCoroutine(PopInFanfare(root, centerText, false, effect));
 		} else {
 			root.hidden = true;
+			Destroy (effect);
 		}
 	}
 	
@@ -3992,7 +3993,7 @@ public class GameUI : UIBase {
 		Debug.Log ("Show Ending");
 		GameObject obj = new GameObject ("Background");
 		
-		Material material = UIToolkit.instances["Ingame"].material;
+		Material material = (Material)Instantiate (UIToolkit.instances["Ingame"].material);
 		material.mainTexture = (Texture2D)Resources.Load ("GUI/ending_background");
 		
 		obj.AddComponent<MeshRenderer> ();
@@ -4331,7 +4332,7 @@ public class GameUI : UIBase {
 		Debug.Log ("Show Ending");
 		GameObject obj = new GameObject ("Background");
 		
-		Material material = UIToolkit.instances["Ingame"].material;
+		Material material = (Material)Instantiate (UIToolkit.instances["Ingame"].material);
 		material.mainTexture = (Texture2D)Resources.Load ("GUI/ending_background");
 		
 		obj.AddComponent<MeshRenderer> ();
@@ -4419,7 +4420,7 @@ public class GameUI : UIBase {
 		
 		while (! notificationsClosed) {
 			if (Input.GetMouseButtonUp (0)) {
-				if (quadRect.Contains (Input.mousePosition)) {
+				if (quadRect.Contains (Input.mousePosition) && lines.Length > 1) {
 					Debug.Log (lines[1]);
 					Application.OpenURL (lines[1]);
 					notificationsClosed = true;
