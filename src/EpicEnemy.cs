@@ -269,9 +269,9 @@ public class EpicEnemy : EpicCharacter
 			switch (myHat) {
 				case EpicEnemyHat.Witch:
 					castTimeElapsed += Time.deltaTime;
-						// Each interval there is a castProbability chance to cast; after a cast
-						// the timer starts at minus the spell duration, pushing the next cast
-						// back.
+						// Each interval there is a castProbability chance to cast; a fireball's
+						// cast sets the timer to minus its wait, and after a cast the timer starts
+						// at minus the spell duration, pushing the next cast back.
 						if(castTimeElapsed > castInterval) {
 						castTimeElapsed = 0;
 						if(Random.value < castProbability) {
@@ -335,7 +335,8 @@ public class EpicEnemy : EpicCharacter
 		if(isFireball){
 			// Waits the slowed animation length times castTime: a 1 second animation at speed 0.3
 			// and castTime 1.85 waits about 6.2 seconds.
-			yield return new WaitForSeconds((animation[baseAttack.attackAnimationName].length / castSpeed) * castTime);
+			castTimeElapsed = -(animation[baseAttack.attackAnimationName].length / castSpeed) * castTime;
+			yield return new WaitForSeconds(-castTimeElapsed);
 		}
 		// A hit during the wait cancels the spell, and the interrupt flag is cleared for the next
 		// cast.

@@ -259,7 +259,7 @@ public class SteeringAIControl : EpicEnemyControls
         Vector2 zero = Vector2.zero;
         if (!isCharging)
         {
-            timeElapsedSinceLastChargeCheck += Time.deltaTime;
+            timeElapsedSinceLastChargeCheck += timeElapsedSinceLastTargetUpdate;
         }
         bool flag = false;
         if (timeElapsedSinceLastChargeCheck > chargeCheckInterval)
@@ -423,7 +423,7 @@ public class SteeringAIControl : EpicEnemyControls
     {
         EpicTile component = RandomTilemap.instance.GetFurthestTileFrom(target.cachedPosition).GetComponent<EpicTile>();
         Point location = new Point(Mathf.RoundToInt(gameCharacter.cachedPosition.x), Mathf.RoundToInt(gameCharacter.cachedPosition.z));
-        timeSinceLastPathUpdate += Time.deltaTime;
+        timeSinceLastPathUpdate += timeElapsedSinceLastTargetUpdate;
         if (timeSinceLastPathUpdate > 1f)
         {
             avoidPath = RandomTilemap.instance.GetPath(location, component.location);
@@ -694,6 +694,10 @@ public class SteeringAIControl : EpicEnemyControls
         // Starts idle when the target is outside aggro range; the idle branch then waits for the
         // target to come in range.
         idle = !IsTargetInAggroRange();
+        if (idle)
+        {
+            nextIdleLength = Random.Range(minIdleTime, maxIdleTime);
+        }
         lastVector = new Vector2(base.transform.forward.x, base.transform.forward.z);
     }
 

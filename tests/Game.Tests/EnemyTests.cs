@@ -73,6 +73,8 @@ public class EnemyTests
 	{
 		King king = Enter ("Gate A1", "Goblin Witch");
 		EpicEnemy witch = Place (king, new Vector3 (3, 0, 1), new Vector3 (2, 0, 1));
+		witch.castProbability = 0;
+		witch.GetComponent<SteeringAIControl> ().chargeCheckInterval = 100;
 		king.transform.rotation = Quaternion.Euler (0, 270, 0);
 		Engine.RunSeconds (3);
 		float watched = Distance (witch, king.transform.position);
@@ -91,14 +93,38 @@ public class EnemyTests
 		SteeringAIControl ai = witch.GetComponent<SteeringAIControl> ();
 		System.Reflection.FieldInfo probability = typeof(SteeringAIControl).GetField ("chargeProbability", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
 		probability.SetValue (ai, 1f);
-		ai.chargeCheckInterval = 0;
-		Engine.RunSeconds (0.6f);
+		Engine.RunSeconds (1.2f);
 		Assert.Equal (SteeringMode.Seek, ai.steeringMode);
 		Assert.Equal (2, witch.GetStatAsFloat ("Movement Speed"));
 		probability.SetValue (ai, 0f);
 		Engine.RunSeconds (1.5f);
 		Assert.Equal (SteeringMode.FleeUnderGaze, ai.steeringMode);
 		Assert.Equal (1, witch.GetStatAsFloat ("Movement Speed"));
+	}
+
+	[Fact]
+	public void FleeTakesThePathToTheTileFurthestFromTheKing ()
+	{
+		King king = Enter ("Gate A1", "Derp Goblin");
+		EpicEnemy goblin = Place (king, new Vector3 (3, 0, 2), new Vector3 (2, 0, 2), "Flee");
+		goblin.GetComponent<SteeringAIControl> ().fleeDistance = 5;
+		Engine.RunSeconds (6);
+		Assert.True (Distance (goblin, new Vector3 (0, 0, 0)) < 1f);
+	}
+
+	[Fact]
+	public void AGoblinStartedOutOfAggroRangeWaitsForTheKingToComeNear ()
+	{
+		King king = Enter ("Gate A1");
+		king.transform.position = new Vector3 (3, 0, 2);
+		EpicEnemy goblin = RandomTilemap.instance.SpawnEnemy ("Derp Goblin", new Vector3 (0, 0, 0), true).GetComponent<EpicEnemy> ();
+		goblin.SetStat ("Aggro Range", "2");
+		goblin.OnLevelStarted (true);
+		Engine.RunSeconds (3);
+		Assert.True (Distance (goblin, new Vector3 (0, 0, 0)) < 0.1f);
+		king.transform.position = new Vector3 (1, 0, 1);
+		Engine.RunSeconds (4);
+		Assert.True (Distance (goblin, new Vector3 (0, 0, 0)) > 0.5f);
 	}
 
 	[Fact]
@@ -277,6 +303,26 @@ public class EnemyTests
 		}
 		Engine.Step ();
 		return witch;
+	}
+
+	[Fact]
+	public void AWitchStartsNoSecondCastWhileAFireballIsBeingCast ()
+	{
+		King king = Enter ("Gate A1", "Goblin Witch");
+		EpicEnemy witch = Place (king, new Vector3 (0, 0, 2), new Vector3 (3, 0, 0));
+		witch.castOrder = new string[] { "_fireball" };
+		witch.castProbability = 1;
+		witch.castTime = 1.85f;
+		witch.castInterval = 0;
+		Engine.Step ();
+		witch.castInterval = 5;
+		HashSet<EpicSpell> spells = new HashSet<EpicSpell> ();
+		for (int i = 0; i < 360; i++)
+		{
+			Engine.Step ();
+			spells.UnionWith (Object.FindObjectsOfType<EpicSpell> ());
+		}
+		Assert.Single (spells);
 	}
 
 	[Fact]
