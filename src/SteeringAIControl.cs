@@ -523,7 +523,7 @@ public class SteeringAIControl : EpicEnemyControls
 
     /// <summary>
     /// Direction away from the position. If a 3x-frame step would leave levelBoundaries, the
-    /// offending component is replaced by the distance to that edge.
+    /// offending component is replaced by the signed offset to that edge.
     /// </summary>
     private Vector2 Flee(Vector3 targetPosition3)
     {
@@ -542,7 +542,7 @@ public class SteeringAIControl : EpicEnemyControls
                 }
                 else
                 {
-                    vector.x = vector3.x - levelBoundaries.xMin;
+                    vector.x = levelBoundaries.xMin - vector3.x;
                 }
             }
             if (vector3.y + vector.y > levelBoundaries.yMax || vector3.y + vector.y < levelBoundaries.yMin)
@@ -553,7 +553,7 @@ public class SteeringAIControl : EpicEnemyControls
                 }
                 else
                 {
-                    vector.y = vector3.y - levelBoundaries.yMin;
+                    vector.y = levelBoundaries.yMin - vector3.y;
                 }
             }
         }
@@ -636,7 +636,7 @@ public class SteeringAIControl : EpicEnemyControls
     {
         if (go.collider != null)
         {
-            return base.collider.bounds.max.x;
+            return go.collider.bounds.extents.x;
         }
         if (go.GetComponent<CharacterController>() != null)
         {
@@ -661,11 +661,11 @@ public class SteeringAIControl : EpicEnemyControls
                 if (localPosition.x >= 0f && localPosition.x < boxLength)
                 {
                     float num2 = CalculateBoundingRadius(current) + (boxWidth / 2f);
-                    if (current.transform.position.z < num2)
+                    if (Mathf.Abs(localPosition.z) < num2)
                     {
                         float x = localPosition.x;
                         float z = localPosition.z;
-                        float num3 = Mathf.Sqrt(num2 * num2 - z * x);
+                        float num3 = Mathf.Sqrt(num2 * num2 - z * z);
                         float num4 = x * x + z * z;
                         float num5 = num4 - num3;
                         if (num5 <= 0f)
