@@ -60,7 +60,7 @@ public class EpicBomb : CarryableEntity {
             fuseRotation = fuse.localRotation.eulerAngles;
         }
         // Each bomb picks its fuse length once, in Awake. Reuse from the pool keeps the same
-        // length and only resets the elapsed time.
+        // length and only resets the elapsed time and the exploded flag.
         detonationTime = Random.Range(minDetonationTime, maxDetonationTime);
     }
 
@@ -76,6 +76,7 @@ public class EpicBomb : CarryableEntity {
 
     void OnEnable() {
         elapsedTime = 0f;
+        exploded = false;
 
         Renderer[] renderers = transform.FindComponents<Renderer>();
         foreach(Renderer r in renderers) {
@@ -100,13 +101,16 @@ public class EpicBomb : CarryableEntity {
         }
         fuseAngle = Mathf.Lerp(0f, 90f, elapsedTime / detonationTime);
         fuseRotation.y = fuseAngle;
-        fuse.localRotation = Quaternion.Euler(fuseRotation);
+        if (fuse != null) {
+            fuse.localRotation = Quaternion.Euler(fuseRotation);
+        }
         if (elapsedTime > detonationTime) {
             Explode();
         }
     }
 
     public void Explode() {
+        exploded = true;
         GameObject expl = (GameObject)Instantiate(explosionEffect, transform.position, Quaternion.identity);
         SoundManager.PlaySound(expl, explodeSound, false, 0f);
 

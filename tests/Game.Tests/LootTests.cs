@@ -119,4 +119,41 @@ public class LootTests
 		Assert.False (box.isOpen);
 		Assert.Equal ("", string.Join ("\n", Engine.errors));
 	}
+
+	static EpicBomb[] TwoBombs (King king)
+	{
+		Chest box = RandomTilemap.instance.SpawnChest ((GameObject)Resources.Load ("Prefabs/Objects/epic_bombbox"), Vector3.zero, true).GetComponent<Chest> ();
+		box.Hit (king);
+		box.Hit (king);
+		return RandomTilemap.instance.GetComponentsInChildren<EpicBomb> ();
+	}
+
+	[Fact]
+	public void BombOnItsTimerAndTheBombItSetsOffGoOffOnceAndChainAgainWhenReused ()
+	{
+		King king = TestGame.StartAdventure ("Gold Chest A1", "TreasureRoom");
+		EpicDebugger.instance.immortalKing = true;
+		TwoBombs (king);
+		Engine.RunSeconds (12.5f);
+		GameObject[] reused = new GameObject[3];
+		for (int i = 0; i < reused.Length; i++)
+		{
+			reused[i] = ObjectPool.Instantiate ("Prefabs/Objects/epic_bomb", new Vector3 (0.5f * i, 0, 2), Quaternion.identity);
+		}
+		Assert.Equal (3, reused.Distinct ().Count ());
+		reused[0].GetComponent<EpicBomb> ().Explode ();
+		Assert.All (reused, bomb => Assert.False (bomb.activeSelf));
+		Assert.Equal ("", string.Join ("\n", Engine.errors));
+	}
+
+	[Fact]
+	public void BombWithoutAFuseGoesOffOnItsTimer ()
+	{
+		TestGame.StartAdventure ("Gold Chest A1");
+		EpicBomb bomb = ObjectPool.Instantiate ("Prefabs/Objects/epic_bomb", new Vector3 (0, 0, 2), Quaternion.identity).GetComponent<EpicBomb> ();
+		bomb.fuse = null;
+		Engine.RunSeconds (12.5f);
+		Assert.False (bomb.gameObject.activeSelf);
+		Assert.Equal ("", string.Join ("\n", Engine.errors));
+	}
 }
