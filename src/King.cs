@@ -384,9 +384,9 @@ public class King : EpicCharacter
 			if(item.rigidbody != null) Destroy(item.rigidbody);
 			if(item.collider != null) Destroy(item.collider);
 
-			EpicItem equipped = myInventory.GetEquipped(epicItem.slot) as EpicItem;
+			EpicItem equipped = myInventory.GetEquipped(item.slot) as EpicItem;
 
-			if(equipped == null || equipped.tier <= epicItem.tier)
+			if(equipped == null || epicItem == null || equipped.tier <= epicItem.tier)
 			{
 				myInventory.Add(item);
 				UpdateGearLevels();

@@ -156,4 +156,16 @@ public class LootTests
 		Assert.False (bomb.gameObject.activeSelf);
 		Assert.Equal ("", string.Join ("\n", Engine.errors));
 	}
+
+	[Fact]
+	public void KingWalkingOverAPlainItemWearsIt ()
+	{
+		King king = TestGame.StartAdventure ("Gold Chest A1");
+		Item helm = new GameObject ("plain_helm", typeof(SphereCollider), typeof(Rigidbody)).AddComponent<Item> ();
+		helm.slot = ItemSlot.Helm;
+		helm.transform.position = new Vector3 (0, 0, 2);
+		WalkOver (king, helm);
+		Assert.Same (helm, king.myInventory.GetEquipped (ItemSlot.Helm));
+		Assert.Equal ("", string.Join ("\n", Engine.errors));
+	}
 }
