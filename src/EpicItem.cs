@@ -146,8 +146,11 @@ public class EpicItem : Item
 		{
 			foreach (GameObject o in effectObjects)
 			{
-				Debug.Log("Destroying " + o.name);
-				Destroy(o);
+				if (o != null)
+				{
+					Debug.Log("Destroying " + o.name);
+					Destroy(o);
+				}
 			}
 		}
 	}

@@ -168,4 +168,20 @@ public class LootTests
 		Assert.Same (helm, king.myInventory.GetEquipped (ItemSlot.Helm));
 		Assert.Equal ("", string.Join ("\n", Engine.errors));
 	}
+
+	[Fact]
+	public void SwordSwungOnceTakesItsOneEffectAlongWhenDestroyed ()
+	{
+		King king = TestGame.StartAdventure ("Gold Chest A1", "TreasureRoom");
+		EpicItem sword = (EpicItem)king.GetWeapon ();
+		GameObject effect = (GameObject)Resources.Load ("Prefabs/Objects/effect_explosion");
+		sword.effectPrefabs = new GameObject[] { effect, effect };
+		sword.effectRoot = EpicItem.EffectRoot.Character;
+		TestGame.Press (KeyCode.Space);
+		Assert.Single (Object.FindObjectsOfType<Transform> (), t => t.name == "effect_explosion(Clone)");
+		Object.Destroy (sword.gameObject);
+		Engine.Step ();
+		Assert.DoesNotContain (Object.FindObjectsOfType<Transform> (), t => t.name == "effect_explosion(Clone)");
+		Assert.Equal ("", string.Join ("\n", Engine.errors));
+	}
 }
