@@ -296,6 +296,9 @@ public class UpgradeData
 				trackProgress[gear] = 0;
 			
 		}
+
+		if(acquiredItems != null)
+			acquiredItems.Clear();
 	}
 
 	/// <summary>

@@ -93,6 +93,27 @@ public class ThroneRoomTests
 	}
 
 	[Fact]
+	public void AClosedMenusTierItemIsNotGivenByALaterAccept ()
+	{
+		King king = Enter (0);
+		king.SetStat ("Gold", "1000");
+		EpicAnvil anvil = Object.FindObjectOfType<EpicAnvil> ();
+		Hit (king, anvil);
+		for (int i = 0; i < 5; i++)
+		{
+			TestGame.Tap ("upgrade_sword");
+		}
+		TestGame.Tap ("close_upgrades");
+		Engine.RunSeconds (1);
+		Hit (king, anvil);
+		TestGame.Tap ("upgrade_shield");
+		TestGame.Tap ("accept_upgrades");
+		Engine.RunSeconds (1);
+		Assert.Equal ("epic_sword_t1", king.GetWeapon ().name);
+		Assert.Empty (Engine.errors);
+	}
+
+	[Fact]
 	public void CollectionAreaMovesCarriedGoldIntoTheStashAndTheRoomFollows ()
 	{
 		King king = Enter (480);
