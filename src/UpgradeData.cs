@@ -276,7 +276,7 @@ public class UpgradeData
 				if(!upgradeStats.ContainsKey(gear))
 					upgradeStats.Add(gear, new float[trackLength+1]);
 
-				upgradeStats[gear][r] = float.Parse(rowSplit[c]);
+				upgradeStats[gear][r] = float.Parse(rowSplit[c], System.Globalization.CultureInfo.InvariantCulture);
 			}
 
 			

@@ -114,6 +114,25 @@ public class ThroneRoomTests
 	}
 
 	[Fact]
+	public void UpgradeStatsReadTheSameWhereACommaIsTheDecimalSeparator ()
+	{
+		System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
+		System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo ("de-DE");
+		try
+		{
+			King king = Enter (0);
+			king.SetStat ("Gold", "50");
+			Hit (king, Object.FindObjectOfType<EpicAnvil> ());
+			TestGame.Tap ("upgrade_shield");
+			Assert.Equal ("05%", ui.parser.GetElement<UITextInstance> ("upgrade_stat_shield").text);
+		}
+		finally
+		{
+			System.Globalization.CultureInfo.CurrentCulture = culture;
+		}
+	}
+
+	[Fact]
 	public void CollectionAreaMovesCarriedGoldIntoTheStashAndTheRoomFollows ()
 	{
 		King king = Enter (480);
