@@ -173,7 +173,7 @@ public class EpicBoss : EpicEnemy {
             trapHandler.QuestCompleted();
         }
         // Achievement for beating the boss while left on exactly 1 hitpoint.
-        if (GameData.instance.GetPlayer().hitpoints == 1) {
+        if (GameData.instance.GetPlayer() != null && GameData.instance.GetPlayer().hitpoints == 1) {
             SocialWrapper.CompleteAchivement("DW_EPIC_ADVENTURE_ONE_HP_BOSS");
         }
         if (trapHandler != null) {
