@@ -200,9 +200,9 @@ public class Collectible : MonoBehaviour
         {
             Vector3 aTarget = myCollector.myTransform.position + new Vector3(0f, 0.3f, 0f);
             
-            // Slerp with a factor of deltaTime times speed closes a fixed share of the remaining
+            // Lerp with a factor of deltaTime times speed closes a fixed share of the remaining
             // gap each frame, so the item slows as it nears the collector.
-            myTransform.position = Vector3.Slerp(myTransform.position, aTarget, Time.deltaTime * EpicData.epicInstance.collectibleSuctionSpeed);
+            myTransform.position = Vector3.Lerp(myTransform.position, aTarget, Time.deltaTime * EpicData.epicInstance.collectibleSuctionSpeed);
 
             // Within about 0.22 units of the target (squared distance 0.05), the item counts as
             // collected.
@@ -245,7 +245,7 @@ public class Collectible : MonoBehaviour
 
         foreach(Collectible c in collectibles)
         {
-            if (c.transform.parent == RandomTilemap.instance.transform && Vector3.Distance(c.transform.position, position) < minimumDistance)
+            if (RandomTilemap.instance != null && c.transform.parent == RandomTilemap.instance.transform && Vector3.Distance(c.transform.position, position) < minimumDistance)
             {
                 minimumDistance = Vector3.Distance(c.transform.position, position);
                 retVal = c;
