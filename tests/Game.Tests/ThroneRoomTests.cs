@@ -93,6 +93,46 @@ public class ThroneRoomTests
 	}
 
 	[Fact]
+	public void AClosedMenusTierItemIsNotGivenByALaterAccept ()
+	{
+		King king = Enter (0);
+		king.SetStat ("Gold", "1000");
+		EpicAnvil anvil = Object.FindObjectOfType<EpicAnvil> ();
+		Hit (king, anvil);
+		for (int i = 0; i < 5; i++)
+		{
+			TestGame.Tap ("upgrade_sword");
+		}
+		TestGame.Tap ("close_upgrades");
+		Engine.RunSeconds (1);
+		Hit (king, anvil);
+		TestGame.Tap ("upgrade_shield");
+		TestGame.Tap ("accept_upgrades");
+		Engine.RunSeconds (1);
+		Assert.Equal ("epic_sword_t1", king.GetWeapon ().name);
+		Assert.Empty (Engine.errors);
+	}
+
+	[Fact]
+	public void UpgradeStatsReadTheSameWhereACommaIsTheDecimalSeparator ()
+	{
+		System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
+		System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo ("de-DE");
+		try
+		{
+			King king = Enter (0);
+			king.SetStat ("Gold", "50");
+			Hit (king, Object.FindObjectOfType<EpicAnvil> ());
+			TestGame.Tap ("upgrade_shield");
+			Assert.Equal ("05%", ui.parser.GetElement<UITextInstance> ("upgrade_stat_shield").text);
+		}
+		finally
+		{
+			System.Globalization.CultureInfo.CurrentCulture = culture;
+		}
+	}
+
+	[Fact]
 	public void CollectionAreaMovesCarriedGoldIntoTheStashAndTheRoomFollows ()
 	{
 		King king = Enter (480);
