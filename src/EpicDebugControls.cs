@@ -29,6 +29,8 @@ public class EpicDebugControls : BaseControls
 		bool canAttack = false;
 		
 		if(entities != null && entities.Length > 0){
+			// The last targetable entity decides, so an open chest or a non-hitting character
+			// later in the array cancels an earlier valid target.
 			foreach(Entity ent in entities){
 				if(ent.targetable){
 					canAttack = true;
@@ -37,9 +39,6 @@ public class EpicDebugControls : BaseControls
 					}
 					if(ent is EpicCharacter && !(ent as EpicCharacter).anyUseHitting){
 						canAttack = false;
-					}
-					if(canAttack){
-						break;
 					}
 				}
 			}
