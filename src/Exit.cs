@@ -160,26 +160,26 @@ public class Exit : MonoBehaviour
 			OpenGate(open ? 1 : (-1));
 		}
 		activate = open;
-		string text = openSound;
+		string soundName = openSound;
 		if (activate)
 		{
-			text += "-open";
+			soundName += "-open";
 		}
 		else
 		{
-			text += "-close";
+			soundName += "-close";
 		}
 		// The sound name is built from parts, for example "door-open-level" or
 		// "door-close-throne-room".
 		if (throne)
 		{
-			text += "-throne-room";
+			soundName += "-throne-room";
 		}
 		else if (openSound.Contains("door"))
 		{
-			text += "-level";
+			soundName += "-level";
 		}
-		SoundManager.PlaySound(base.gameObject, text, loop: false, 0f);
+		SoundManager.PlaySound(base.gameObject, soundName, loop: false, 0f);
 	}
 
 	private static void SetOpen(bool entry, bool exit)
@@ -228,8 +228,7 @@ public class Exit : MonoBehaviour
 
 	public static void PlayAnim(string animName)
 	{
-		Animation[] array = current.animations;
-		foreach (Animation animation in array)
+		foreach (Animation animation in current.animations)
 		{
 			animation[animName].normalizedTime = 0f;
 			animation[animName].speed = 1f;
@@ -240,8 +239,7 @@ public class Exit : MonoBehaviour
 	private void OpenGate(float speed = 1f)
 	{
 		FadeRays(speed > 0f);
-		Animation[] array = animations;
-		foreach (Animation animation in array)
+		foreach (Animation animation in animations)
 		{
 			foreach (AnimationState item in animation)
 			{
@@ -280,7 +278,7 @@ public class Exit : MonoBehaviour
 				// Leaving through the entry gate builds a gate; leaving through the current exit
 				// does not.
 				bool createGate = this != current;
-				NextLocation state = (NextLocation)(createGate ? 0 : 2);
+				NextLocation state = createGate ? NextLocation.ThroneRoom : NextLocation.WorldMap;
 				EpicData.epicInstance.RestartGame(base.transform.parent.gameObject, state, createGate, false);
 				King.Save(true);
 				GameData.instance.Reset();
@@ -302,15 +300,15 @@ public class Exit : MonoBehaviour
 			}
 		}
 		// Enemies that walk into any gate drop what they carry and are removed.
-		EpicEnemy component = collider.GetComponent<EpicEnemy>();
-		if (component != null)
+		EpicEnemy enemy = collider.GetComponent<EpicEnemy>();
+		if (enemy != null)
 		{
-			ObjectCarrier component2 = component.GetComponent<ObjectCarrier>();
-			if (component2 != null)
+			ObjectCarrier carrier = enemy.GetComponent<ObjectCarrier>();
+			if (carrier != null)
 			{
-				component2.ReturnItem();
+				carrier.ReturnItem();
 			}
-			component.Die(disappear: true);
+			enemy.Die(disappear: true);
 			UnityEngine.Object.Destroy(collider.gameObject);
 		}
 	}
