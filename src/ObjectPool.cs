@@ -59,14 +59,14 @@ public class ObjectPool : ScriptableObject {
         if (instance.scenePool.ContainsKey(path))
         {
             //if it contains the path of our object, add it to the array of that kind of object
-            GameObject[] array = instance.scenePool[path];
+            GameObject[] slots = instance.scenePool[path];
 
             for(int i = 0; i < instance.poolSize; i++)
             {
                 //place it as soon as we find a spot available
-                if(array[i] == null)
+                if(slots[i] == null)
                 {
-                    array[i] = gameObject;
+                    slots[i] = gameObject;
                     return;
                 }
             }
@@ -77,11 +77,11 @@ public class ObjectPool : ScriptableObject {
         else
         {
             //if it's the first time we have a kind of object, create an array and set it's first object
-            GameObject[] array = new GameObject[instance.poolSize];
+            GameObject[] slots = new GameObject[instance.poolSize];
             // The first return of a path creates its array with every other slot empty.
-            array[0] = gameObject;
+            slots[0] = gameObject;
 
-            instance.scenePool.Add(path, array);
+            instance.scenePool.Add(path, slots);
 
         }
     }
@@ -90,20 +90,20 @@ public class ObjectPool : ScriptableObject {
     {
         if (scenePool.ContainsKey(path))
         {
-            GameObject[] array = scenePool[path];
+            GameObject[] slots = scenePool[path];
 
             for (int i = 0; i < poolSize; i++)
             {
                 //place it as soon as we find a spot available
-                if (array[i] != null)
+                if (slots[i] != null)
                 {
-                    GameObject foundObject = array[i];
+                    GameObject foundObject = slots[i];
                     foundObject.SetActive(true);
                     // Detaching from the inactive root is required, otherwise the object would
                     // stay hidden despite SetActive(true).
                     foundObject.transform.parent = null;
                     // Clearing the slot lets a later return refill it.
-                    array[i] = null;
+                    slots[i] = null;
                     return foundObject;
                 }
             }
