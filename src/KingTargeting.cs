@@ -92,11 +92,11 @@ public class KingTargeting : BaseTargeting
 
 		// Debug rays show the arc edges. They start one character size behind the centre and reach
 		// range + size.
-		Vector3 dir1 = transform.forward * (range + gameCharacter.size);
-		Vector3 dir2 = Quaternion.Euler(0, angle/2f, 0) * dir1;
-		Vector3 dir3 = Quaternion.Euler(0, -angle/2f, 0) * dir1;
-		Debug.DrawRay(transform.position + transform.forward * (-gameCharacter.size), (dir2), Color.blue);
-		Debug.DrawRay(transform.position + transform.forward * (-gameCharacter.size), (dir3), Color.blue);
+		Vector3 reach = transform.forward * (range + gameCharacter.size);
+		Vector3 rightEdge = Quaternion.Euler(0, angle/2f, 0) * reach;
+		Vector3 leftEdge = Quaternion.Euler(0, -angle/2f, 0) * reach;
+		Debug.DrawRay(transform.position + transform.forward * (-gameCharacter.size), (rightEdge), Color.blue);
+		Debug.DrawRay(transform.position + transform.forward * (-gameCharacter.size), (leftEdge), Color.blue);
 	}
 
 	public float angle = 60;
