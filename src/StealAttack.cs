@@ -160,17 +160,17 @@ public class StealAttack : EpicAttack
 
 		// Walked from the last size down, taking the first size that fits the gold; assumes sizes
 		// ascend, e.g. sizes 1,5,10 with 7 gold take 5 and leave 2.
-		NumberStringPair[] nsp = EpicData.epicInstance.collectibleSizes;
+		NumberStringPair[] sizes = EpicData.epicInstance.collectibleSizes;
 		
 		string prefabName = "collectible_treasure_";
 		
-		for (int i=nsp.Length-1; i>=0; i--)
+		for (int i=sizes.Length-1; i>=0; i--)
 		{
-			if (nsp[i].number <= treasure)
+			if (sizes[i].number <= treasure)
 			{
-				treasure -= nsp[i].number;
+				treasure -= sizes[i].number;
 
-				prefabName += nsp[i].name;
+				prefabName += sizes[i].name;
 				break;
 			}
 		}
