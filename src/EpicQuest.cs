@@ -84,10 +84,10 @@ public class EpicQuest : ScriptableObject
 		{
 			return true;
 		}
-		foreach (string cs in excludeFromTilesets)
+		foreach (string excluded in excludeFromTilesets)
 		{
 			// Tileset names are matched without case.
-			if (tileset.ToLower() == cs.ToLower())
+			if (tileset.ToLower() == excluded.ToLower())
 			{
 				return false;
 			}
