@@ -43,9 +43,9 @@ public class ThroneRoom : EpicLevel
 
 		if (currentThroneLevel != oldThroneLevel)
 		{
-			Transform t = sceneThrone.transform.parent;
+			Transform throneParent = sceneThrone.transform.parent;
 			GameObject newThrone = Instantiate(thrones[currentThroneLevel]) as GameObject;
-			newThrone.transform.parent = t;
+			newThrone.transform.parent = throneParent;
 			newThrone.transform.localPosition = sceneThrone.transform.localPosition;
 			newThrone.transform.localRotation = sceneThrone.transform.localRotation;
 			Destroy(sceneThrone);
