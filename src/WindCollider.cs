@@ -68,11 +68,11 @@ public class WindCollider : MonoBehaviour
 	{
 		if(rigidbodies != null)
 		{
-			foreach(var pair in rigidbodies)
+			foreach(var body in rigidbodies)
 			{
-				if(pair != null)
+				if(body != null)
 				{
-					pair.AddForce(force*3, ForceMode.Force);
+					body.AddForce(force*3, ForceMode.Force);
 				}
 			}
 		}

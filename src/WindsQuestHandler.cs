@@ -23,14 +23,14 @@ public class WindsQuestHandler : EpicQuestHandler
 
 		bool setSound = false;
 
-		foreach(var pair in windsCollider.transform.FindComponents<WindCollider>())
+		foreach(var wind in windsCollider.transform.FindComponents<WindCollider>())
 		{
-			pair.direction = direction;
+			wind.direction = direction;
 
 			// Only the first collider plays the looping sound so the colliders don't stack it.
 			if(!setSound)
 			{
-				pair.SetAsSoundPlayer();
+				wind.SetAsSoundPlayer();
 				setSound = true;
 			}
 		}
