@@ -1944,9 +1944,9 @@ public class GameUI : UIBase {
 			if (startShown && !startConfirmed) Application.Quit ();
 
 			if (endingScreenOpen) {
-				if (currentMenu == 1) {
+				if (currentMenu == DEATH_MENU) {
 					ActivateButton("death_restart");
-				} else if (currentMenu == 2) {
+				} else if (currentMenu == ENDING_MENU) {
 					ActivateButton ("end_ending_continue");
 				} else if (currentMenu == 3) {
 					ActivateButton("trial_restart");
@@ -2109,10 +2109,10 @@ public class GameUI : UIBase {
 			}
 
 			if (endingScreenOpen) {
-				if (currentMenu == 1) {
+				if (currentMenu == DEATH_MENU) {
 					MenuControlsUpate(deathMenuButtons, true);
 				}
-				if (currentMenu == 2) {
+				if (currentMenu == ENDING_MENU) {
 					MenuControlsUpate(endingMenuButtons, true);
 				}
 			}
@@ -3898,7 +3898,7 @@ public class GameUI : UIBase {
 		yield return StartCoroutine (FadeGUI ("Ingame", true, 1));
 		
 		SetVisible ("death", true);
-		currentMenu = 1;
+		currentMenu = DEATH_MENU;
 		while (! endDeath) {
 			yield return null;
 		}
@@ -4151,7 +4151,7 @@ public class GameUI : UIBase {
 		parser.GetElement<UIButton> ("end_ending_continue").hidden = false;
 		parser.GetElement<UIButton> ("end_ending_restart").hidden = false;
 		textEffect.particleSystem.Stop();
-		currentMenu = 2;
+		currentMenu = ENDING_MENU;
 		while (! endEnding) {
 			yield return null;
 		}
