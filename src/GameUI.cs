@@ -249,10 +249,10 @@ public class GameUI : UIBase {
 	IEnumerator TrembleElement(string name) {
 		UIObject element = parser.GetElement<UIObject> (name);
 		if (element != null) {
-			Vector3 temp = element.originalScale;
+			Vector3 originalScale = element.originalScale;
 			element.scaleTo (.3f, element.originalScale * 1.5f, Easing.Elastic.easeIn);
 			yield return new WaitForSeconds (.3f + .75f);
-			element.scale = temp;
+			element.scale = originalScale;
 		}
 	}
 
@@ -435,9 +435,9 @@ public class GameUI : UIBase {
 		float scale = UI.instance.scale;
 		
 		UITextInstance goldText = parser.GetElement<UITextInstance> ("upgrade_gold");
-		int cost = UpgradeData.instance.currentGold;
-		if (cost > 0) {
-			goldText.text = cost.ToString("#,###,###");
+		int gold = UpgradeData.instance.currentGold;
+		if (gold > 0) {
+			goldText.text = gold.ToString("#,###,###");
 		} else {
 			goldText.text = "0";
 		}
@@ -445,7 +445,7 @@ public class GameUI : UIBase {
 		UISprite coinCostTotal = parser.GetElement<UISprite> ("coin_cost_total");
 		coinCostTotal.position = goldText.position - new Vector3(goldText.width / 2 + coinCostTotal.width, -coinCostTotal.height / 2 - scale);
 		
-		parser.GetElement<UIButton> ("accept_upgrades").disabled = cost == player.GetStatAsInt("Gold");
+		parser.GetElement<UIButton> ("accept_upgrades").disabled = gold == player.GetStatAsInt("Gold");
 	}
 
 	float slowTimeElapsed;
@@ -464,13 +464,13 @@ public class GameUI : UIBase {
 	}
 
 	void HideUpgradeMenuTracks (bool hide = true) {
-		foreach (UISprite[] array in overSprites.Values) {
-			foreach (UISprite sprite in array) {
+		foreach (UISprite[] sprites in overSprites.Values) {
+			foreach (UISprite sprite in sprites) {
 				sprite.hidden = hide;
 			}
 		}
-		foreach (UISprite[] array in trackSprites.Values) {
-			foreach (UISprite sprite in array) {
+		foreach (UISprite[] sprites in trackSprites.Values) {
+			foreach (UISprite sprite in sprites) {
 				sprite.hidden = hide;
 			}
 		}
@@ -604,8 +604,8 @@ public class GameUI : UIBase {
 			controllerButtonSprites = new Dictionary<UIButton, UISprite>();
 		}
 		if (!controllerButtonSprites.ContainsKey(onButton)) {
-			string weather = onButton.disabled ? "_disabled.png" : "_normal.png";
-			UISprite sprite = CreateSprite(gui, "ui_controller_button_" + button + weather, onButton.depth - 1);
+			string stateSuffix = onButton.disabled ? "_disabled.png" : "_normal.png";
+			UISprite sprite = CreateSprite(gui, "ui_controller_button_" + button + stateSuffix, onButton.depth - 1);
 			sprite.centerize();
 			sprite.position = onButton.position + new Vector3(onButton.width * controllerButtonSpriteOffset.x, onButton.height * controllerButtonSpriteOffset.y, -1);
 			controllerButtonSprites.Add(onButton, sprite);
@@ -716,13 +716,13 @@ public class GameUI : UIBase {
 			foreach (string gear in tracks) {
 				UpdateTrack (gear);
 			}
-			foreach (UISprite[] array in trackSprites.Values) {
-				foreach (UISprite sprite in array) {
+			foreach (UISprite[] sprites in trackSprites.Values) {
+				foreach (UISprite sprite in sprites) {
 					sprite.hidden = false;
 				}
 			}
-			foreach (UISprite[] array in overSprites.Values) {
-				foreach (UISprite sprite in array) {
+			foreach (UISprite[] sprites in overSprites.Values) {
+				foreach (UISprite sprite in sprites) {
 					sprite.hidden = false;
 				}
 			}
@@ -1807,13 +1807,13 @@ public class GameUI : UIBase {
 			directionArrow.hidden = false;
 		}
 
-		float width = direction == 1 ? Screen.width - directionArrow.width : directionArrow.width;
-		float height = -Screen.height / 2 - directionArrow.height / 2 * direction;
+		float x = direction == 1 ? Screen.width - directionArrow.width : directionArrow.width;
+		float y = -Screen.height / 2 - directionArrow.height / 2 * direction;
 		directionArrow.eulerAngles = new Vector3(0, 0, direction == 1 ? 90 : -90);
 
 		directionArrowDirection = direction;
 
-		Vector3 pos = new Vector3 (width, height, -1);
+		Vector3 pos = new Vector3 (x, y, -1);
 		directionArrow.position = pos;
 		directionArrowPosition = pos;
 	}
@@ -2948,8 +2948,7 @@ public class GameUI : UIBase {
 		if (currentArea < EpicWorldMap.instance.areaXCoordinates.Length) {
 			cloudTop = CreateSprite ("WorldMapGUI", "ui_clouds_top.png", -4);
 			cloudBottom = CreateSprite ("WorldMapGUI", "ui_clouds_bottom.png", -4);
-			int area = currentArea;
-			float x = (EpicWorldMap.instance.areaXCoordinates[area] + cloudOffsetX) * worldMap.scale.x * UI.instance.scale * UI.instance.customScale;
+			float x = (EpicWorldMap.instance.areaXCoordinates[currentArea] + cloudOffsetX) * worldMap.scale.x * UI.instance.scale * UI.instance.customScale;
 			Vector3 topPosition = new Vector3 (x, 0, -4);
 			Vector3 bottomPosition = new Vector3 (x, cloudTop.height, -4);
 			cloudTop.position = topPosition;
@@ -3913,17 +3912,17 @@ public class GameUI : UIBase {
 
 	private GameObject CreateUIQuaad (Vector2 position, Texture2D texture, float scale = 1, int mode = 0) {
 		Debug.Log ("scale:" + scale);
-		GameObject obj = new GameObject ("Logo");
+		GameObject quad = new GameObject ("Logo");
 		
 		Material material = (Material)Instantiate (UIToolkit.instances["Ingame"].material);
 		material.mainTexture = texture;
-		obj.layer = LayerMask.NameToLayer ("UI");
-		obj.transform.position = new Vector3(0, -Screen.height, 190);
+		quad.layer = LayerMask.NameToLayer ("UI");
+		quad.transform.position = new Vector3(0, -Screen.height, 190);
 		
-		obj.AddComponent<MeshRenderer> ();
-		obj.renderer.material = material;
+		quad.AddComponent<MeshRenderer> ();
+		quad.renderer.material = material;
 		
-		MeshFilter filter = obj.AddComponent<MeshFilter> ();
+		MeshFilter filter = quad.AddComponent<MeshFilter> ();
 		
 		Mesh mesh = new Mesh ();
 		
@@ -3972,7 +3971,7 @@ public class GameUI : UIBase {
 		mesh.uv = uv;
 		filter.mesh = mesh;
 		
-		return obj;
+		return quad;
 	}
 
 	public IEnumerator ShowGameEnding () {
@@ -3991,17 +3990,17 @@ public class GameUI : UIBase {
 		float backPixel = 831;
 		float vBackPixelPos = backPixel / 2048;
 		Debug.Log ("Show Ending");
-		GameObject obj = new GameObject ("Background");
+		GameObject background = new GameObject ("Background");
 		
 		Material material = (Material)Instantiate (UIToolkit.instances["Ingame"].material);
 		material.mainTexture = (Texture2D)Resources.Load ("GUI/ending_background");
 		
-		obj.AddComponent<MeshRenderer> ();
-		obj.renderer.material = material;
-		obj.layer = LayerMask.NameToLayer ("UI");
-		obj.transform.position = new Vector3(Screen.width / 2, -Screen.height, 190);
+		background.AddComponent<MeshRenderer> ();
+		background.renderer.material = material;
+		background.layer = LayerMask.NameToLayer ("UI");
+		background.transform.position = new Vector3(Screen.width / 2, -Screen.height, 190);
 		
-		MeshFilter filter = obj.AddComponent<MeshFilter> ();
+		MeshFilter filter = background.AddComponent<MeshFilter> ();
 		
 		Mesh mesh = new Mesh ();
 		
@@ -4035,11 +4034,11 @@ public class GameUI : UIBase {
 		
 		yield return StartCoroutine (FadeGUI ("Ingame", true, 1));
 		parser.GetElement<UITextInstance> ("ending_main_text").text = "";
-		GameObject moveBlock = (GameObject)Instantiate(Resources.Load("Prefabs/Ending Objects/Epic Pants"));
-		moveBlock.transform.localScale = Vector3.one * 200 * UI.instance.scale;
-		moveBlock.transform.rotation = Quaternion.Euler(0, 90, 0);
+		GameObject pants = (GameObject)Instantiate(Resources.Load("Prefabs/Ending Objects/Epic Pants"));
+		pants.transform.localScale = Vector3.one * 200 * UI.instance.scale;
+		pants.transform.rotation = Quaternion.Euler(0, 90, 0);
 		
-		moveBlock.animation.wrapMode = WrapMode.Loop;
+		pants.animation.wrapMode = WrapMode.Loop;
 		
 		
 		GameObject king = GameData.instance.GetPlayer().gameObject;
@@ -4065,21 +4064,21 @@ public class GameUI : UIBase {
 			float curve = endingPantsMovement1.Evaluate(t);
 			
 			float pantsX = Screen.width * 0.6f * curve;
-			moveBlock.transform.position = new Vector3(pantsX, kingY, 100);
+			pants.transform.position = new Vector3(pantsX, kingY, 100);
 			
 			yield return null;
 			t += Time.deltaTime * .5f;
 		}
 		
-		moveBlock.animation.CrossFade ("idle", .5f);
+		pants.animation.CrossFade ("idle", .5f);
 		
 		yield return new WaitForSeconds(1);
 		
-		Quaternion startPantsRot = moveBlock.transform.rotation;
+		Quaternion startPantsRot = pants.transform.rotation;
 		Quaternion endPantsRot = Quaternion.Euler(0, 180, 0);
 		t = 0;
 		while (t < 1) {
-			moveBlock.transform.rotation = Quaternion.Lerp(startPantsRot, endPantsRot, t);
+			pants.transform.rotation = Quaternion.Lerp(startPantsRot, endPantsRot, t);
 			
 			yield return null;
 			t += Time.deltaTime * 5;
@@ -4108,26 +4107,26 @@ public class GameUI : UIBase {
 		
 		yield return new WaitForSeconds (1);
 		
-		startPantsRot = moveBlock.transform.rotation;
+		startPantsRot = pants.transform.rotation;
 		endPantsRot = Quaternion.Euler(0, 90, 0);
 		t = 0;
 
 		while (t < 1) {
-			moveBlock.transform.rotation = Quaternion.Lerp(startPantsRot, endPantsRot, t);
+			pants.transform.rotation = Quaternion.Lerp(startPantsRot, endPantsRot, t);
 			
 			yield return null;
 			t += Time.deltaTime * 2.5f;
 		}
 		
-		moveBlock.animation["run"].speed = .5f;
-		moveBlock.animation.CrossFade("run", .5f);
+		pants.animation["run"].speed = .5f;
+		pants.animation.CrossFade("run", .5f);
 		
 		t = 0;
 		while (t < 1) {
 			float curve = endingPantsMovement1.Evaluate(t);
 			
 			float pantsX = Mathf.Lerp(Screen.width * 0.6f, Screen.width * 1.1f, curve);
-			moveBlock.transform.position = new Vector3(pantsX, kingY, 100);
+			pants.transform.position = new Vector3(pantsX, kingY, 100);
 			
 			yield return null;
 			t += Time.deltaTime * .25f;
@@ -4330,17 +4329,17 @@ public class GameUI : UIBase {
 		float backPixel = 831;
 		float vBackPixelPos = backPixel / 2048;
 		Debug.Log ("Show Ending");
-		GameObject obj = new GameObject ("Background");
+		GameObject background = new GameObject ("Background");
 		
 		Material material = (Material)Instantiate (UIToolkit.instances["Ingame"].material);
 		material.mainTexture = (Texture2D)Resources.Load ("GUI/ending_background");
 		
-		obj.AddComponent<MeshRenderer> ();
-		obj.renderer.material = material;
-		obj.layer = LayerMask.NameToLayer ("UI");
-		obj.transform.position = new Vector3(Screen.width / 2, -Screen.height, depth);
+		background.AddComponent<MeshRenderer> ();
+		background.renderer.material = material;
+		background.layer = LayerMask.NameToLayer ("UI");
+		background.transform.position = new Vector3(Screen.width / 2, -Screen.height, depth);
 		
-		MeshFilter filter = obj.AddComponent<MeshFilter> ();
+		MeshFilter filter = background.AddComponent<MeshFilter> ();
 		
 		Mesh mesh = new Mesh ();
 		
@@ -4372,7 +4371,7 @@ public class GameUI : UIBase {
 		mesh.triangles = triangles;
 		filter.mesh = mesh;
 
-		return obj;
+		return background;
 	}
 
 	public IEnumerator ShowTrialEnd () {
