@@ -147,20 +147,20 @@ public class Collectible : MonoBehaviour
     /// While grabbed, the animation, Update and collider are turned off and the body is made
     /// kinematic; when released, the default rotation comes back.
     /// </summary>
-    public void Grabbed(bool b)
+    public void Grabbed(bool grabbed)
     {
-        transform.FindComponent<Animation>().enabled = !b;
-        enabled = !b;
-        collider.enabled = !b;
+        transform.FindComponent<Animation>().enabled = !grabbed;
+        enabled = !grabbed;
+        collider.enabled = !grabbed;
 
         if (rigidbody == null)
         {
             gameObject.AddComponent<Rigidbody>();
         }
 
-        rigidbody.isKinematic = b;
+        rigidbody.isKinematic = grabbed;
 
-        if (!b)
+        if (!grabbed)
         {
             SetDefaultRotation();
         }
@@ -278,23 +278,23 @@ public class Collectible : MonoBehaviour
 
         // Static collectibles are pulled only from half the radius; with radius 5 that is 2.5,
         // compared with 5 for moving ones. Distances are measured on the horizontal plane only.
-        float r1 = radius / 2f;
+        float staticRadius = radius / 2f;
 
-        float s1 = r1 * r1;
-        float s2 = radius * radius;
+        float staticSqrRadius = staticRadius * staticRadius;
+        float sqrRadius = radius * radius;
 
         if (collectibles.Count > 0)
         {
             foreach (Collectible c in collectibles)
             {
-                Vector3 d = collector.myTransform.position - c.myTransform.position;
-                d.y = 0f;
+                Vector3 offset = collector.myTransform.position - c.myTransform.position;
+                offset.y = 0f;
 
                 if (c.myTransform.position.y < EpicData.epicInstance.collectibleSuctionMaxHeight)
                 {
                     // The item must be unclaimed, older than the collector's suction delay,
                     // accepted by the collector and enabled.
-                    if (d.sqrMagnitude < (c.isStatic ? s1 : s2) && c.myCollector == null && c.timeElapsed > collector.suctionDelay && collector.Accept(c) && c.enabled)
+                    if (offset.sqrMagnitude < (c.isStatic ? staticSqrRadius : sqrRadius) && c.myCollector == null && c.timeElapsed > collector.suctionDelay && collector.Accept(c) && c.enabled)
                     {
                         c.Collect(collector);
                     }
