@@ -49,8 +49,6 @@ public class CollectionArea : MonoBehaviour
 
             if (timeElapsedSinceLastSuction > goldSuctionInterval)
             {
-                int index = 0;
-
                 // The chunk is cut down to the gold that is left, so the last tick never takes
                 // more than the player holds.
                 if (goldTransferAmount > gold)
@@ -62,7 +60,7 @@ public class CollectionArea : MonoBehaviour
 
                 int closest = 0;
 
-                // Picks the largest collectible size not above the chunk; if none fits, the index
+                // Picks the largest collectible size not above the chunk; if none fits, closest
                 // stays 0.
                 foreach (NumberStringPair pair in pairs)
                 {
@@ -71,8 +69,6 @@ public class CollectionArea : MonoBehaviour
                         closest = pair.number;
                     }
                 }
-
-                index = closest;
 
                 player.AddIntStat("Gold", -goldTransferAmount);
 
@@ -90,7 +86,7 @@ public class CollectionArea : MonoBehaviour
                     player.SetStat("Experience", "0");
                 }
 
-                explodeItems.Explode(index, true);
+                explodeItems.Explode(closest, true);
 
                 ThroneRoom.instance.AddGold(goldTransferAmount);
                 
