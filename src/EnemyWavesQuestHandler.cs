@@ -36,8 +36,8 @@ public class EnemyWavesQuestHandler : EpicQuestHandler {
             if (enemiesKilled == maxEnemies) {
                 EpicData.epicInstance.QuestCompleted(null);
 
-                ExplodeItems ps = ((GameObject)Instantiate(Resources.Load("Prefabs/Objects/epic_gold_rain"), RandomTilemap.instance.GetTile(2, 1).transform.position + new Vector3(-0.5f, myQuest.GetParameter("Gold Rain Height"), 0f), Quaternion.identity)).GetComponent<ExplodeItems>();
-                ps.Explode(30);
+                ExplodeItems goldRain = ((GameObject)Instantiate(Resources.Load("Prefabs/Objects/epic_gold_rain"), RandomTilemap.instance.GetTile(2, 1).transform.position + new Vector3(-0.5f, myQuest.GetParameter("Gold Rain Height"), 0f), Quaternion.identity)).GetComponent<ExplodeItems>();
+                goldRain.Explode(30);
                 gameUI.PopBossBar(string.Empty, false, null);
             }
         }
