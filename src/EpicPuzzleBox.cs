@@ -39,11 +39,11 @@ public class EpicPuzzleBox : Entity
 		if (destroyedOnHit)
 		{
 			SetHittable(false);
-			GameObject g = null;
+			GameObject effect = null;
 			if (destructionEffect != null)
 			{
 				
-				g = Instantiate(destructionEffect, transform.position, Quaternion.identity) as GameObject;
+				effect = Instantiate(destructionEffect, transform.position, Quaternion.identity) as GameObject;
 			}
 			if (exploder != null)
 			{
@@ -72,9 +72,9 @@ public class EpicPuzzleBox : Entity
 			}
 			enabled = false;
 			collider.enabled = false;
-			if (g != null)
+			if (effect != null)
 			{
-				Destroy(g, 1.75f);
+				Destroy(effect, 1.75f);
 			}
 			Destroy(gameObject, 2);
 		}
