@@ -83,10 +83,10 @@ public class EpicQuestSign : CarryableEntity
 	{
 		// Child names are 1 based, so difficulty 0 shows QuestSign_1. Frame children always stay
 		// visible.
-		string n = "QuestSign_" + (difficulty + 1);
+		string childName = "QuestSign_" + (difficulty + 1);
 		foreach (Transform t in transform)
 		{
-			if (t.name == n || t.name.Contains("Frame"))
+			if (t.name == childName || t.name.Contains("Frame"))
 			{
 				t.gameObject.SetActive(true);
 			}
