@@ -172,8 +172,7 @@ public class EpicTrap : MonoBehaviour
 	{
 		Collider collider = hit.collider;
 		// Only a rising trap hurts; a trap that is sitting up or sinking does not.
-		bool flag = rising;
-		if (!active || !flag)
+		if (!active || !rising)
 		{
 			return;
 		}
