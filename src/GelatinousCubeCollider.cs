@@ -63,9 +63,9 @@ public class GelatinousCubeCollider : MonoBehaviour {
 		}
 
 		// Remove stat modifiers
-		foreach (var kvp in currentStatModifiers.Keys) {
-			if (kvp == null) continue;
-			kvp.characterStates.RemoveState(currentStatModifiers[kvp]);
+		foreach (var character in currentStatModifiers.Keys) {
+			if (character == null) continue;
+			character.characterStates.RemoveState(currentStatModifiers[character]);
 		}
 		currentStatModifiers.Clear();
 
@@ -138,7 +138,6 @@ public class GelatinousCubeCollider : MonoBehaviour {
 
 		var character = other.GetComponent<GameCharacter>();
 		if (character != null && !(character is GelatinousCube)) {
-			float mon = slow;
 			StatModifierState smod;
 			if (currentStatModifiers.ContainsKey(character)) {
 				smod = currentStatModifiers[character];
@@ -150,7 +149,7 @@ public class GelatinousCubeCollider : MonoBehaviour {
 				// The first tick comes one full interval after entering.
 				tickTimes.Add(character, 0);
 			}
-			smod.modifier = mon;
+			smod.modifier = slow;
 		}
 
 		if (other.GetComponent<Collectible>() != null || other.GetComponent<EpicItem>() != null) {
@@ -173,8 +172,8 @@ public class GelatinousCubeCollider : MonoBehaviour {
 		if (healTarget && character == transform.parent.GetComponent<BaseTargeting>().GetTarget()) {
 			character.RecoverHP(EpicSettings.casual ? casualHeal : heal);
 			if (dieAfterHeal) {
-				var part = transform.parent.GetComponent<EpicEnemy>();
-				part.Die(false);
+				var cube = transform.parent.GetComponent<EpicEnemy>();
+				cube.Die(false);
 			}
 		} else {
 			character.ReduceHP(EpicSettings.casual ? casualDamage : damage);
@@ -191,24 +190,24 @@ public class GelatinousCubeCollider : MonoBehaviour {
 			return;
 		}
 
-		foreach (var kvp in targetPositions.Keys) {
-			if (kvp != null) {
+		foreach (var swallowed in targetPositions.Keys) {
+			if (swallowed != null) {
 				// Eases swallowed items towards their random spot inside the cube, covering half
 				// the remaining distance per second.
-				kvp.localPosition = Vector3.Lerp(kvp.localPosition, targetPositions[kvp], Time.deltaTime * 0.5f);
-				TickOtherObjects(kvp);
+				swallowed.localPosition = Vector3.Lerp(swallowed.localPosition, targetPositions[swallowed], Time.deltaTime * 0.5f);
+				TickOtherObjects(swallowed);
 			}
 		}
 
 		if (currentStatModifiers.Count > 0) {
-			foreach (var kvp in currentStatModifiers.Keys) {
-				if (kvp != null && !kvp.isDead) {
-					tickTimes[kvp] += Time.deltaTime;
+			foreach (var character in currentStatModifiers.Keys) {
+				if (character != null && !character.isDead) {
+					tickTimes[character] += Time.deltaTime;
 					// The interval is compared every frame, so switching casual mode changes the
 					// pace immediately.
-					if (tickTimes[kvp] > (EpicSettings.casual ? casualDamageInterval : damageInterval)) {
-						tickTimes[kvp] = 0;
-						TickCharacterInside(kvp);
+					if (tickTimes[character] > (EpicSettings.casual ? casualDamageInterval : damageInterval)) {
+						tickTimes[character] = 0;
+						TickCharacterInside(character);
 					}
 				}
 			}
