@@ -67,7 +67,7 @@ public class EpicDebugControls : BaseControls
 	
 	Vector3 lastPosition;
 	float stuckTime;
-	float stuckTime2;
+	float teleportStuckTime;
 	private bool exit;
 	
 	public override Vector2 GetMovementVector()
@@ -182,7 +182,7 @@ public class EpicDebugControls : BaseControls
 		// tilemap.
 		if (!attacked && Vector3.Distance(transform.position, lastPosition) < 0.05f && RandomTilemap.instance != null) {
 			stuckTime += Time.deltaTime;
-			stuckTime2 += Time.deltaTime;
+			teleportStuckTime += Time.deltaTime;
 			// After 45 stuck seconds the run is abandoned: back to the throne room, items
 			// reclaimed, save written and level data wiped.
 			if (stuckTime > 45) {
@@ -196,7 +196,7 @@ public class EpicDebugControls : BaseControls
 			}
 			// After 15 stuck seconds the character is teleported to a fixed tile, chosen by
 			// whether the exit is open.
-			if (stuckTime2 > 15) {
+			if (teleportStuckTime > 15) {
 				if (Exit.IsOpen())
 				{
 					transform.position = RandomTilemap.instance.GetTile(0, 1).transform.position;
@@ -205,7 +205,7 @@ public class EpicDebugControls : BaseControls
 				{
 					transform.position = RandomTilemap.instance.GetTile(3, 1).transform.position;
 				}
-				stuckTime2 = 0;
+				teleportStuckTime = 0;
 				huntCollectibles = false;
 			}
 		}
@@ -232,8 +232,7 @@ public class EpicDebugControls : BaseControls
 			// The loop below only draws the path for debugging and does not change movement.
 			Point[] path = RandomTilemap.instance.GetPath(fromPoint, goalPoint);
 			if (path != null) {
-				var lastPointVector = new Point(Mathf.RoundToInt(gameCharacter.cachedPosition.x), Mathf.RoundToInt(gameCharacter.cachedPosition.z));
-				Point lastPoint = lastPointVector;
+				Point lastPoint = new Point(Mathf.RoundToInt(gameCharacter.cachedPosition.x), Mathf.RoundToInt(gameCharacter.cachedPosition.z));
 				foreach (Point point in path) {
 					GameObject fromTile = RandomTilemap.instance.GetTile(lastPoint);
 					GameObject toTile = RandomTilemap.instance.GetTile(point);
