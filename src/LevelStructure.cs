@@ -65,14 +65,14 @@ public class LevelStructure : ScriptableObject {
 	/// </summary>
 	public string GetTileSet(Adventure adventure, int level, string disardTileset = null) {
 		if (adventure.hasFixedTerrains) {
-			int num = 0;
+			int terrainIndex = 0;
 			for (int i = adventure.waypointCount-1; i >= 0; i--) {
 				if (level > adventure.waypoints[i]) {
-					num = i+1;
+					terrainIndex = i+1;
 					break;
 				}
 			}
-			return adventure.fixedTerrains[num];
+			return adventure.fixedTerrains[terrainIndex];
 		}
 		
 		List<string> possibleTerrains = new List<string>();
@@ -89,9 +89,9 @@ public class LevelStructure : ScriptableObject {
 	}
 
 	public EpicQuest GetQuest(string name) {
-		foreach (EpicQuest EpicQuest in quests) {
-			if (EpicQuest.name == name) {
-				return EpicQuest;
+		foreach (EpicQuest quest in quests) {
+			if (quest.name == name) {
+				return quest;
 			}
 		}
 		return null;
@@ -334,10 +334,10 @@ public class LevelStructure : ScriptableObject {
 		/// </summary>
 		public int GetRandomTile(float[] tileProbabilities) {
 			float rnd = Random.value;
-			float add = 0;
+			float sum = 0;
 			for (int i=tileProbabilities.Length-1;i>0;i--) {
-				add += tileProbabilities[i];
-				if (add > rnd) {
+				sum += tileProbabilities[i];
+				if (sum > rnd) {
 					return i;
 				}
 			}
