@@ -62,13 +62,12 @@ public class EpicSpell : MonoBehaviour
 		{
 			// Caps the copies on the field: with a cap of 2 and 2 monsters alive, one copy is
 			// spawned; at 3 or more monsters none are.
-			int num = mirrorImagesCap - (EpicData.epicInstance.monsters - 1);
-			if (num > 0)
+			int copies = mirrorImagesCap - (EpicData.epicInstance.monsters - 1);
+			if (copies > 0)
 			{
-				RandomTilemap.instance.SpawnEnemies(GameData.instance.groundHeight, mirrorImageGroup, num);
+				RandomTilemap.instance.SpawnEnemies(GameData.instance.groundHeight, mirrorImageGroup, copies);
 				spawnedEnemies = RandomTilemap.instance.GetLastSpawnedEnemies();
-				EpicEnemy[] array = spawnedEnemies;
-				foreach (EpicEnemy e in array)
+				foreach (EpicEnemy e in spawnedEnemies)
 				{
 					// Copies start hidden and are brought back together with the caster when the
 					// duration runs out.
@@ -87,19 +86,19 @@ public class EpicSpell : MonoBehaviour
 			// Eight fireballs, one every 45 degrees, fanned out around the caster.
 			for (int i = 0; i < 360; i += 45)
 			{
-				GameObject gameObject = (GameObject)UnityEngine.Object.Instantiate(Resources.Load("Prefabs/Objects/epic_spell_fireball"), caster.transform.position + Vector3.up * 0.5f, Quaternion.identity);
-				EpicSpell component = gameObject.GetComponent<EpicSpell>();
-				component.caster = caster;
-				component.usePredeterminedDirection = true;
+				GameObject fireball = (GameObject)UnityEngine.Object.Instantiate(Resources.Load("Prefabs/Objects/epic_spell_fireball"), caster.transform.position + Vector3.up * 0.5f, Quaternion.identity);
+				EpicSpell child = fireball.GetComponent<EpicSpell>();
+				child.caster = caster;
+				child.usePredeterminedDirection = true;
 				// Each child flies in a fixed direction, so it never tracks the player and never
 				// turns the caster.
-				component.predeterminedDirection = Quaternion.Euler(0f, i, 0f) * Vector3.forward;
-				component.setLookRotation = false;
-				component.fixedDamage = fixedDamage;
-				component.casualFixedDamage = casualFixedDamage;
-				component.proportionalDamage = proportionalDamage;
-				component.casualFireballProportionalDamage = casualFireballProportionalDamage;
-				component.fireballProportionalDamage = fireballProportionalDamage;
+				child.predeterminedDirection = Quaternion.Euler(0f, i, 0f) * Vector3.forward;
+				child.setLookRotation = false;
+				child.fixedDamage = fixedDamage;
+				child.casualFixedDamage = casualFixedDamage;
+				child.proportionalDamage = proportionalDamage;
+				child.casualFireballProportionalDamage = casualFireballProportionalDamage;
+				child.fireballProportionalDamage = fireballProportionalDamage;
 			}
 			// This spell only spawns the fan of fireballs and carries no movement or hit handling
 			// of its own.
@@ -162,8 +161,7 @@ public class EpicSpell : MonoBehaviour
 				{
 					if (spawnedEnemies != null)
 					{
-						EpicEnemy[] array = spawnedEnemies;
-						foreach (EpicEnemy epicEnemy in array)
+						foreach (EpicEnemy epicEnemy in spawnedEnemies)
 						{
 							epicEnemy.OnLevelStarted(true);
 							epicEnemy.Appear();
@@ -234,20 +232,20 @@ public class EpicSpell : MonoBehaviour
 			// Fireballs hit the player through this second check.
 			if (type == SpellType.Fireball)
 			{
-				GameCharacter component = other.GetComponent<GameCharacter>();
-				if (component != null)
+				GameCharacter hitCharacter = other.GetComponent<GameCharacter>();
+				if (hitCharacter != null)
 				{
-					if (component == target)
+					if (hitCharacter == target)
 					{
 						SoundManager.PlaySound(base.gameObject, hitSound, loop: false, 0f);
 						UnityEngine.Object.Instantiate(effect, base.transform.position, Quaternion.Euler(270f, 0f, 0f));
 						if (proportionalDamage)
 						{
-							EpicData.EnvironmentalDamage(component, fireballProportionalDamage, casualFireballProportionalDamage);
+							EpicData.EnvironmentalDamage(hitCharacter, fireballProportionalDamage, casualFireballProportionalDamage);
 						}
 						else
 						{
-							component.ReduceHP((!EpicSettings.casual) ? fixedDamage : casualFixedDamage);
+							hitCharacter.ReduceHP((!EpicSettings.casual) ? fixedDamage : casualFixedDamage);
 						}
 						target.HitTaken(difference, 0.2f, 0.3f, 0.5f);
 						Remove();
