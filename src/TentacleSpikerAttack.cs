@@ -112,43 +112,39 @@ public class TentacleSpikerAttack : EpicAttack
 
     public void Arm()
     {
-        ObjectCarrier component = GetComponent<ObjectCarrier>();
-        GameObject gameObject = null;
-        int num = 1;
-        int num2 = 2;
-        int num3 = 3;
-        int num4 = 4;
+        ObjectCarrier carrier = GetComponent<ObjectCarrier>();
+        GameObject carried = null;
         // Weighted pick from ten slots: bomb 4/10, minion 3/10, large treasure 2/10, small health
         // 1/10.
-        int[] array = new int[] { num, num, num, num, num2, num2, num2, num4, num4, num3 };
-        int index = UnityEngine.Random.Range(0, array.Length);
-        int num5 = array[index];
-        if (num5 == num)
+        int[] choices = new int[] { 1, 1, 1, 1, 2, 2, 2, 4, 4, 3 };
+        int index = UnityEngine.Random.Range(0, choices.Length);
+        int choice = choices[index];
+        if (choice == 1)
         {
-            gameObject = (GameObject)UnityEngine.Object.Instantiate(Resources.Load("Prefabs/Objects/epic_bomb"));
-            component.throwPower = 1f;
+            carried = (GameObject)UnityEngine.Object.Instantiate(Resources.Load("Prefabs/Objects/epic_bomb"));
+            carrier.throwPower = 1f;
         }
-        if (num5 == num3)
+        if (choice == 3)
         {
-            component.throwPower = 0.5f;
-            gameObject = component.GrabCollectible("collectible_hp_small");
+            carrier.throwPower = 0.5f;
+            carried = carrier.GrabCollectible("collectible_hp_small");
         }
-        if (num5 == num2)
+        if (choice == 2)
         {
-            gameObject = RandomTilemap.instance.SpawnEnemy("Blockold Stealer", base.transform.position, true);
-            gameObject.GetComponent<EpicEnemy>().canHaveHat = false;
-            component.throwPower = 1f;
+            carried = RandomTilemap.instance.SpawnEnemy("Blockold Stealer", base.transform.position, true);
+            carried.GetComponent<EpicEnemy>().canHaveHat = false;
+            carrier.throwPower = 1f;
         }
-        if (num5 == num4)
+        if (choice == 4)
         {
-            component.throwPower = 0.5f;
-            gameObject = component.GrabCollectible("collectible_treasure_large");
+            carrier.throwPower = 0.5f;
+            carried = carrier.GrabCollectible("collectible_treasure_large");
         }
         // Scale is reset both before and after StartCarrying so the carried object keeps unit
         // scale once parented.
-        gameObject.transform.localScale = Vector3.one;
-        component.StartCarrying(gameObject, null);
-        gameObject.transform.localScale = Vector3.one;
+        carried.transform.localScale = Vector3.one;
+        carrier.StartCarrying(carried, null);
+        carried.transform.localScale = Vector3.one;
     }
 
     private void DisappearBurrower()
