@@ -41,8 +41,8 @@ public abstract class EpicAttack : BaseAttack {
         // attack.
         if (character.isActive && attackInterval <= 0f) {
             if ((equippedWeapon == null || equippedWeapon.canAttack)) {
-                GameCharacter gameCharacter = targeting.GetTarget<GameCharacter>();
-                if (EpicHandleAttack(gameCharacter)) {
+                GameCharacter target = targeting.GetTarget<GameCharacter>();
+                if (EpicHandleAttack(target)) {
                     attackInterrupted = false;
                     // The cooldown resets only on a successful attack. Turbo halves it, so an
                     // interval of 1.0 becomes 0.5.
