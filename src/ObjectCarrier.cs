@@ -46,20 +46,20 @@ public class ObjectCarrier : MonoBehaviour {
 	private void Start() {
 		if (startWithObjects != null) {
 			if (startWithObjects.Length > 0) {
-				GameObject obj = null;
+				GameObject startObject = null;
 				
 				if (carryChest) {
 					// Carrying a chest ignores startWithObjects and spawns the treasurer chest
 					// instead; currentObject is set here and again by StartCarrying.
-					obj = RandomTilemap.instance.SpawnChest(((GameObject) Resources.Load("Prefabs/Objects/epic_chest_treasure_treasurer", typeof(GameObject))), transform.position, false);
+					startObject = RandomTilemap.instance.SpawnChest(((GameObject) Resources.Load("Prefabs/Objects/epic_chest_treasure_treasurer", typeof(GameObject))), transform.position, false);
 
-					currentObject = obj;
+					currentObject = startObject;
 				} else {
-					obj = (GameObject)Instantiate(startWithObjects[UnityEngine.Random.Range(0, startWithObjects.Length)]);
+					startObject = (GameObject)Instantiate(startWithObjects[UnityEngine.Random.Range(0, startWithObjects.Length)]);
 				}
 				
-				if (obj != null) {
-					StartCarrying(obj, EndCarrying);
+				if (startObject != null) {
+					StartCarrying(startObject, EndCarrying);
 				}
 			}
 		}
@@ -71,18 +71,18 @@ public class ObjectCarrier : MonoBehaviour {
 	/// nothing is being carried.
 	/// </summary>
 	public void Throw() {
-		GameObject obj = currentObject;
-		obj.transform.parent = RandomTilemap.instance.transform;
+		GameObject thrown = currentObject;
+		thrown.transform.parent = RandomTilemap.instance.transform;
 		EndCarrying(currentObject);
-		obj.transform.localScale = Vector3.one;
-		Collectible collectible = obj.GetComponent<Collectible>();
+		thrown.transform.localScale = Vector3.one;
+		Collectible collectible = thrown.GetComponent<Collectible>();
 		if (collectible != null) {
 			collectible.Grabbed(false);
 		}
 		
-		if (obj.rigidbody != null) {
+		if (thrown.rigidbody != null) {
 			// The impulse is forward 10 and up 5, both scaled by throwPower.
-			obj.rigidbody.AddForce(transform.forward*10*throwPower + Vector3.up*5*throwPower, ForceMode.Impulse);
+			thrown.rigidbody.AddForce(transform.forward*10*throwPower + Vector3.up*5*throwPower, ForceMode.Impulse);
 		}
 	}
 
@@ -210,20 +210,20 @@ public class ObjectCarrier : MonoBehaviour {
 	/// upright and is reactivated.
 	/// </summary>
 	private void CarryGameCharacter(GameObject targetItem, bool carry) {
-		GameCharacter player = targetItem.GetComponent<GameCharacter>();
-		if (player != null) {
-			player.rigidbody.isKinematic = carry;
+		GameCharacter carried = targetItem.GetComponent<GameCharacter>();
+		if (carried != null) {
+			carried.rigidbody.isKinematic = carry;
 
 			if (carry) {
-				player.startAsActive = false;
-				player.visibleWhenInactive = true;
-				player.transform.parent = transform.FindByName(carryingBone);
-				player.transform.localPosition = Vector3.zero;
-				player.GetComponent<RigidbodyController>().enabled = false;
+				carried.startAsActive = false;
+				carried.visibleWhenInactive = true;
+				carried.transform.parent = transform.FindByName(carryingBone);
+				carried.transform.localPosition = Vector3.zero;
+				carried.GetComponent<RigidbodyController>().enabled = false;
 			} else {
-				player.transform.parent = RandomTilemap.instance.transform;
-				player.transform.rotation = Quaternion.identity;
-				player.Activate();
+				carried.transform.parent = RandomTilemap.instance.transform;
+				carried.transform.rotation = Quaternion.identity;
+				carried.Activate();
 			}
 		}
 	}
