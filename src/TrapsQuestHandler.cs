@@ -140,16 +140,16 @@ public class TrapsQuestHandler : EpicQuestHandler
 
 				// Traps are dealt round-robin, so with 7 traps and 3 groups the sizes are 3, 2 and
 				// 2; more groups than traps leaves null groups that SetGroupDown cannot handle.
-				foreach(var pair in traps)
+				foreach(var trap in traps)
 				{
-					pair.rhythmTrap = true;
+					trap.rhythmTrap = true;
 
 					if(trapGroups[count] == null)
 					{
 						trapGroups[count] = new List<EpicTrap>();
 					}
 
-					trapGroups[count].Add(pair);
+					trapGroups[count].Add(trap);
 
 					count++;
 
@@ -171,12 +171,12 @@ public class TrapsQuestHandler : EpicQuestHandler
 
 	void SetGroupDown(int group, bool down)
 	{
-		foreach(var pair in trapGroups[group])
+		foreach(var trap in trapGroups[group])
 		{
 			if(down)
-				pair.GoDown();
+				trap.GoDown();
 			else
-				pair.GoUp();
+				trap.GoUp();
 		}
 	}
 
