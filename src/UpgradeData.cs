@@ -187,15 +187,15 @@ public class UpgradeData
 						
 			int currentProgress = trackProgress[gear];
 
-			float b = 0;
+			float previous = 0;
 			if(currentProgress > 0)
 			{
-				b = upgradeStats[gear][currentProgress-1];
+				previous = upgradeStats[gear][currentProgress-1];
 			}
 
 			// Shows the change from the previous level, e.g. stats 0.10 then 0.15 on shield give
 			// "+5%".
-			float dif = upgradeStats[gear][currentProgress] - b;
+			float dif = upgradeStats[gear][currentProgress] - previous;
 
 			stat =  "+" + (gear == "crown" || gear == "shield" ? (dif * 100).ToString("0") : dif.ToString() );
 
