@@ -82,11 +82,11 @@ public class TentacleControls : EpicEnemyControls
     {
         if (GetTarget() != null && !attacking.isAttacking)
         {
-            Vector3 normalized = GetTarget().cachedPosition - gameCharacter.cachedPosition;
-            normalized.y = 0f;
+            Vector3 toTarget = GetTarget().cachedPosition - gameCharacter.cachedPosition;
+            toTarget.y = 0f;
             // Turns at most turnRate degrees per second toward the target on the ground plane; the
             // tentacle never moves, so the movement vector is always zero.
-            currentDifferenceToTarget = Vector3.RotateTowards(lastDifferenceToTarget, normalized, turnRate * 0.017453292f * Time.deltaTime, 10f);
+            currentDifferenceToTarget = Vector3.RotateTowards(lastDifferenceToTarget, toTarget, turnRate * Mathf.Deg2Rad * Time.deltaTime, 10f);
             lastDifferenceToTarget = currentDifferenceToTarget;
         }
         return Vector2.zero;
