@@ -83,17 +83,17 @@ public abstract class EpicTargetableEntity : Entity
 	public static EpicTargetableEntity GetClosestsTo(Vector3 position)
 	{
 		EpicTargetableEntity result = null;
-		float num = float.PositiveInfinity;
+		float closestDistance = float.PositiveInfinity;
 		if (allTargetables == null)
 		{
 			return null;
 		}
-		foreach (EpicTargetableEntity allTargetable in allTargetables)
+		foreach (EpicTargetableEntity targetable in allTargetables)
 		{
-			if (Vector3.Distance(allTargetable.cachedPosition, position) < num)
+			if (Vector3.Distance(targetable.cachedPosition, position) < closestDistance)
 			{
-				num = Vector3.Distance(allTargetable.cachedPosition, position);
-				result = allTargetable;
+				closestDistance = Vector3.Distance(targetable.cachedPosition, position);
+				result = targetable;
 			}
 		}
 		return result;
@@ -101,8 +101,7 @@ public abstract class EpicTargetableEntity : Entity
 
 	private void FlashHitMaterial(float duration, Color color)
 	{
-		Renderer[] array = renderers;
-		foreach (Renderer renderer in array)
+		foreach (Renderer renderer in renderers)
 		{
 			if (!(renderer == null))
 			{
@@ -140,15 +139,15 @@ public abstract class EpicTargetableEntity : Entity
 		{
 			return;
 		}
-		foreach (EpicTargetableEntity allTargetable in allTargetables)
+		foreach (EpicTargetableEntity targetable in allTargetables)
 		{
-			if (gold >= allTargetable.goldNeeded)
+			if (gold >= targetable.goldNeeded)
 			{
-				allTargetable.Acquired(data);
+				targetable.Acquired(data);
 			}
 			else
 			{
-				allTargetable.Disable();
+				targetable.Disable();
 			}
 		}
 	}
