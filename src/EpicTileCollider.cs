@@ -41,16 +41,16 @@ public class EpicTileCollider : MonoBehaviour
 		GameObject characterTile = map != null && map.levelBoundaries.width > 0 ? map.GetCharacterTile(myEntity) : null;
 		if (characterTile != null)
 		{
-			Tile component = characterTile.GetComponent<Tile>();
-			if (component != lastTile)
+			Tile tile = characterTile.GetComponent<Tile>();
+			if (tile != lastTile)
 			{
 				// The new tile hears about the entry before the old tile hears about the exit.
-				component.EntityEnteredTile(myEntity);
+				tile.EntityEnteredTile(myEntity);
 				if (lastTile != null)
 				{
 					lastTile.EntityExitedTile(myEntity, stepOut: false);
 				}
-				lastTile = component;
+				lastTile = tile;
 			}
 		}
 	}
