@@ -726,12 +726,12 @@ public class RandomTilemap : EpicLevel
                         GameObject breakable = (GameObject)Resources.Load("Prefabs/Objects/" + breakableName);
                         if (breakable != null)
                         {
-                            GameObject go2 = (GameObject)Instantiate(breakable);
-                            go2.transform.parent = tile.transform;
-                            go2.transform.localPosition = Vector3.zero;
+                            GameObject breakableObject = (GameObject)Instantiate(breakable);
+                            breakableObject.transform.parent = tile.transform;
+                            breakableObject.transform.localPosition = Vector3.zero;
                             Tile tileScript = tile.GetComponent<Tile>();
                             tileScript.walkable = false;
-                            foreach (EpicPuzzleBox box in go2.transform.FindComponents<EpicPuzzleBox>())
+                            foreach (EpicPuzzleBox box in breakableObject.transform.FindComponents<EpicPuzzleBox>())
                             {
                                 box.myTile = tileScript;
                             }
@@ -1031,12 +1031,12 @@ public class RandomTilemap : EpicLevel
     {
         float left = transform.position.x - 0.5f;
         float top = transform.position.z - 0.5f;
-        float right = size.x;
+        float width = size.x;
         // Width and height are the map size in tiles; the rectangle starts half a tile before the
         // first tile centre.
-        float bottom = size.y;
+        float height = size.y;
 
-        _levelBoundaries = new Rect(left, top, right, bottom);
+        _levelBoundaries = new Rect(left, top, width, height);
     }
 
     void Update()
