@@ -16,7 +16,7 @@ public class Overlay : MonoBehaviour {
     float maxY;
 
     //nullish things that just needs to be passed in the DrawTexture functiom
-    int blaa = 0;
+    int border = 0;
 
     //the four rectangles that surround the point in the middle
     Rect topRect;
@@ -154,12 +154,12 @@ public class Overlay : MonoBehaviour {
         }
 
         //draw the center circle
-        Graphics.DrawTexture(middleRect, hole, blaa, blaa, blaa, blaa, material);
+        Graphics.DrawTexture(middleRect, hole, border, border, border, border, material);
 
         //draw the rest of the surrounding stuff
-        Graphics.DrawTexture(topRect, overlay, blaa, blaa, blaa, blaa, material);
-        Graphics.DrawTexture(bottomRect, overlay, blaa, blaa, blaa, blaa, material);
-        Graphics.DrawTexture(leftRect, overlay, blaa, blaa, blaa, blaa, material);
-        Graphics.DrawTexture(rightRect, overlay, blaa, blaa, blaa, blaa, material);
+        Graphics.DrawTexture(topRect, overlay, border, border, border, border, material);
+        Graphics.DrawTexture(bottomRect, overlay, border, border, border, border, material);
+        Graphics.DrawTexture(leftRect, overlay, border, border, border, border, material);
+        Graphics.DrawTexture(rightRect, overlay, border, border, border, border, material);
     }
 }
