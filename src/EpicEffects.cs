@@ -8,7 +8,7 @@ public class EpicEffects
 	/// already flashing, judged by _ColorMultiplier above 0.9.
 	/// </summary>
 	public static IEnumerator FlashMaterial(float duration, params Material[] materials){
-		var temp = new Color[materials.Length];
+		var originalColors = new Color[materials.Length];
 		if(materials[0].HasProperty("_ColorMultiplier") && materials[0].GetFloat("_ColorMultiplier") > 0.9f){
 			yield break;
 		}
@@ -19,7 +19,7 @@ public class EpicEffects
 			}
 			// Only colour is restored; the two multipliers go back to the fixed values 1 and 0
 			// rather than the previous ones.
-			temp[i] = material.color;
+			originalColors[i] = material.color;
 			material.color = Color.white;
 			material.SetFloat("_TextureMultiplier", 0.5f);
 			material.SetFloat("_ColorMultiplier", 1f);
@@ -32,7 +32,7 @@ public class EpicEffects
 			}
 			material.SetFloat("_TextureMultiplier", 1f);
 			material.SetFloat("_ColorMultiplier", 0f);
-			material.color = temp[i];
+			material.color = originalColors[i];
 		}
 	}
 
@@ -48,7 +48,7 @@ public class EpicEffects
 			yield break;
 		}
 		var color = colorParameter.HasValue ? colorParameter.Value : Color.white;
-		var temp = material.color;
+		var originalColor = material.color;
 		var textureMultiplier = material.GetFloat("_TextureMultiplier");
 		var colorMultiplier = material.GetFloat("_ColorMultiplier");
 		material.color = color;
@@ -57,6 +57,6 @@ public class EpicEffects
 		yield return new WaitForSeconds(duration);
 		material.SetFloat("_TextureMultiplier", textureMultiplier);
 		material.SetFloat("_ColorMultiplier", colorMultiplier);
-		material.color = temp;
+		material.color = originalColor;
 	}
 }
