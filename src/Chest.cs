@@ -81,9 +81,7 @@ public class Chest : CarryableEntity
     /// </summary>
     public static int GetRandomType(bool canSpawnMonsters = true)
     {
-        int types = RANDOM_TYPES;
-
-        int type = Random.Range(0, types);
+        int type = Random.Range(0, RANDOM_TYPES);
 
         if (!canSpawnMonsters)
         {
