@@ -174,22 +174,22 @@ public class SteeringAIControl : EpicEnemyControls
     /// </summary>
     private Vector2 GetFinalMoveDirection(Vector2 desiredDirection)
     {
-        float num = turnRate * (EpicDebugger.instance.turbo ? 1.5f : 1f);
-        float num2 = Vector2.Angle(lastVector, desiredDirection);
-        float num3 = 1f;
-        if (num2 > 0f && slowDownWhenTurning)
+        float turnSpeed = turnRate * (EpicDebugger.instance.turbo ? 1.5f : 1f);
+        float angle = Vector2.Angle(lastVector, desiredDirection);
+        float speedFactor = 1f;
+        if (angle > 0f && slowDownWhenTurning)
         {
-            num3 = Mathf.Clamp(10f / num2, 0f, 1f);
+            speedFactor = Mathf.Clamp(10f / angle, 0f, 1f);
         }
         // RotateTowards also scales the vector, so the result's length drifts toward the desired
         // length; lastVector keeps that shortened length into the next frame.
-        Vector2 vector = (Vector2)(Vector3.RotateTowards((Vector3)lastVector, (Vector3)desiredDirection, 0.017453292f * num * Time.deltaTime, 10f) * num3);
-        lastVector = vector;
-        Vector3 start = new Vector3(vector.x, 0f, vector.y);
-        Vector3 end = new Vector3(desiredDirection.x, 0f, desiredDirection.y);
-        Debug.DrawRay(transform.position, start, Color.red);
-        Debug.DrawRay(transform.position, end, Color.blue);
-        return vector;
+        Vector2 rotated = (Vector2)(Vector3.RotateTowards((Vector3)lastVector, (Vector3)desiredDirection, Mathf.Deg2Rad * turnSpeed * Time.deltaTime, 10f) * speedFactor);
+        lastVector = rotated;
+        Vector3 rotatedRay = new Vector3(rotated.x, 0f, rotated.y);
+        Vector3 desiredRay = new Vector3(desiredDirection.x, 0f, desiredDirection.y);
+        Debug.DrawRay(transform.position, rotatedRay, Color.red);
+        Debug.DrawRay(transform.position, desiredRay, Color.blue);
+        return rotated;
     }
 
     /// <summary>
@@ -200,28 +200,28 @@ public class SteeringAIControl : EpicEnemyControls
     private Vector2 CalculateDirectionToTarget()
     {
         Vector2 result;
-        bool flag = false;
+        bool lineOfSightBlocked = false;
         // Needs lastHit from the raycast in OnGetMovementVector, so this must run after that
         // raycast and only when somethingAhead is true.
         if (somethingAhead && lastHit.collider.gameObject != target.gameObject)
         {
-            flag = true;
+            lineOfSightBlocked = true;
         }
         targetPoint = new Point(Mathf.RoundToInt(target.cachedPosition.x), Mathf.RoundToInt(target.cachedPosition.z));
         gameCharacterPoint = new Point(Mathf.RoundToInt(gameCharacter.cachedPosition.x), Mathf.RoundToInt(gameCharacter.cachedPosition.z));
-        bool flag2 = RandomTilemap.instance.IsBlocked(targetPoint.x, targetPoint.y);
-        if ((targetPoint - gameCharacterPoint).sqrLength > 1 || flag)
+        bool targetTileBlocked = RandomTilemap.instance.IsBlocked(targetPoint.x, targetPoint.y);
+        if ((targetPoint - gameCharacterPoint).sqrLength > 1 || lineOfSightBlocked)
         {
             // If the target stands on a blocked tile, paths to the last tile it was seen on that
             // was open, so the monster does not repath toward an unreachable point.
-            if (flag2 && lastAccessibleTargetPoint != null)
+            if (targetTileBlocked && lastAccessibleTargetPoint != null)
             {
                 result = SeekTargetPoint(lastAccessibleTargetPoint);
             }
             else
             {
                 result = SeekTargetPosition(target);
-                if (!flag2)
+                if (!targetTileBlocked)
                 {
                     lastAccessibleTargetPoint = targetPoint;
                 }
@@ -256,46 +256,46 @@ public class SteeringAIControl : EpicEnemyControls
     /// </summary>
     private Vector2 DoFleeUnderGaze()
     {
-        Vector2 zero = Vector2.zero;
+        Vector2 direction = Vector2.zero;
         if (!isCharging)
         {
             timeElapsedSinceLastChargeCheck += timeElapsedSinceLastTargetUpdate;
         }
-        bool flag = false;
+        bool startCharge = false;
         if (timeElapsedSinceLastChargeCheck > chargeCheckInterval)
         {
             if (Random.value < chargeProbability)
             {
-                flag = true;
+                startCharge = true;
             }
             timeElapsedSinceLastChargeCheck = 0f;
         }
-        if (flag)
+        if (startCharge)
         {
-            float statAsFloat = gameCharacter.GetStatAsFloat("Charge Duration");
-            StatModifierState statModifierState = gameCharacter.characterStates.Add<StatModifierState>(statAsFloat);
+            float chargeDuration = gameCharacter.GetStatAsFloat("Charge Duration");
+            StatModifierState statModifierState = gameCharacter.characterStates.Add<StatModifierState>(chargeDuration);
             statModifierState.stat = "Movement Speed";
             statModifierState.modifier = gameCharacter.GetStatAsFloat("Charge Speed");
             isCharging = true;
             steeringMode = SteeringMode.Seek;
-            StartCoroutine(ReturnToSteeringModeAfter(SteeringMode.FleeUnderGaze, statAsFloat, false));
+            StartCoroutine(ReturnToSteeringModeAfter(SteeringMode.FleeUnderGaze, chargeDuration, false));
         }
         else
         {
             // differenceToTarget points from the target to this monster, so a small angle to the
             // target's forward means the target is looking at it.
-            float num = Vector3.Angle(differenceToTarget, target.transform.forward);
-            DebugView.Set("Angle", num.ToString("0.00"));
-            if (num < viewAngle)
+            float angle = Vector3.Angle(differenceToTarget, target.transform.forward);
+            DebugView.Set("Angle", angle.ToString("0.00"));
+            if (angle < viewAngle)
             {
-                zero = DoFlee();
+                direction = DoFlee();
             }
             else
             {
-                zero = DoSeek();
+                direction = DoSeek();
             }
         }
-        return zero;
+        return direction;
     }
 
     private Vector2 DoEscape()
@@ -313,20 +313,17 @@ public class SteeringAIControl : EpicEnemyControls
         return result;
     }
 
-    private void DrawPath(Point[] avoidPath)
+    private void DrawPath(Point[] path)
     {
-        Point location = new Point(Mathf.RoundToInt(gameCharacter.cachedPosition.x), Mathf.RoundToInt(gameCharacter.cachedPosition.z));
-        Point tileLocation = location;
-        foreach (Point tileLocation2 in avoidPath)
+        Point previousPoint = new Point(Mathf.RoundToInt(gameCharacter.cachedPosition.x), Mathf.RoundToInt(gameCharacter.cachedPosition.z));
+        foreach (Point point in path)
         {
-            GameObject tile = RandomTilemap.instance.GetTile(tileLocation);
-            GameObject tile2 = RandomTilemap.instance.GetTile(tileLocation2);
-            if (tile != null && tile2 != null)
+            GameObject previousTile = RandomTilemap.instance.GetTile(previousPoint);
+            GameObject tile = RandomTilemap.instance.GetTile(point);
+            if (previousTile != null && tile != null)
             {
-                Vector3 position = tile.transform.position;
-                Vector3 position2 = tile2.transform.position;
-                Debug.DrawLine(position, position2);
-                tileLocation = tileLocation2;
+                Debug.DrawLine(previousTile.transform.position, tile.transform.position);
+                previousPoint = point;
             }
         }
     }
@@ -390,9 +387,9 @@ public class SteeringAIControl : EpicEnemyControls
             differenceToTarget = gameCharacter.cachedPosition - target.cachedPosition;
             distanceToTargetSqr = differenceToTarget.sqrMagnitude;
             // Flattened so the line-of-sight ray stays level at lineOfSightHeight.
-            Vector3 normalized = target.cachedPosition - gameCharacter.cachedPosition;
-            normalized.y = 0f;
-            Ray ray = new Ray(base.transform.position + Vector3.up * lineOfSightHeight, normalized);
+            Vector3 toTarget = target.cachedPosition - gameCharacter.cachedPosition;
+            toTarget.y = 0f;
+            Ray ray = new Ray(base.transform.position + Vector3.up * lineOfSightHeight, toTarget);
             somethingAhead = Physics.Raycast(ray, out lastHit);
             switch (steeringMode)
             {
@@ -416,38 +413,38 @@ public class SteeringAIControl : EpicEnemyControls
 
     /// <summary>
     /// Repaths toward the tile furthest from the target at most once a second; while a path of two
-    /// or more points exists, the weight num is 0, so only the next path tile is sought and the
+    /// or more points exists, fleeWeight is 0, so only the next path tile is sought and the
     /// flee vector is ignored.
     /// </summary>
     private Vector2 Avoid(GameCharacter target)
     {
-        EpicTile component = RandomTilemap.instance.GetFurthestTileFrom(target.cachedPosition).GetComponent<EpicTile>();
+        EpicTile furthestTile = RandomTilemap.instance.GetFurthestTileFrom(target.cachedPosition).GetComponent<EpicTile>();
         Point location = new Point(Mathf.RoundToInt(gameCharacter.cachedPosition.x), Mathf.RoundToInt(gameCharacter.cachedPosition.z));
         timeSinceLastPathUpdate += timeElapsedSinceLastTargetUpdate;
         if (timeSinceLastPathUpdate > 1f)
         {
-            avoidPath = RandomTilemap.instance.GetPath(location, component.location);
+            avoidPath = RandomTilemap.instance.GetPath(location, furthestTile.location);
             timeSinceLastPathUpdate = 0f;
         }
-        Vector2 vector = Flee(target.cachedPosition);
-        Vector2 vector2 = new Vector2(vector.x + gameCharacter.cachedPosition.x, vector.y + gameCharacter.cachedPosition.z);
+        Vector2 flee = Flee(target.cachedPosition);
+        Vector2 fleePosition = new Vector2(flee.x + gameCharacter.cachedPosition.x, flee.y + gameCharacter.cachedPosition.z);
         // The direct flee vector is reflected on an axis when it would leave x in [-0.5, 4] or y
         // in [-0.5, 3].
-        if (vector2.x < -0.5f || vector2.x > 4f)
+        if (fleePosition.x < -0.5f || fleePosition.x > 4f)
         {
-            vector.x *= -1f;
+            flee.x *= -1f;
         }
-        if (vector2.y < -0.5f || vector2.y > 3f)
+        if (fleePosition.y < -0.5f || fleePosition.y > 3f)
         {
-            vector.y *= -1f;
+            flee.y *= -1f;
         }
-        float num = 0f;
-        float num2 = 1f - num;
+        float fleeWeight = 0f;
+        float pathWeight = 1f - fleeWeight;
         if (avoidPath != null && avoidPath.Length > 1)
         {
-            return vector * num + Seek(RandomTilemap.instance.GetTile(avoidPath[1]).transform.position) * num2;
+            return flee * fleeWeight + Seek(RandomTilemap.instance.GetTile(avoidPath[1]).transform.position) * pathWeight;
         }
-        return vector;
+        return flee;
     }
 
     /// <summary>
@@ -515,10 +512,9 @@ public class SteeringAIControl : EpicEnemyControls
 
     private Vector2 Seek(Vector3 targetPosition3)
     {
-        Vector2 vector = new Vector2(targetPosition3.x, targetPosition3.z);
-        Vector2 vector2 = new Vector2(gameCharacter.cachedPosition.x, gameCharacter.cachedPosition.z);
-        Vector2 vector3 = vector - vector2;
-        return vector3.normalized;
+        Vector2 targetPosition = new Vector2(targetPosition3.x, targetPosition3.z);
+        Vector2 position = new Vector2(gameCharacter.cachedPosition.x, gameCharacter.cachedPosition.z);
+        return (targetPosition - position).normalized;
     }
 
     /// <summary>
@@ -527,37 +523,37 @@ public class SteeringAIControl : EpicEnemyControls
     /// </summary>
     private Vector2 Flee(Vector3 targetPosition3)
     {
-        Vector2 vector = Seek(targetPosition3) * -1f;
-        Vector2 vector2 = vector * Time.deltaTime;
-        vector2 *= 3f;
+        Vector2 direction = Seek(targetPosition3) * -1f;
+        Vector2 step = direction * Time.deltaTime;
+        step *= 3f;
         Rect levelBoundaries = RandomTilemap.instance.levelBoundaries;
-        Vector2 vector3 = new Vector2(gameCharacter.cachedPosition.x, gameCharacter.cachedPosition.z);
-        if (!levelBoundaries.Contains(vector3 + vector2))
+        Vector2 position = new Vector2(gameCharacter.cachedPosition.x, gameCharacter.cachedPosition.z);
+        if (!levelBoundaries.Contains(position + step))
         {
-            if (vector3.x + vector2.x > levelBoundaries.xMax || vector3.x + vector.x < levelBoundaries.xMin)
+            if (position.x + step.x > levelBoundaries.xMax || position.x + direction.x < levelBoundaries.xMin)
             {
-                if (vector3.x + vector.x > levelBoundaries.xMax)
+                if (position.x + direction.x > levelBoundaries.xMax)
                 {
-                    vector.x = levelBoundaries.xMax - vector3.x;
+                    direction.x = levelBoundaries.xMax - position.x;
                 }
                 else
                 {
-                    vector.x = levelBoundaries.xMin - vector3.x;
+                    direction.x = levelBoundaries.xMin - position.x;
                 }
             }
-            if (vector3.y + vector.y > levelBoundaries.yMax || vector3.y + vector.y < levelBoundaries.yMin)
+            if (position.y + direction.y > levelBoundaries.yMax || position.y + direction.y < levelBoundaries.yMin)
             {
-                if (vector3.y + vector.y > levelBoundaries.yMax)
+                if (position.y + direction.y > levelBoundaries.yMax)
                 {
-                    vector.y = levelBoundaries.yMax - vector3.y;
+                    direction.y = levelBoundaries.yMax - position.y;
                 }
                 else
                 {
-                    vector.y = levelBoundaries.yMin - vector3.y;
+                    direction.y = levelBoundaries.yMin - position.y;
                 }
             }
         }
-        return vector;
+        return direction;
     }
 
     private Vector2 Pursuit(GameCharacter targetCharacter)
@@ -598,28 +594,28 @@ public class SteeringAIControl : EpicEnemyControls
     /// </summary>
     private Vector2 Arrive(Vector3 targetPosition3)
     {
-        Vector2 vector = new Vector2(targetPosition3.x, targetPosition3.z);
-        Vector2 vector2 = new Vector2(gameCharacter.cachedPosition.x, gameCharacter.cachedPosition.z);
+        Vector2 targetPosition = new Vector2(targetPosition3.x, targetPosition3.z);
+        Vector2 position = new Vector2(gameCharacter.cachedPosition.x, gameCharacter.cachedPosition.z);
         // Identical positions return zero so the division below is not reached with a zero
         // distance.
-        if (vector == vector2)
+        if (targetPosition == position)
         {
             return Vector2.zero;
         }
-        Vector2 vector3 = vector - vector2;
-        float sqrDistanceTo = gameCharacter.GetSqrDistanceTo(vector);
-        float num = sqrDistanceTo / slowingDistance;
-        if (float.IsNaN(num))
+        Vector2 toTarget = targetPosition - position;
+        float sqrDistanceTo = gameCharacter.GetSqrDistanceTo(targetPosition);
+        float rampedSpeed = sqrDistanceTo / slowingDistance;
+        if (float.IsNaN(rampedSpeed))
         {
             ZenderixDebug.LogError("rampedSpeed = NaN", null);
         }
-        float num2 = Mathf.Min(1f, num);
+        float clampedSpeed = Mathf.Min(1f, rampedSpeed);
         if (sqrDistanceTo == 0f)
         {
             ZenderixDebug.LogError("distance = 0", null);
         }
-        float num3 = num2 / sqrDistanceTo;
-        return num3 * vector3;
+        float scale = clampedSpeed / sqrDistanceTo;
+        return scale * toTarget;
     }
 
     private void OnStatsLoaded()
@@ -650,7 +646,7 @@ public class SteeringAIControl : EpicEnemyControls
         System.Collections.Generic.List<GameObject> list = new System.Collections.Generic.List<GameObject>();
         list.AddRange(RandomTilemap.instance.GetObstacles());
         list.AddRange(GameData.instance.GetEnemiesAsGameObjects());
-        float num = float.MaxValue;
+        float closestIntersection = float.MaxValue;
         GameObject result = null;
         localPosition = Vector3.zero;
         foreach (GameObject current in list)
@@ -660,21 +656,21 @@ public class SteeringAIControl : EpicEnemyControls
                 localPosition = base.transform.InverseTransformPoint(current.transform.position);
                 if (localPosition.x >= 0f && localPosition.x < boxLength)
                 {
-                    float num2 = CalculateBoundingRadius(current) + (boxWidth / 2f);
-                    if (Mathf.Abs(localPosition.z) < num2)
+                    float expandedRadius = CalculateBoundingRadius(current) + (boxWidth / 2f);
+                    if (Mathf.Abs(localPosition.z) < expandedRadius)
                     {
                         float x = localPosition.x;
                         float z = localPosition.z;
-                        float num3 = Mathf.Sqrt(num2 * num2 - z * z);
-                        float num4 = x * x + z * z;
-                        float num5 = num4 - num3;
-                        if (num5 <= 0f)
+                        float sqrtPart = Mathf.Sqrt(expandedRadius * expandedRadius - z * z);
+                        float sqrDistance = x * x + z * z;
+                        float intersection = sqrDistance - sqrtPart;
+                        if (intersection <= 0f)
                         {
-                            num5 = num4 + num3;
+                            intersection = sqrDistance + sqrtPart;
                         }
-                        if (num5 < num)
+                        if (intersection < closestIntersection)
                         {
-                            num = num5;
+                            closestIntersection = intersection;
                             result = current;
                         }
                     }
@@ -712,8 +708,8 @@ public class SteeringAIControl : EpicEnemyControls
             return true;
         }
         // A missing "Aggro Range" stat means unlimited range.
-        float statAsFloat = gameCharacter.GetStatAsFloat("Aggro Range", float.MaxValue);
-        if (Vector3.Distance(target.cachedPosition, gameCharacter.cachedPosition) > statAsFloat)
+        float aggroRange = gameCharacter.GetStatAsFloat("Aggro Range", float.MaxValue);
+        if (Vector3.Distance(target.cachedPosition, gameCharacter.cachedPosition) > aggroRange)
         {
             return false;
         }
