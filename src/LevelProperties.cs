@@ -62,7 +62,7 @@ public class LevelProperties : ISerializable
 		string chestItemSlotString = (string)info.GetValue("chestItemSlot", typeof(string));
 		// The enum is stored by name, so renaming an ItemSlot value breaks existing saves, while
 		// reordering the values does not.
-		chestItemSlot = (ItemSlot)(int)Enum.Parse(typeof(ItemSlot), chestItemSlotString);
+		chestItemSlot = (ItemSlot)Enum.Parse(typeof(ItemSlot), chestItemSlotString);
 
 		string[] dataKeys = (string[])info.GetValue("dataKeys", typeof(string[]));
 		string[] dataValues = (string[])info.GetValue("dataValues", typeof(string[]));
@@ -118,7 +118,7 @@ public class LevelProperties : ISerializable
     {
         if(EpicDebugger.debug && EpicDebugger.loadingDisabled) return;
 
-		SaveGame.SaveToFile( (object)this, "game.sav" );
+		SaveGame.SaveToFile( this, "game.sav" );
     }
 
 	public void GetObjectData(SerializationInfo info, StreamingContext context)
@@ -201,7 +201,7 @@ public class LevelProperties : ISerializable
 			z = (float) info.GetValue("z", typeof(float));
 			// The hat is stored by name, like chestItemSlot, so loading depends on the enum names
 			// and not their order.
-			hat = (EpicEnemyHat )(int)Enum.Parse(typeof(EpicEnemyHat), (string) info.GetValue("hat", typeof(string)));
+			hat = (EpicEnemyHat )Enum.Parse(typeof(EpicEnemyHat), (string) info.GetValue("hat", typeof(string)));
         }
 
         public void GetObjectData(SerializationInfo info, StreamingContext context) 
