@@ -309,7 +309,6 @@ public class RandomTilemap : EpicLevel
         obstacles = new List<GameObject>();
         enemySpawnTiles = new List<GameObject>();
         bossSpawnTiles = new List<GameObject>();
-        int blockedTiles = blockedTileVariants;
 
         const int maxBlockedTiles = 2;
 
